@@ -411,7 +411,7 @@ namespace PhainonMod.Components
             // The path is laid out about the anchor, turned with his facing;
             // a ground-anchored shot stands on the floor under him instead.
             Vector3 root = body.transform.position + facing * rigOffset;
-            if (track.anchor == CameraAnchor.Ground)
+            if (track.anchor == CameraAnchor.GroundStart)
             {
                 root.y = floorY;
             }
@@ -734,7 +734,7 @@ namespace PhainonMod.Components
         static void EndVolumes(List<CinematicGradeVolume> volumes, float duration)
         {
             foreach (CinematicGradeVolume volume in volumes)
-                if (volume) volume.FadeTo(0f, duration, strongBlend: true);
+                if (volume) volume.FadeTo(0f, duration, destroy: true);
             volumes.Clear();
         }
 
@@ -799,7 +799,7 @@ namespace PhainonMod.Components
                     grades.Add(volume);
                 }
                 volume.SetProfile(profile);
-                volume.FadeTo(1f, fadeIn, strongBlend: false);
+                volume.FadeTo(1f, fadeIn, destroy: false);
             }
             string name = look.ToString().ToLowerInvariant();
             gradeLog = gradeLog == null ? name : $"{gradeLog}+{name}";
@@ -809,7 +809,7 @@ namespace PhainonMod.Components
         {
             if (!FxLive) return;
             foreach (CinematicGradeVolume volume in grades)
-                if (volume) volume.FadeTo(0f, duration, strongBlend: false);
+                if (volume) volume.FadeTo(0f, duration, destroy: false);
             if (gradeLog != null) gradeLog += " (out)";
         }
 

@@ -618,7 +618,7 @@ namespace PhainonMod.Components
                 // Only the first scan after the field rises decides which enemies earn Scourge.
                 if (firstScan)
                 {
-                    string skip = AttackUtil.SkipReason(enemy, buffExempt: true);
+                    string skip = AttackUtil.SkipReason(enemy, skipProjectiles: true);
                     if (skip == null)
                     {
                         counted++;
@@ -883,7 +883,7 @@ namespace PhainonMod.Components
                 var team = pc.teamFilter ? pc.teamFilter.teamIndex : TeamIndex.None;
                 var owner = pc.owner ? pc.owner.GetComponent<CharacterBody>() : null;
                 if (AttackUtil.IsEnemy(myTeam, owner, team) &&
-                    BraceProjectileHooks.SpeedUp(pc, simple, factor, scatter: true))
+                    BraceProjectileHooks.SpeedUp(pc, simple, factor, inFlight: true))
                 {
                     sped++;
                 }

@@ -296,7 +296,7 @@ namespace PhainonMod.Core
         }
 
         // Repeats are logged at most every ReportInterval seconds per context.
-        internal static void ReportDamageException(Exception ex, string context, CharacterBody victim)
+        internal static void ReportDamageException(Exception ex, string context, CharacterBody victim = null)
         {
             float now = Time.unscaledTime;
             // The throttle is per context, so "X" and "X Behemoth" are limited separately.

@@ -44,6 +44,32 @@ namespace PhainonMod.Core
             return inv.GetItemCountEffective(def);
         }
 
+        // The replacement for Inventory.GetItemCount(ItemDef) / GetItemCountEffective(ItemDef) that
+        // ModItemHooks writes into other mods' item code. Not overloaded: it is found by name.
+        public static int GetItemCountForOwner(Inventory inv, ItemDef def)
+        {
+            // A null definition has no index and reads as 0 below.
+            return GetItemCountForOwnerIndex(inv, (object)def != null ? def.itemIndex : ItemIndex.None);
+        }
+
+        // The ItemIndex form of the replacement: a converted item reads 0 when the inventory's
+        // owner is Phainon; every other read is the plain effective count.
+        public static int GetItemCountForOwnerIndex(Inventory inv, ItemIndex index)
+        {
+            // A null inventory, or an index outside the catalog, reads as 0.
+            if (inv is null || index == ItemIndex.None)
+            {
+                return 0;
+            }
+            int count = inv.GetItemCountEffective(index);
+            if (count > 0 && ProcItemTable.IsConverted(index) && PhainonContent.IsPhainonMaster(inv.GetComponent<CharacterMaster>()))
+            {
+                PhainonMod.Hooks.ModItemHooks.NoteSuppressed(index);
+                return 0;
+            }
+            return count;
+        }
+
         // Phainon's own items are never suppressed.
         internal static bool IsSuppressible(ItemDef def)
         {

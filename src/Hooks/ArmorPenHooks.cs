@@ -14,7 +14,7 @@ using RoR2;
 
 using UnityEngine;
 
-using Log = PhainonMod.Modules.Log;
+using Log = PhainonMod.Log;
 
 
 

@@ -10,7 +10,7 @@ using UnityEngine;
 
 using UnityEngine.Networking;
 
-using Log = PhainonMod.Modules.Log;
+using Log = PhainonMod.Log;
 
 
 

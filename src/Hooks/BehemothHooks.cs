@@ -12,7 +12,7 @@ using RoR2;
 
 using UnityEngine;
 
-using Log = PhainonMod.Modules.Log;
+using Log = PhainonMod.Log;
 
 using UnityEngine.Networking;
 

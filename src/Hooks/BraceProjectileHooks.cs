@@ -12,7 +12,7 @@ using RoR2.Projectile;
 
 using UnityEngine;
 
-using Log = PhainonMod.Modules.Log;
+using Log = PhainonMod.Log;
 
 
 

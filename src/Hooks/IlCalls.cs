@@ -13,7 +13,7 @@ namespace PhainonMod.Hooks
         // The method a call/callvirt instruction invokes as a MethodReference;
         // a reflection MethodBase operand is imported. Null for anything else
         // or when the import fails.
-        internal static MethodReference Target(ILContext il, Instruction instr)
+        internal static MethodReference Target(this ILContext il, Instruction instr)
         {
             // Only call and callvirt are read. newobj, ldftn and every other opcode give null.
             if (instr == null || (instr.OpCode != OpCodes.Call && instr.OpCode != OpCodes.Callvirt))
@@ -40,7 +40,7 @@ namespace PhainonMod.Hooks
             }
         }
 
-        internal static bool Is(MethodReference method, string declaringType, string name)
+        internal static bool Is(this MethodReference method, string declaringType, string name)
         {
             // Matched by declaring type and name only, not by signature, so any overload matches.
             return method != null && method.Name == name && method.DeclaringType?.FullName == declaringType;

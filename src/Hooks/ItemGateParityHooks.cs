@@ -122,7 +122,7 @@ namespace PhainonMod.Hooks
             {
                 // Exceptions are caught here so the error names the method. They report -1, the
                 // same as a row that failed to hook.
-                count = StatHooks.RetargetItemCounts(il, subtractHeld: false);
+                count = StatHooks.RetargetItemCounts(il, legacyName: false);
             }
             catch (Exception ex)
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using PhainonMod.Visuals.ClipData;
+using static PhainonMod.Visuals.ClipData;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -159,7 +159,7 @@ internal static class PhainonSurvivor
         {
             display = Prefabs.CloneDisplay(MercDisplayKey, MercDisplayLegacyPath, DisplayName);
         }
-        var survivorDef = Prefabs.RegisterNewSurvivor(body, display, Gold);
+        var survivorDef = Prefabs.RegisterNewSurvivor(body, display, Gold, 100f);
 
         // These are assigned only after RegisterNewSurvivor has returned.
         PhainonContent.bodyPrefab = body;
@@ -266,7 +266,7 @@ internal static class PhainonSurvivor
     {
         // The unslotted families are created here, and the slot assignments at the end of this
         // method fill them.
-        Skills.CreateSkillFamilies(body, addDefaultUnslotted: true);
+        Skills.CreateSkillFamilies(body, destroyExisting: true);
 
         // Primary
         slashDef = Skills.CreatePrimarySkillDef(

@@ -106,7 +106,7 @@ namespace PhainonMod.Visuals
         /// <summary>Root motion sampled across the clip; null when the clip has none.</summary>
         public ClipMotion motion;
 
-        public float HitTime(string tag, float fallback)
+        public float HitTime(string tag, float fallback = float.NaN)
         {
             // Returns the first match in list order, which is not necessarily the earliest time.
             // HitTimes sorts its results.

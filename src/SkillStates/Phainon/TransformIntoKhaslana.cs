@@ -58,13 +58,13 @@ namespace PhainonMod.SkillStates.Phainon
         public override void OnEnter()
         {
             base.OnEnter();
-            DrawSword(visible: false);
+            DrawSword(flash: false);
             HoldInvincibility();
             PhainonVoice.Skill(gameObject, VoiceCue.Transform);
             if (isAuthority)
             {
                 // The cinematic hold is engaged only by the authority.
-                CinematicHold.Engage(gameObject, visibleBody: true);
+                CinematicHold.Engage(gameObject, force: true);
             }
             EntityStateMachine form = EntityStateMachine.FindByCustomName(gameObject, "Form");
             // Only the authority checks refuseAt, so other instances need no round-trip. Example:

@@ -1,0 +1,16 @@
+// Stand-in for RoR2 (absent here): HurtState, a body flinching from a hit for a set time, then back to the main state.
+namespace EntityStates
+{
+    public partial class HurtState : BaseState
+    {
+        public float duration = 1f;
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (isAuthority && fixedAge >= duration) outer.SetNextStateToMain();
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Pain;
+    }
+}

@@ -1,0 +1,16 @@
+// Stand-in for RoR2 (absent here): TauntState, a body taunted into holding still for a set time, then back to the main state.
+namespace EntityStates
+{
+    public partial class TauntState : BaseState
+    {
+        public float duration = 1f;
+
+        public override void FixedUpdate()
+        {
+            base.FixedUpdate();
+            if (isAuthority && fixedAge >= duration) outer.SetNextStateToMain();
+        }
+
+        public override InterruptPriority GetMinimumInterruptPriority() => InterruptPriority.Stun;
+    }
+}

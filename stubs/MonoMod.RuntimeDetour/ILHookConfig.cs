@@ -1,0 +1,14 @@
+// Stand-in for MonoMod.RuntimeDetour (absent here): options of an ILHook (ordering and manual apply).
+using System.Collections.Generic;
+
+namespace MonoMod.RuntimeDetour
+{
+    public partial struct ILHookConfig
+    {
+        public bool ManualApply;
+        public int Priority;
+        public string ID;
+        public IEnumerable<string> Before;
+        public IEnumerable<string> After;
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for RoR2 (absent here): BaseAchievement, a per-profile achievement tracker that grants its achievement when its condition is met.
+namespace RoR2.Achievements
+{
+    public partial class BaseAchievement
+    {
+        public LocalUser localUser;
+        public UserProfile userProfile;
+        public AchievementDef achievementDef;
+        public bool isInstalled { get; private set; }
+
+        public void StandInInstall(LocalUser user, AchievementDef def)
+        {
+            localUser = user;
+            userProfile = user?.userProfile;
+            achievementDef = def;
+            isInstalled = true;
+            OnInstall();
+        }
+
+        public virtual void OnInstall() { }
+        public virtual void OnUninstall() { isInstalled = false; }
+        public virtual float ProgressForAchievement() => 0f;
+        public void Grant() => AchievementManager.Grant(userProfile, achievementDef);
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for RoR2 (absent here): SkillCatalog, the registered skill defs and families by index.
+using System.Collections.Generic;
+
+namespace RoR2.Skills
+{
+    public static partial class SkillCatalog
+    {
+        private static readonly List<SkillDef> skillDefs = new List<SkillDef>();
+        private static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
+        public static ResourceAvailability skillsDefined;
+
+        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
+        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
+        public static int skillCount => skillDefs.Count;
+
+        internal static void StandInAdd(IEnumerable<SkillDef> defs, IEnumerable<SkillFamily> families)
+        {
+            if (defs != null)
+                foreach (SkillDef def in defs)
+                    if (def && !skillDefs.Contains(def)) { def.skillIndex = skillDefs.Count; skillDefs.Add(def); }
+            if (families != null)
+                foreach (SkillFamily family in families)
+                    if (family && !skillFamilies.Contains(family)) { family.catalogIndex = skillFamilies.Count; skillFamilies.Add(family); }
+            skillsDefined.MakeAvailable();
+        }
+
+        public static SkillDef GetSkillDef(int skillDefIndex) =>
+            skillDefIndex >= 0 && skillDefIndex < skillDefs.Count ? skillDefs[skillDefIndex] : null;
+
+        public static SkillFamily GetSkillFamily(int skillFamilyIndex) =>
+            skillFamilyIndex >= 0 && skillFamilyIndex < skillFamilies.Count ? skillFamilies[skillFamilyIndex] : null;
+
+        public static string GetSkillName(int skillDefIndex) => GetSkillDef(skillDefIndex)?.skillName;
+
+        public static int FindSkillIndexByName(string skillName)
+        {
+            for (int i = 0; i < skillDefs.Count; i++)
+                if (skillDefs[i] && skillDefs[i].skillName == skillName) return i;
+            return -1;
+        }
+    }
+}

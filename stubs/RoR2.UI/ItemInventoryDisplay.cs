@@ -1,0 +1,90 @@
+// Stand-in for RoR2 (absent here): ItemInventoryDisplay, the HUD row of an inventory's items: item counts are read on each inventory change and one ItemIcon is kept per held item.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RoR2.UI
+{
+    public partial class ItemInventoryDisplay : MonoBehaviour
+    {
+        public Inventory inventory { get; private set; }
+        public int[] itemStacks = new int[0];
+        public ItemIndex[] itemOrder = new ItemIndex[0];
+        public int itemOrderCount;
+        public HashSet<ItemIndex> disabledItems = new HashSet<ItemIndex>();
+        public List<ItemIcon> itemIcons = new List<ItemIcon>();
+        private bool inventoryWasValid;
+
+        public void SetSubscribedInventory(Inventory newInventory)
+        {
+            if (inventory == newInventory) return;
+            if (inventory) inventory.onInventoryChanged -= OnInventoryChanged;
+            inventory = newInventory;
+            inventoryWasValid = inventory;
+            if (inventory && isActiveAndEnabled) inventory.onInventoryChanged += OnInventoryChanged;
+            OnInventoryChanged();
+        }
+
+        private void OnEnable()
+        {
+            if (inventory) { inventory.onInventoryChanged -= OnInventoryChanged; inventory.onInventoryChanged += OnInventoryChanged; }
+            OnInventoryChanged();
+        }
+
+        private void OnDisable()
+        {
+            if (inventory) inventory.onInventoryChanged -= OnInventoryChanged;
+        }
+
+        private void Update()
+        {
+            if (inventoryWasValid && !inventory) { inventoryWasValid = false; OnInventoryChanged(); }
+        }
+
+        public void OnInventoryChanged() => On.RoR2.UI.ItemInventoryDisplay.Chain_OnInventoryChanged(s => s.OnInventoryChangedBody())(this);
+
+        private void OnInventoryChangedBody()
+        {
+            if (!isActiveAndEnabled) return;
+            int count = ItemCatalog.itemCount;
+            if (itemStacks.Length != count) itemStacks = new int[count];
+            System.Array.Clear(itemStacks, 0, itemStacks.Length);
+            disabledItems.Clear();
+            List<ItemIndex> order = new List<ItemIndex>();
+            if (inventory)
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    ItemIndex index = (ItemIndex)i;
+                    int stack = inventory.GetItemCount(index);
+                    itemStacks[i] = stack;
+                    if (stack > 0) order.Add(index);
+                }
+            }
+            itemOrder = order.ToArray();
+            itemOrderCount = itemOrder.Length;
+            UpdateDisplay();
+        }
+
+        public void UpdateDisplay() => On.RoR2.UI.ItemInventoryDisplay.Chain_UpdateDisplay(s => s.UpdateDisplayBody())(this);
+
+        private void UpdateDisplayBody()
+        {
+            itemIcons.RemoveAll(icon => !icon);
+            while (itemIcons.Count > itemOrderCount)
+            {
+                ItemIcon last = itemIcons[itemIcons.Count - 1];
+                itemIcons.RemoveAt(itemIcons.Count - 1);
+                if (last) Destroy(last.gameObject);
+            }
+            while (itemIcons.Count < itemOrderCount)
+            {
+                itemIcons.Add(ItemIcon.StandInCreate(transform));
+            }
+            for (int i = 0; i < itemOrderCount; i++)
+            {
+                ItemIndex index = itemOrder[i];
+                itemIcons[i].SetItemIndex(index, itemStacks[(int)index], disabledItems.Contains(index));
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for RoR2 (absent here): the definition of a buff.
+using UnityEngine;
+
+namespace RoR2
+{
+    public partial class BuffDef : ScriptableObject
+    {
+        public Color buffColor = Color.white;
+        public bool canStack;
+        public bool isDebuff;
+        public bool isCooldown;
+        public bool isHidden;
+        public bool ignoreGrowthNectar;
+        public bool isDOT;
+        public Sprite iconSprite;
+        public NetworkSoundEventDef startSfx;
+        public BuffIndex buffIndex { get; set; } = BuffIndex.None;
+    }
+}

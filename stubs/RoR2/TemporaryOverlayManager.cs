@@ -1,0 +1,32 @@
+// Stand-in for RoR2 (absent here): TemporaryOverlayManager, creates temporary overlays and ticks them each frame.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RoR2
+{
+    public static partial class TemporaryOverlayManager
+    {
+        public partial class Runner : MonoBehaviour
+        {
+            private void Update()
+            {
+                var list = new List<TemporaryOverlayInstance>(instances);
+                foreach (var overlay in list) overlay.Tick(Time.deltaTime);
+            }
+        }
+
+        private static readonly List<TemporaryOverlayInstance> instances = new List<TemporaryOverlayInstance>();
+        private static Runner runner;
+        public static IReadOnlyList<TemporaryOverlayInstance> activeOverlays => instances;
+
+        public static TemporaryOverlayInstance AddOverlay(GameObject gameObject)
+        {
+            if (!runner) runner = new GameObject("TemporaryOverlayManager").AddComponent<Runner>();
+            var overlay = new TemporaryOverlayInstance(gameObject);
+            instances.Add(overlay);
+            return overlay;
+        }
+
+        internal static void Remove(TemporaryOverlayInstance overlay) => instances.Remove(overlay);
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity (absent here): ShadowCastingMode.
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+}

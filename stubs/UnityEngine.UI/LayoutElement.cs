@@ -1,0 +1,17 @@
+// Stand-in for Unity (absent here): LayoutElement holding its sizes (-1 = not set).
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public partial class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    {
+        public virtual bool ignoreLayout { get; set; }
+        public virtual float minWidth { get; set; } = -1f;
+        public virtual float minHeight { get; set; } = -1f;
+        public virtual float preferredWidth { get; set; } = -1f;
+        public virtual float preferredHeight { get; set; } = -1f;
+        public virtual float flexibleWidth { get; set; } = -1f;
+        public virtual float flexibleHeight { get; set; } = -1f;
+        public virtual int layoutPriority { get; set; } = 1;
+    }
+}

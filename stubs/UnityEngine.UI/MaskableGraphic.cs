@@ -1,0 +1,8 @@
+// Stand-in for Unity (absent here): MaskableGraphic.
+namespace UnityEngine.UI
+{
+    public partial class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Unity (absent here): CustomYieldInstruction, a coroutine wait that holds while keepWaiting.
+using System.Collections;
+
+namespace UnityEngine
+{
+    public abstract partial class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+}

@@ -1,0 +1,5 @@
+// Stand-in for Unity (absent here): ParticleSystemStopBehavior.
+namespace UnityEngine
+{
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+}

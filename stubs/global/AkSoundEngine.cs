@@ -1,0 +1,69 @@
+// Stand-in for the Wwise sound engine (absent here): AkSoundEngine, which posts events and returns increasing playing ids; nothing is heard.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static partial class AkSoundEngine
+{
+    private static uint nextPlayingId;
+    private static readonly Dictionary<uint, string> playing = new Dictionary<uint, string>();
+    private static readonly Dictionary<string, float> rtpcs = new Dictionary<string, float>();
+    private static readonly HashSet<string> banks = new HashSet<string>();
+
+    public static IReadOnlyDictionary<uint, string> StandInPlaying => playing;
+    public static bool IsInitialized() => true;
+
+    public static uint GetIDFromString(string name)
+    {
+        uint hash = 2166136261;
+        foreach (char c in (name ?? "").ToLowerInvariant()) { hash ^= c; hash *= 16777619; }
+        return hash;
+    }
+
+    public static uint PostEvent(string eventName, GameObject gameObject)
+    {
+        if (string.IsNullOrEmpty(eventName)) return 0u;
+        uint id = ++nextPlayingId;
+        playing[id] = eventName;
+        return id;
+    }
+
+    public static uint PostEvent(uint eventId, GameObject gameObject)
+    {
+        if (eventId == 0u) return 0u;
+        uint id = ++nextPlayingId;
+        playing[id] = eventId.ToString();
+        return id;
+    }
+
+    public static void StopPlayingID(uint playingId) => playing.Remove(playingId);
+    public static void StopPlayingID(uint playingId, int transitionDuration) => playing.Remove(playingId);
+    public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => playing.Remove(playingId);
+    public static void StopAll(GameObject gameObject) => playing.Clear();
+
+    public static AKRESULT ExecuteActionOnPlayingID(AkActionOnEventType actionType, uint playingId, int transitionDuration)
+    {
+        if (!playing.ContainsKey(playingId)) return AKRESULT.AK_IDNotFound;
+        if (actionType == AkActionOnEventType.AkActionOnEventType_Stop) playing.Remove(playingId);
+        return AKRESULT.AK_Success;
+    }
+
+    public static AKRESULT ExecuteActionOnPlayingID(AkActionOnEventType actionType, uint playingId)
+        => ExecuteActionOnPlayingID(actionType, playingId, 0);
+
+    public static AKRESULT SetRTPCValue(string rtpcName, float value) { rtpcs[rtpcName] = value; return AKRESULT.AK_Success; }
+    public static AKRESULT SetRTPCValue(string rtpcName, float value, GameObject gameObject) { rtpcs[rtpcName] = value; return AKRESULT.AK_Success; }
+    public static AKRESULT SetRTPCValue(uint rtpcId, float value) { rtpcs[rtpcId.ToString()] = value; return AKRESULT.AK_Success; }
+    public static float StandInGetRTPCValue(string rtpcName) => rtpcs.TryGetValue(rtpcName, out var v) ? v : 0f;
+
+    public static AKRESULT LoadBank(string bankName, out uint bankId)
+    {
+        bankId = GetIDFromString(bankName);
+        return banks.Add(bankName) ? AKRESULT.AK_Success : AKRESULT.AK_BankAlreadyLoaded;
+    }
+
+    public static AKRESULT UnloadBank(string bankName, System.IntPtr memoryBank)
+        => banks.Remove(bankName) ? AKRESULT.AK_Success : AKRESULT.AK_Fail;
+
+    public static AKRESULT SetSwitch(string switchGroup, string switchState, GameObject gameObject) => AKRESULT.AK_Success;
+    public static AKRESULT SetState(string stateGroup, string state) => AKRESULT.AK_Success;
+}
