@@ -13,7 +13,7 @@ using UnityEngine;
 
 namespace PhainonExample
 {
-    public sealed class Host
+    public sealed partial class Host
     {
         public const float FrameTime = 1f / 60f;
 
@@ -86,7 +86,12 @@ namespace PhainonExample
                 case "hurt": Hurt(Number(words[1])); break;
                 case "stage": Run.instance.StandInNextStage(); Console.WriteLine("stage " + (Run.instance.stageClearCount + 1)); break;
                 case "status": Status(); break;
-                default: Console.WriteLine("unknown command: " + words[0]); break;
+                default:
+                    // Commands that a job needs beyond these are methods named Command_<word> in Host's other parts.
+                    var more = GetType().GetMethod("Command_" + words[0].ToLowerInvariant(), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    if (more != null) more.Invoke(this, new object[] { words });
+                    else Console.WriteLine("unknown command: " + words[0]);
+                    break;
             }
         }
 

@@ -13,7 +13,6 @@ namespace EntityStates
         public Transform cachedModelTransform;
         public bool isBrittle;
         public bool isVoidDeath;
-        public bool isPlayerDeath;
 
         public override void OnEnter() => On.EntityStates.GenericCharacterDeath.Chain_OnEnter(s => s.OnEnterBody())(this);
 
@@ -21,7 +20,6 @@ namespace EntityStates
         {
             base.OnEnter();
             cachedModelTransform = GetModelTransform();
-            isPlayerDeath = characterBody && characterBody.master && characterBody.master.playerCharacterMasterController;
             isVoidDeath = healthComponent && (healthComponent.killingDamageType.damageType & DamageType.VoidDeath) != 0;
             isBrittle = characterBody && characterBody.inventory && characterBody.inventory.GetItemCount(RoR2Content.Items.LunarDagger) > 0;
             if (characterMotor) characterMotor.moveDirection = Vector3.zero;

@@ -11,16 +11,10 @@ namespace RoR2.CameraModes
 
         protected abstract void UpdateCamera(CameraRigController cameraRigController, object instanceData, ref CameraState cameraState);
 
-        public virtual bool IsSpectating(CameraRigController cameraRigController) => false;
-
         public void OnTargetChanged(CameraRigController cameraRigController) => instanceData.Remove(cameraRigController);
 
         public object DebugGetInstanceData(CameraRigController cameraRigController) =>
             instanceData.TryGetValue(cameraRigController, out object data) ? data : null;
-
-        public void MatchState(CameraRigController cameraRigController) => GetInstanceData(cameraRigController);
-
-        public void OnUninstall(CameraRigController cameraRigController) => instanceData.Remove(cameraRigController);
 
         public void Update(CameraRigController cameraRigController, ref CameraState cameraState) =>
             UpdateCamera(cameraRigController, GetInstanceData(cameraRigController), ref cameraState);

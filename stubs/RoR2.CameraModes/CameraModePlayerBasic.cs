@@ -5,26 +5,18 @@ namespace RoR2.CameraModes
 {
     public partial class CameraModePlayerBasic : CameraModeBase
     {
-        public static readonly CameraModePlayerBasic playerBasic = new global::CameraModes.CameraModePlayerBasic { isSpectatorMode = false };
-        public static readonly CameraModePlayerBasic spectator = new global::CameraModes.CameraModePlayerBasic { isSpectatorMode = true };
-
-        public bool isSpectatorMode;
+        public static readonly CameraModePlayerBasic playerBasic = new global::CameraModes.CameraModePlayerBasic();
 
         public partial class InstanceData
         {
             public PitchYawPair pitchYaw;
-            public float currentCameraDistance = 5f;
             public Vector3 pivot;
 
             public void SetPitchYawFromLookVector(Vector3 lookVector)
             {
                 pitchYaw = PitchYawPair.FromLookVector(lookVector);
             }
-
-            public void SetPitchYaw(PitchYawPair pitchYawPair) => pitchYaw = pitchYawPair;
         }
-
-        public override bool IsSpectating(CameraRigController cameraRigController) => isSpectatorMode;
 
         protected override object CreateInstanceData(CameraRigController cameraRigController)
         {
@@ -50,7 +42,6 @@ namespace RoR2.CameraModes
             pivot += Vector3.up * camera.pivotVerticalOffset.value;
             Quaternion rotation = data.pitchYaw.ToRotation();
             data.pivot = pivot;
-            data.currentCameraDistance = camera.idealLocalCameraPos.value.magnitude;
             cameraState.position = pivot + rotation * camera.idealLocalCameraPos.value;
             cameraState.rotation = rotation;
             cameraState.fov = camera.fov.value;

@@ -9,10 +9,6 @@ namespace RoR2.Skills
         private static readonly List<SkillFamily> skillFamilies = new List<SkillFamily>();
         public static ResourceAvailability skillsDefined;
 
-        public static IEnumerable<SkillDef> allSkillDefs => skillDefs;
-        public static IEnumerable<SkillFamily> allSkillFamilies => skillFamilies;
-        public static int skillCount => skillDefs.Count;
-
         internal static void StandInAdd(IEnumerable<SkillDef> defs, IEnumerable<SkillFamily> families)
         {
             if (defs != null)
@@ -26,11 +22,6 @@ namespace RoR2.Skills
 
         public static SkillDef GetSkillDef(int skillDefIndex) =>
             skillDefIndex >= 0 && skillDefIndex < skillDefs.Count ? skillDefs[skillDefIndex] : null;
-
-        public static SkillFamily GetSkillFamily(int skillFamilyIndex) =>
-            skillFamilyIndex >= 0 && skillFamilyIndex < skillFamilies.Count ? skillFamilies[skillFamilyIndex] : null;
-
-        public static string GetSkillName(int skillDefIndex) => GetSkillDef(skillDefIndex)?.skillName;
 
         public static int FindSkillIndexByName(string skillName)
         {

@@ -20,21 +20,16 @@ namespace RoR2.Skills
         public int requiredStock = 1;
         public int stockToConsume = 1;
         public bool attackSpeedBuffsRestockSpeed;
-        public float attackSpeedBuffsRestockSpeed_Multiplier = 1f;
         public bool resetCooldownTimerOnUse;
         public bool fullRestockOnAssign = true;
         public bool dontAllowPastMaxStocks;
         public bool beginSkillCooldownOnSkillEnd;
-        public bool isCooldownBlockedUntilManuallyReset;
         public bool cancelSprintingOnActivation = true;
         public bool forceSprintDuringState;
         public bool canceledFromSprinting;
         public bool isCombatSkill = true;
         public bool mustKeyPress;
-        public bool triggeredByPressRelease;
         public bool autoHandleLuminousShot = true;
-        public bool hideStockCount;
-        public bool hideCooldown;
 
         public int skillIndex { get; set; } = -1;
 
@@ -43,10 +38,6 @@ namespace RoR2.Skills
         public virtual void OnUnassigned(GenericSkill skillSlot) { }
 
         public virtual Sprite GetCurrentIcon(GenericSkill skillSlot) => icon;
-
-        public virtual string GetCurrentNameToken(GenericSkill skillSlot) => skillNameToken;
-
-        public virtual string GetCurrentDescriptionToken(GenericSkill skillSlot) => skillDescriptionToken;
 
         public bool HasRequiredStockAndDelay(GenericSkill skillSlot) => skillSlot.stock >= requiredStock;
 

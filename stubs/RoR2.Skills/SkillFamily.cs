@@ -20,12 +20,5 @@ namespace RoR2.Skills
 
         public SkillDef defaultSkillDef =>
             variants != null && defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
-
-        public int GetVariantIndex(string skillName)
-        {
-            for (int i = 0; i < variants.Length; i++)
-                if (variants[i].skillDef && variants[i].skillDef.skillName == skillName) return i;
-            return -1;
-        }
     }
 }

@@ -5,8 +5,5 @@ namespace RoR2.UI
 {
     public partial class HGButton : Button
     {
-        public bool showImageOnHover;
-        public string hoverToken;
-        public bool updateTextOnHover;
     }
 }

@@ -12,7 +12,6 @@ namespace RoR2.UI
         public partial struct Header
         {
             public MPButton headerButton;
-            public string headerName;
             public TextMeshProUGUI tmpHeaderText;
             public GameObject headerRoot;
         }
@@ -21,23 +20,5 @@ namespace RoR2.UI
         public GameObject headerHighlightObject;
         public Color selectedTextColor = Color.white;
         public Color unselectedTextColor = Color.gray;
-        public int currentHeaderIndex { get; private set; }
-
-        public void ChooseHeaderByButton(MPButton button)
-        {
-            for (int i = 0; i < headers.Count; i++)
-                if (headers[i].headerButton == button) ChooseHeader(i);
-        }
-
-        public void ChooseHeader(int index)
-        {
-            currentHeaderIndex = index;
-            for (int i = 0; i < headers.Count; i++)
-            {
-                Header header = headers[i];
-                if (header.headerRoot) header.headerRoot.SetActive(i == index);
-                if (header.tmpHeaderText) header.tmpHeaderText.color = i == index ? selectedTextColor : unselectedTextColor;
-            }
-        }
     }
 }

@@ -6,6 +6,5 @@ namespace RoR2.UI
     public partial class HGTextMeshProUGUI : TextMeshProUGUI
     {
         public static TMP_FontAsset defaultLanguageFont;
-        public bool useLanguageDefaultFont = true;
     }
 }

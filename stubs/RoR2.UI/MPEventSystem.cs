@@ -6,6 +6,5 @@ namespace RoR2.UI
     public partial class MPEventSystem : MonoBehaviour
     {
         public LocalUser localUser;
-        public int playerSlot = -1;
     }
 }

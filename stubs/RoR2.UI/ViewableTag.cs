@@ -5,7 +5,5 @@ namespace RoR2.UI
 {
     public partial class ViewableTag : MonoBehaviour
     {
-        public string viewableName;
-        public bool markAsViewedOnHover;
     }
 }

@@ -45,9 +45,7 @@ namespace RoR2
         public float fieldOfView => currentCameraState.fov;
         public bool hasOverride => overrideCamProvider != null;
         public ICameraStateProvider overrideCam => overrideCamProvider;
-        public PostProcessVolume exclusivePostProcessVolume => exclusiveVolume;
 
-        public bool isControlAllowed => overrideCamProvider == null || overrideCamProvider.IsUserControlAllowed(this);
         public bool isHudAllowed => overrideCamProvider == null || overrideCamProvider.IsHudAllowed(this);
 
         private void Awake()

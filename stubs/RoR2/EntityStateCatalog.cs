@@ -22,8 +22,6 @@ namespace RoR2
             availability.MakeAvailable();
         }
 
-        public static int stateCount => stateIndexToType.Count;
-
         public static short GetStateIndex(Type entityStateType) =>
             entityStateType != null && stateTypeToIndex.TryGetValue(entityStateType, out short index) ? index : (short)-1;
 

@@ -113,8 +113,6 @@ namespace RoR2
 
         public bool IsInMainState() => state != null && state.GetType() == mainStateType.stateType;
 
-        public bool IsInInitialState() => state != null && state.GetType() == initialStateType.stateType;
-
         public bool HasPendingState() => nextState != null;
 
         public static EntityStateMachine FindByCustomName(GameObject gameObject, string customName)

@@ -26,8 +26,6 @@ namespace RoR2
         public float rechargeStopwatch;
         public float cooldownScale = 1f;
         public float flatCooldownReduction;
-        public float temporaryCooldownPenalty;
-        public int bonusStockFromBody;
 
         public SkillFamily skillFamily => _skillFamily;
         public SkillDef defaultSkillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
@@ -36,7 +34,7 @@ namespace RoR2
         public int maxStock { get; private set; } = 1;
         public float baseRechargeInterval => skillDef ? skillDef.GetRechargeInterval(this) : 0f;
         public int rechargeStock => skillDef ? skillDef.GetRechargeStock(this) : 1;
-        public float finalRechargeInterval => Mathf.Min(baseRechargeInterval, Mathf.Max(0.5f, baseRechargeInterval * cooldownScale - flatCooldownReduction)) + temporaryCooldownPenalty;
+        public float finalRechargeInterval => Mathf.Min(baseRechargeInterval, Mathf.Max(0.5f, baseRechargeInterval * cooldownScale - flatCooldownReduction));
         public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
         public BaseSkillInstanceData skillInstanceData { get; set; }
         public CharacterBody characterBody { get; private set; }
@@ -50,10 +48,6 @@ namespace RoR2
             }
         }
         public Sprite icon => skillDef ? skillDef.GetCurrentIcon(this) : null;
-        public string skillNameToken => skillDef ? skillDef.GetCurrentNameToken(this) : null;
-        public string skillDescriptionToken => skillDef ? skillDef.GetCurrentDescriptionToken(this) : null;
-        public bool isCombatSkill => skillDef && skillDef.isCombatSkill;
-        public bool mustKeyPress => skillDef && skillDef.mustKeyPress;
 
         public event Action<GenericSkill> onSkillChanged;
 
@@ -99,13 +93,6 @@ namespace RoR2
             UpdateSkillDef();
         }
 
-        public bool HasSkillOverrideOfPriority(SkillOverridePriority priority)
-        {
-            foreach (SkillOverride existing in skillOverrides)
-                if (existing.priority == priority) return true;
-            return false;
-        }
-
         // The highest-priority override wins (the last one added among equals); without overrides the base skill.
         private void UpdateSkillDef()
         {
@@ -129,7 +116,7 @@ namespace RoR2
 
         public void RecalculateMaxStock()
         {
-            maxStock = skillDef ? skillDef.GetMaxStock(this) + bonusStockFromBody : 1;
+            maxStock = skillDef ? skillDef.GetMaxStock(this) : 1;
         }
 
         public void RecalculateValues()
@@ -158,8 +145,6 @@ namespace RoR2
             int cap = skillDef && skillDef.dontAllowPastMaxStocks ? maxStock : int.MaxValue;
             stock = Mathf.Min(cap, stock + 1);
         }
-
-        public void RemoveAllStocks() { stock = 0; rechargeStopwatch = 0f; }
 
         public void Reset()
         {

@@ -6,7 +6,13 @@ namespace RoR2
     public partial class Indicator
     {
         public readonly GameObject owner;
-        public Transform targetTransform;
+        private Transform _targetTransform;
+
+        public Transform targetTransform
+        {
+            get => _targetTransform;
+            set { _targetTransform = value; UpdateVisualizer(); }
+        }
         private GameObject _visualizerPrefab;
         private bool _active;
         public GameObject visualizerInstance { get; private set; }
@@ -40,8 +46,6 @@ namespace RoR2
             }
         }
 
-        public bool hasVisualizer => visualizerInstance;
-
         private void InstantiateVisualizer()
         {
             if (_visualizerPrefab && !visualizerInstance) visualizerInstance = Object.Instantiate(_visualizerPrefab);
@@ -57,15 +61,9 @@ namespace RoR2
         public void UpdateVisualizer()
         {
             if (!visualizerInstance) return;
-            bool shown = targetTransform;
+            bool shown = _targetTransform;
             if (visualizerInstance.activeSelf != shown) visualizerInstance.SetActive(shown);
-            if (shown) visualizerInstance.transform.position = targetTransform.position;
-        }
-
-        public void SetVisualizerInstantiated(bool newVisualizerInstantiated)
-        {
-            if (newVisualizerInstantiated) InstantiateVisualizer();
-            else DestroyVisualizer();
+            if (shown) visualizerInstance.transform.position = _targetTransform.position;
         }
     }
 }

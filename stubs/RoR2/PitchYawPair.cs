@@ -10,11 +10,6 @@ namespace RoR2
 
         public PitchYawPair(float pitch, float yaw) { this.pitch = pitch; this.yaw = yaw; }
 
-        public static readonly PitchYawPair zero = new PitchYawPair(0f, 0f);
-
-        public static PitchYawPair Lerp(PitchYawPair a, PitchYawPair b, float t) =>
-            new PitchYawPair(Mathf.LerpAngle(a.pitch, b.pitch, t), Mathf.LerpAngle(a.yaw, b.yaw, t));
-
         public static PitchYawPair FromLookVector(Vector3 lookVector)
         {
             Vector3 flat = new Vector3(lookVector.x, 0f, lookVector.z);

@@ -105,7 +105,16 @@ namespace RoR2
 
         public static CharacterMaster StandInBegin(SurvivorDef survivor)
         {
-            if (instance) DestroyImmediate(instance.gameObject);
+            if (instance)
+            {
+                // A new run starts from a clean scene: the last run's masters, bodies, stage and users are gone.
+                foreach (var body in FindObjectsOfType<CharacterBody>()) DestroyImmediate(body.gameObject);
+                foreach (var oldMaster in FindObjectsOfType<CharacterMaster>()) DestroyImmediate(oldMaster.gameObject);
+                foreach (var user in FindObjectsOfType<NetworkUser>()) DestroyImmediate(user.gameObject);
+                foreach (var stage in FindObjectsOfType<Stage>()) DestroyImmediate(stage.gameObject);
+                foreach (var info in FindObjectsOfType<SceneInfo>()) DestroyImmediate(info.gameObject);
+                DestroyImmediate(instance.gameObject);
+            }
             var run = new GameObject("Run").AddComponent<Run>();
             run.seed = (ulong)DateTime.UtcNow.Ticks ^ (ulong)Guid.NewGuid().GetHashCode();
             run.runRNG = new Xoroshiro128Plus(run.seed);

@@ -22,12 +22,8 @@ namespace RoR2
         public GenericSkill special;
         public PassiveSkill passiveSkill;
         public GenericSkill primaryBonusStockSkill => primary;
-        public GenericSkill secondaryBonusStockSkill => secondary;
-        public GenericSkill utilityBonusStockSkill => utility;
-        public GenericSkill specialBonusStockSkill => special;
 
         public GenericSkill[] allSkills => GetComponents<GenericSkill>();
-        public int skillSlotCount => allSkills.Length;
 
         public GenericSkill GetSkill(SkillSlot skillSlot)
         {
@@ -70,13 +66,6 @@ namespace RoR2
         {
             foreach (GenericSkill skill in allSkills)
                 if (skill.skillFamily && skill.skillFamily.name == skillFamilyName) return skill;
-            return null;
-        }
-
-        public GenericSkill FindSkillByDef(Skills.SkillDef skillDef)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillDef == skillDef) return skill;
             return null;
         }
 
