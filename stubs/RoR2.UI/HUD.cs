@@ -60,7 +60,7 @@ namespace RoR2.UI
                 if (characterBody && characterBody.master) targetMaster = characterBody.master;
             }
             SetTargetBody(body);
-            bool shouldDisplay = true;
+            bool shouldDisplay = !cameraRigController || cameraRigController.isHudAllowed;
             shouldHudDisplay?.Invoke(this, ref shouldDisplay);
             if (mainContainer && mainContainer.activeSelf != shouldDisplay) mainContainer.SetActive(shouldDisplay);
         }

@@ -78,6 +78,7 @@ namespace RoR2.UI
             UpdateBarInfos();
             if (currentHealthText) currentHealthText.text = Mathf.CeilToInt(source.health).ToString();
             if (fullHealthText) fullHealthText.text = Mathf.CeilToInt(source.fullHealth).ToString();
+            if (spriteAsNumberManager) spriteAsNumberManager.SetHitPointValues(Mathf.CeilToInt(source.health), Mathf.CeilToInt(source.fullHealth));
         }
 
         // The trailing value follows the real one at a speed that grows while it lags (one bar per second per second).

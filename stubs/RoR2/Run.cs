@@ -116,6 +116,7 @@ namespace RoR2
                 DestroyImmediate(instance.gameObject);
             }
             var run = new GameObject("Run").AddComponent<Run>();
+            run.gameObject.AddComponent<RunCameraManager>();
             run.seed = (ulong)DateTime.UtcNow.Ticks ^ (ulong)Guid.NewGuid().GetHashCode();
             run.runRNG = new Xoroshiro128Plus(run.seed);
             run.nextStageRng = new Xoroshiro128Plus(run.runRNG.nextUlong);

@@ -22,6 +22,9 @@ namespace RoR2
         public GenericSkill special;
         public PassiveSkill passiveSkill;
         public GenericSkill primaryBonusStockSkill => primary;
+        public GenericSkill secondaryBonusStockSkill => secondary;
+        public GenericSkill utilityBonusStockSkill => utility;
+        public GenericSkill specialBonusStockSkill => special;
 
         public GenericSkill[] allSkills => GetComponents<GenericSkill>();
 
