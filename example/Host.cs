@@ -59,17 +59,25 @@ namespace PhainonExample
             BaseUnityPlugin.StandInNext(info, config);
             var host = new Host();
             var pluginObject = new GameObject("BepInEx_Manager");
-            host.Plugin = pluginObject.AddComponent<PhainonMod.PhainonPlugin>();
+            // Listed before its Awake runs, as BepInEx lists a plug-in before adding it.
             Chainloader.PluginInfos["com.Evlelor.PhainonMod"] = info;
+            host.Plugin = pluginObject.AddComponent<PhainonMod.PhainonPlugin>();
             ContentManager.StandInLoadAll();
             return Instance = host;
         }
 
-        static void List(string guid, string folder) => Chainloader.PluginInfos[guid] = new PluginInfo
+        static void List(string guid, string folder)
         {
-            Metadata = new BepInPlugin(guid, guid.Substring(guid.LastIndexOf('.') + 1), "1.0.0"),
-            Location = Path.Combine(folder, guid + ".dll"),
-        };
+            Chainloader.PluginInfos[guid] = new PluginInfo
+            {
+                Metadata = new BepInPlugin(guid, guid.Substring(guid.LastIndexOf('.') + 1), "1.0.0"),
+                Location = Path.Combine(folder, guid + ".dll"),
+            };
+            LoadStandInMod(Chainloader.PluginInfos[guid], folder);
+        }
+
+        // A listed mod whose stand-in has a plug-in class gets it loaded (Host.Settings.cs).
+        static partial void LoadStandInMod(PluginInfo info, string folder);
 
         /// <summary>Runs one command line and prints what it did.</summary>
         public void Execute(string line)

@@ -20,7 +20,8 @@ namespace AncientScepter
                 if (!itemDef)
                 {
                     itemDef = ScriptableObject.CreateInstance<ItemDef>();
-                    itemDef.name = "ItemAncientScepter";
+                    itemDef.name = "ITEM_ANCIENT_SCEPTER";
+                    itemDef.tier = ItemTier.Tier3;
                 }
                 return itemDef;
             }

@@ -1,5 +1,8 @@
 // Stand-in for RoR2 (absent here): CharacterSelectController, the lobby's survivor screen: the chosen survivor and one skill strip per shown skill row.
+using RoR2.UI.SkinControllers;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace RoR2.UI
 {
@@ -39,6 +42,67 @@ namespace RoR2.UI
                     if (!skill.hideInCharacterSelect) rows++;
             }
             skillStripAllocator.AllocateElements(rows);
+            // Each row shows its skill's name and description: the passive first, then the shown slots' default skills.
+            var tokens = new System.Collections.Generic.List<(string name, string description)>();
+            if (locator && locator.passiveSkill.enabled) tokens.Add((locator.passiveSkill.skillNameToken, locator.passiveSkill.skillDescriptionToken));
+            if (locator)
+                foreach (GenericSkill skill in bodyPrefab.GetComponents<GenericSkill>())
+                {
+                    if (skill.hideInCharacterSelect) continue;
+                    Skills.SkillDef def = skill.skillFamily && skill.skillFamily.variants.Length > 0 ? skill.skillFamily.variants[0].skillDef : null;
+                    tokens.Add(def ? (def.skillNameToken, def.skillDescriptionToken) : (skill.skillName, null));
+                }
+            for (int i = 0; i < skillStripAllocator.elements.Count && i < tokens.Count; i++)
+            {
+                Transform panel = skillStripAllocator.elements[i].Find("Inner/SkillDescriptionPanel");
+                panel.Find("SkillName").GetComponent<TextMeshProUGUI>().text = Language.GetString(tokens[i].name ?? "");
+                panel.Find("SkillDescription").GetComponent<TextMeshProUGUI>().text = Language.GetString(tokens[i].description ?? "");
+            }
+        }
+
+        // Builds a live character select screen as the game lays it out: the loadout panel's tab bar (a header button per
+        // tab, the Skills tab showing the skill strip container) and the strip container (a vertical layout) whose rows are
+        // copies of a row prefab (a button with Inner/Icon and Inner/SkillDescriptionPanel/{SkillName, SkillDescription}).
+        public static CharacterSelectController StandInCreate()
+        {
+            GameObject root = new GameObject("CharacterSelectUI", typeof(RectTransform));
+            CharacterSelectController controller = root.AddComponent<CharacterSelectController>();
+            GameObject panel = HUD.StandInChild(root.transform, "LoadoutPanel");
+            HGHeaderNavigationController header = panel.AddComponent<HGHeaderNavigationController>();
+            GameObject buttons = HUD.StandInChild(panel.transform, "HeaderButtons");
+            controller.skillStripContainer = (RectTransform)HUD.StandInChild(panel.transform, "SkillStripContainer").transform;
+            controller.skillStripContainer.gameObject.AddComponent<VerticalLayoutGroup>();
+            GameObject loadout = HUD.StandInChild(panel.transform, "LoadoutContainer");
+            loadout.SetActive(false);
+            foreach ((string token, GameObject shows) in new[] { ("TITLE_SKILLS", controller.skillStripContainer.gameObject), ("TITLE_LOADOUT", loadout) })
+            {
+                GameObject buttonObject = HUD.StandInChild(buttons.transform, "GenericHeaderButton (" + token + ")");
+                buttonObject.AddComponent<Image>();
+                MPButton button = buttonObject.AddComponent<MPButton>();
+                buttonObject.AddComponent<ButtonSkinController>();
+                TextMeshProUGUI text = HUD.StandInChild(buttonObject.transform, "ButtonText").AddComponent<TextMeshProUGUI>();
+                LanguageTextMeshController label = buttonObject.AddComponent<LanguageTextMeshController>();
+                label.textMeshPro = text;
+                label.token = token;
+                HUD.StandInChild(buttonObject.transform, "ButtonSelectionHighlight");
+                header.headers.Add(new HGHeaderNavigationController.Header { headerButton = button, tmpHeaderText = text, headerRoot = shows });
+            }
+            header.headerHighlightObject = HUD.StandInChild(buttons.transform, "HeaderHighlight");
+
+            GameObject row = new GameObject("LoadoutSkillRow", typeof(RectTransform));
+            UnityEngine.StandIn.MarkAsset(row);
+            row.AddComponent<Image>();
+            row.AddComponent<MPButton>();
+            row.AddComponent<LayoutElement>();
+            GameObject inner = HUD.StandInChild(row.transform, "Inner");
+            inner.AddComponent<HorizontalLayoutGroup>();
+            HUD.StandInChild(inner.transform, "Icon").AddComponent<Image>();
+            GameObject descriptionPanel = HUD.StandInChild(inner.transform, "SkillDescriptionPanel");
+            HUD.StandInChild(descriptionPanel.transform, "SkillName").AddComponent<TextMeshProUGUI>();
+            HUD.StandInChild(descriptionPanel.transform, "SkillDescription").AddComponent<TextMeshProUGUI>();
+            controller.skillStripPrefab = row;
+            controller.skillStripAllocator = new UIElementAllocator<RectTransform>(controller.skillStripContainer, row);
+            return controller;
         }
     }
 }

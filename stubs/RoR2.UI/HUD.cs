@@ -164,7 +164,7 @@ namespace RoR2.UI
             GameObject container = StandInChild(scoreboard.transform, "Container");
             GameObject strips = hud.Part(container.transform, "StripContainer");
             GameObject inspect = StandInChild(container.transform, "InspectPanel");
-            StandInChild(inspect.transform, "InspectPanelArea");
+            StandInChild(inspect.transform, "InspectPanelArea").SetActive(false); // the item inspector opens on a click only
             ScoreboardController scoreboardController = scoreboard.AddComponent<ScoreboardController>();
             scoreboardController.container = (RectTransform)strips.transform;
             scoreboard.SetActive(false);

@@ -225,7 +225,7 @@ namespace RoR2
             if (HasBuff(RoR2Content.Buffs.Weak)) damage *= 0.6f;
             float attackSpeedReduction = 1f + args.attackSpeedReductionMultAdd + 0.05f * GetBuffCount(RoR2Content.Buffs.BeetleJuice);
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv + args.baseAttackSpeedAdd + args.levelAttackSpeedAdd * lv)
-                * (1f + args.attackSpeedMultAdd) * args.attackSpeedTotalMult / attackSpeedReduction;
+                * (1f + args.attackSpeedMultAdd + 0.15f * (inventory ? inventory.GetItemCountEffective(RoR2Content.Items.Syringe) : 0)) * args.attackSpeedTotalMult / attackSpeedReduction;
             crit = baseCrit + levelCrit * lv;
             armor = baseArmor + levelArmor * lv + args.armorAdd;
             if (HasBuff(RoR2Content.Buffs.Cripple)) armor -= 20f;

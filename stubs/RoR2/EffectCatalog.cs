@@ -19,6 +19,8 @@ namespace RoR2
 
         internal static void StandInAdd(IEnumerable<EffectDef> effectDefs)
         {
+            // The game's own effects (those built so far) come in with the first content pack.
+            if (!availability.available) effectDefs = System.Linq.Enumerable.Concat(StandInPrefabs.StandInGameEffects, effectDefs);
             foreach (var def in effectDefs)
             {
                 if (def == null || !def.prefab || defs.Contains(def)) continue;

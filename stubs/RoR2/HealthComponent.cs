@@ -89,7 +89,7 @@ namespace RoR2
             shield = Mathf.Min(shield, fullShield);
         }
 
-        private void FixedUpdate() { if (NetworkServer.active) ServerFixedUpdate(); }
+        private void FixedUpdate() { if (NetworkServer.active) ServerFixedUpdate(); else if (filled && !alive && wasAlive) StartDeath(); }
 
         private void ServerFixedUpdate()
         {

@@ -50,8 +50,10 @@ namespace RoR2
                 if (health == attackerHealth && attackerFiltering != AttackerFiltering.AlwaysHitSelf && attackerFiltering != AttackerFiltering.AlwaysHit) continue;
                 if (!FriendlyFireManager.ShouldDirectHitProceed(health, teamIndex) && health != attackerHealth) continue;
                 Vector3 point = hurtBox.center;
+                Collider shape = hurtBox.collider;
                 bool inside = false;
-                foreach (var hitBox in hitBoxGroup.hitBoxes) if (hitBox && hitBox.gameObject.activeInHierarchy && hitBox.Contains(point)) { inside = true; break; }
+                // A hurt box is hit when its collider reaches into the box (its bounds' point nearest the box centre).
+                foreach (var hitBox in hitBoxGroup.hitBoxes) if (hitBox && hitBox.gameObject.activeInHierarchy && hitBox.Contains(shape ? shape.bounds.ClosestPoint(hitBox.transform.position) : point)) { inside = true; break; }
                 if (!inside) continue;
                 ignoredHealthComponentList.Add(health);
                 Vector3 push = (point - hitBoxGroup.transform.position);

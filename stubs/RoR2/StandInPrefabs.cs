@@ -1,4 +1,4 @@
-// Stand-in for RoR2 (absent here): builds the game prefabs that the code loads by key (bodies, masters, displays), as plain marked assets.
+// Stand-in for RoR2 (absent here): builds the game prefabs that the code loads by key (bodies, masters, displays, effects), as plain marked assets.
 using System;
 using System.Collections.Generic;
 using EntityStates;
@@ -13,6 +13,8 @@ namespace RoR2
     public static partial class StandInPrefabs
     {
         private static readonly Dictionary<string, GameObject> cache = new Dictionary<string, GameObject>();
+        private static readonly List<EffectDef> gameEffects = new List<EffectDef>();
+        public static IEnumerable<EffectDef> StandInGameEffects => gameEffects;
 
         // Humanoid model children (name, parent, local position) for a ~2.4 m tall model whose origin is at the feet.
         private static readonly (string name, string parent, Vector3 pos)[] modelChildren =
@@ -43,6 +45,8 @@ namespace RoR2
             else if (file.EndsWith("Master") && (key.EndsWith(".prefab") || key.StartsWith("Prefabs/CharacterMasters/"))) prefab = Master(file);
             else if (file.EndsWith("Display") && (key.EndsWith(".prefab") || key.StartsWith("Prefabs/CharacterDisplays/"))) prefab = Display(file);
             else if (!legacy && key.EndsWith(".asset") && file.StartsWith("idrs")) return TryItemDisplayRuleSet(file, type, out asset);
+            else if (!legacy && key.EndsWith(".prefab") && file == "MeteorStorm") prefab = MeteorStorm();
+            else if (IsEffectKey(key, file, legacy)) prefab = Effect(file);
             if (!prefab) return false;
             if (type == null || type == typeof(GameObject) || type == typeof(UnityEngine.Object)) { asset = prefab; return true; }
             if (typeof(Component).IsAssignableFrom(type)) { asset = prefab.GetComponent(type); return asset; }
@@ -295,6 +299,48 @@ namespace RoR2
             driver.movementType = movement;
             driver.moveTargetType = AISkillDriver.TargetType.CurrentEnemy;
             driver.aimType = AISkillDriver.AimType.AtCurrentEnemy;
+        }
+
+        // The game's effect prefabs: a key under Prefabs/Effects/ or a VFX folder, or a file named as an effect.
+        private static bool IsEffectKey(string key, string file, bool legacy)
+        {
+            if (legacy) return key.StartsWith("Prefabs/Effects/");
+            if (!key.EndsWith(".prefab")) return false;
+            if (key.Contains("/VFX/")) return true;
+            foreach (string word in new[] { "Effect", "VFX", "Impact", "Explosion", "Slash" })
+                if (file.Contains(word)) return true;
+            return false;
+        }
+
+        // A plain effect: EffectComponent and VFXAttributes (as every game effect has), timed out by DestroyOnTimer.
+        private static GameObject Effect(string effectName)
+        {
+            if (cache.TryGetValue(effectName, out var cached) && cached) return cached;
+            var root = new GameObject(effectName);
+            StandIn.MarkAsset(root);
+            cache[effectName] = root;
+            root.AddComponent<EffectComponent>().applyScale = true;
+            root.AddComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Always;
+            root.AddComponent<DestroyOnTimer>().duration = 2f;
+            // The game's own effects are in the EffectCatalog: taken in with the content packs, or at once when built later.
+            if (EffectCatalog.availability.available) EffectCatalog.StandInAdd(new[] { new EffectDef(root) });
+            else gameEffects.Add(new EffectDef(root));
+            return root;
+        }
+
+        // The meteor storm template: its controller names the storm's warning, travel and impact effects.
+        private static GameObject MeteorStorm()
+        {
+            if (cache.TryGetValue("MeteorStorm", out var cached) && cached) return cached;
+            var root = new GameObject("MeteorStorm");
+            StandIn.MarkAsset(root);
+            cache["MeteorStorm"] = root;
+            root.AddComponent<NetworkIdentity>();
+            var controller = root.AddComponent<MeteorStormController>();
+            controller.warningEffectPrefab = Effect("MeteorStrikePredictionEffect");
+            controller.travelEffectPrefab = Effect("MeteorStrikeTravelEffect");
+            controller.impactEffectPrefab = Effect("MeteorStrikeImpact");
+            return root;
         }
 
         private static GameObject Display(string displayName)

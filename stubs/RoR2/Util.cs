@@ -55,9 +55,9 @@ namespace RoR2
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards)
             => forward.sqrMagnitude > Mathf.Epsilon && upwards.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
 
-        public static bool HasEffectiveAuthority(GameObject gameObject) => gameObject;
+        public static bool HasEffectiveAuthority(GameObject gameObject) => gameObject && (!gameObject.TryGetComponent(out UnityEngine.Networking.NetworkIdentity identity) || identity.hasAuthority);
 
-        public static bool HasEffectiveAuthority(UnityEngine.Networking.NetworkIdentity networkIdentity) => networkIdentity;
+        public static bool HasEffectiveAuthority(UnityEngine.Networking.NetworkIdentity networkIdentity) => networkIdentity && networkIdentity.hasAuthority;
 
         public static Vector3 GetCorePosition(CharacterBody characterBody) => characterBody ? characterBody.corePosition : Vector3.zero;
 

@@ -14,7 +14,7 @@ namespace UnityEngine.Networking
         public bool localPlayerAuthority { get; set; }
         public bool isServer => NetworkServer.active && !m_NetId.IsEmpty();
         public bool isClient => NetworkClient.active;
-        public bool hasAuthority => true;
+        public bool hasAuthority => clientAuthorityOwner != null ? clientAuthorityOwner == ClientScene.readyConnection : NetworkServer.active;
         public bool isLocalPlayer { get; internal set; }
         public short playerControllerId { get; internal set; } = -1;
         public NetworkConnection clientAuthorityOwner { get; internal set; }

@@ -24,9 +24,13 @@ namespace UnityEngine
 
         static bool StillEnabled(MonoBehaviour mb) => !mb.m_Destroyed && mb.m_EnabledState;
 
+        // Runs at the start of each frame, before Start and FixedUpdate (the network stand-in delivers what was sent).
+        internal static event System.Action FrameStart;
+
         public static void Tick(float deltaTime)
         {
             Time.BeginFrame(deltaTime);
+            FrameStart?.Invoke();
             foreach (var mb in Running(true))
                 if (StillEnabled(mb) && !mb.m_Started) { mb.m_Started = true; mb.CallLifecycle(MonoBehaviour.LifecycleStart); }
 

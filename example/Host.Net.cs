@@ -1,0 +1,43 @@
+// The network side of the start: the player's body owned by a remote client, and commands run on that client's side.
+using System;
+using System.Linq;
+using RoR2;
+using UnityEngine.Networking;
+
+namespace PhainonExample
+{
+    public sealed partial class Host
+    {
+        static NetworkConnection remoteClient;
+
+        // The remote client's connection to this host (it joins on first use).
+        public static NetworkConnection RemoteClient => remoteClient ??= NetworkServer.StandInConnect();
+
+        // owner <host|client>: who has authority over the player's body, the host or a remote client.
+        void Command_owner(string[] words)
+        {
+            NetworkIdentity identity = Body.GetComponent<NetworkIdentity>();
+            if (words.Length > 1 && words[1].Equals("client", StringComparison.OrdinalIgnoreCase)) identity.AssignClientAuthority(RemoteClient);
+            else identity.RemoveClientAuthority(identity.clientAuthorityOwner);
+            Console.WriteLine($"owner of {Body.name}: {(identity.clientAuthorityOwner != null ? "remote client " + identity.clientAuthorityOwner.connectionId : "host")}");
+        }
+
+        // client <command...>: runs the command on the remote client's side (no server there; messages reach the server).
+        void Command_client(string[] words)
+        {
+            NetworkServer.StandInAs(RemoteClient, () => Execute(string.Join(" ", words.Skip(1))));
+        }
+
+        // stale <health> [frames]: the remote client's copy of the player's health reads that much for frames (1);
+        // the server's own health is kept.
+        void Command_stale(string[] words)
+        {
+            HealthComponent health = Body.healthComponent;
+            float server = health.health;
+            int frames = words.Length > 2 ? (int)Number(words[2]) : 1;
+            NetworkServer.StandInAs(RemoteClient, () => { health.Networkhealth = Number(words[1]); Tick(frames); });
+            health.Networkhealth = server;
+            Console.WriteLine($"client's copy of {Body.name}'s health read {words[1]} for {frames} frame(s); server health {server:0.#}");
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace PhainonMod.Tests
+{
+    /// <summary>The config file and the optional mods: with a mod listed (the example started as a child process, in a
+    /// folder of its own), and without it (the shared in-process start, which lists no optional mod).</summary>
+    public class SettingsTests
+    {
+        /// <summary>Copies the example into a fresh folder, lets the test lay files there, starts it with the mods and the
+        /// commands on standard input, and returns what it printed.</summary>
+        static string Start(string folder, string mods, params string[] commands)
+        {
+            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
+            };
+            start.ArgumentList.Add(Path.Combine(folder, "PhainonExample.dll"));
+            if (mods != null) start.ArgumentList.Add("--mods=" + mods);
+            using Process child = Process.Start(start);
+            foreach (string command in commands) child.StandardInput.WriteLine(command);
+            child.StandardInput.Close();
+            string output = child.StandardOutput.ReadToEnd();
+            Assert.True(child.WaitForExit(120_000));
+            return output;
+        }
+
+        static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "phainon-settings-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "config"));
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".json")))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            return folder;
+        }
+
+        static void Write(string folder, string file, string text)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
+            File.AppendAllText(Path.Combine(folder, file), text);
+        }
+
+        // A Wwise bank header (BKHD, chunk size, version, bank id) is all the stand-in sound engine reads.
+        static void VoiceBank(string folder) =>
+            File.WriteAllBytes(Path.Combine(folder, "PhainonVoice.bnk"), new byte[] { (byte)'B', (byte)'K', (byte)'H', (byte)'D', 8, 0, 0, 0, 140, 0, 0, 0, 57, 48, 0, 0 });
+
+        // A 64x64 PNG: signature, IHDR, one IDAT, IEND (the stand-in reads the size from IHDR).
+        static void Png(string folder, string file)
+        {
+            static byte[] Chunk(string type, byte[] data)
+            {
+                var bytes = new byte[12 + data.Length];
+                BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(data.Length)).CopyTo(bytes, 0);
+                System.Text.Encoding.ASCII.GetBytes(type).CopyTo(bytes, 4);
+                data.CopyTo(bytes, 8);
+                return bytes;
+            }
+            var header = new byte[13];
+            header[3] = 64; header[7] = 64; header[8] = 8; header[9] = 6;
+            var pixels = new MemoryStream();
+            using (var z = new ZLibStream(pixels, CompressionLevel.Fastest, true)) z.Write(new byte[64 * (1 + 64 * 4)]);
+            byte[] png = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }
+                .Concat(Chunk("IHDR", header)).Concat(Chunk("IDAT", pixels.ToArray())).Concat(Chunk("IEND", Array.Empty<byte>())).ToArray();
+            Write(folder, file, "");
+            File.WriteAllBytes(Path.Combine(folder, file), png);
+        }
+
+        [Fact]
+        public void ConfigFile_IsWritten_AndItsChangesAndOldDefaultsTakeEffectAtTheNextStart()
+        {
+            string folder = NewFolder();
+            try
+            {
+                string first = Start(folder, null, "voice");
+                string cfg = File.ReadAllText(Path.Combine(folder, "config", "com.Evlelor.PhainonMod.cfg"));
+                Assert.Contains("Voice Volume = 100", cfg);
+                Assert.Contains("Enable Gauge = true", cfg);
+                Assert.Contains("Soulscorch Edict: brace mode", first);
+                Assert.Contains("voice volume 100 (config 100)", first);
+
+                // The player edits the cfg; the unsaved defaults file still holds an old default.
+                Write(folder, "config/com.Evlelor.PhainonMod.cfg", "\n[Sound]\nVoice Volume = 40\n\n[Skills]\nLegacy Soulscorch Edict = true\n");
+                Write(folder, "BepInEx/config/PhainonMod.unsaved-defaults.cfg", "[Damage]\nSoulscorch Edict = 15\n");
+                string second = Start(folder, null, "voice");
+                Assert.Contains("Soulscorch Edict: legacy mode", second);
+                Assert.Contains("voice volume 40 (config 40)", second);
+                Assert.Contains("'Soulscorch Edict' still held the old default 15; updated to the new default 9.5", second);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void RiskOfOptions_PageGetsTheOptionsAndTheIcon_OnlyWhenInstalled()
+        {
+            Assert.Contains("options: none", Play.Run("options"));
+            string folder = NewFolder();
+            try
+            {
+                Png(folder, "ui/texPhainonModOptionsIcon.png");
+                string output = Start(folder, "riskofoptions", "options");
+                Assert.Contains("RiskOfOptions: 16 entries added", output);
+                Assert.Contains("RiskOfOptions: mod icon <- texPhainonModOptionsIcon.png (64x64)", output);
+                Assert.Contains("options com.Evlelor.PhainonMod: 16 option(s), icon texPhainonModOptionsIcon", output);
+                Assert.Contains("option [Sound] Voice Volume = 100 (StepSliderOption)", output);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void AncientScepter_HoldingItUpgradesTheSpecial_OnlyWhenInstalled()
+        {
+            Assert.Contains("AncientScepter: not installed.", Play.LoadLog);
+            Assert.Contains("no item ITEM_ANCIENT_SCEPTER", Play.Run("run", "give ITEM_ANCIENT_SCEPTER"));
+            string folder = NewFolder();
+            try
+            {
+                string output = Start(folder, "scepter", "run", "status", "give ITEM_ANCIENT_SCEPTER", "status");
+                Assert.Contains("AncientScepter: Beginning of the End registered for PhainonBody.", output);
+                Assert.Contains("AncientScepter: item ITEM_ANCIENT_SCEPTER", output);
+                string[] after = output.Split("> give ITEM_ANCIENT_SCEPTER");
+                Assert.Contains("skill Special: PhainonBeginningOfTheEnd stock", after[0]);
+                Assert.Contains("skill Special: PhainonBeginningOfTheEndScepter stock", after[1]);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void BaseVoiceoverLib_LinesPlayAtTheConfiguredVolume_OnlyWhenInstalled()
+        {
+            Assert.Contains("Voice: lib not loaded", Play.LoadLog);
+            Assert.Contains("voiceovers 0, body voice no", Play.Run("run", "voice"));
+            string folder = NewFolder();
+            try
+            {
+                VoiceBank(folder);
+                Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[Sound]\nVoice Volume = 40\n");
+                string output = Start(folder, "voiceover", "run", "voice lobby", "tick 700", "press secondary", "tick 30", "voice");
+                Assert.Contains("Voice: PhainonVoiceoverComponent registered for PhainonBody", output);
+                Assert.Contains("voice volume 40 (config 40), voiceovers 1, body voice yes", output);
+                Assert.Contains("voice lines: Play_PhainonVO_Lobby, Play_PhainonVO_Spawn, Play_PhainonVO_LetThereBeLight", output);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        [Fact]
+        public void Bazaar_DonationRewardIsSetAndAnOldDefaultMoved_OnlyWhenInstalled()
+        {
+            Assert.DoesNotContain("BazaarIsMyHaven", Play.LoadLog);
+            string folder = NewFolder();
+            try
+            {
+                Write(folder, "config/Def.BazaarIsMyHaven.cfg", "[11 Donate]\nRewardListPhainon = 3xScrapGreen\n");
+                string output = Start(folder, "bazaar,scepter");
+                Assert.Contains("BazaarIsMyHaven: Donation Altar reward default for Phainon: ITEM_ANCIENT_SCEPTER.", output);
+                Assert.Contains("BazaarIsMyHaven: RewardListPhainon 3xScrapGreen -> ITEM_ANCIENT_SCEPTER.", output);
+                Assert.Contains("RewardListPhainon = ITEM_ANCIENT_SCEPTER", File.ReadAllText(Path.Combine(folder, "config", "Def.BazaarIsMyHaven.cfg")));
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+    }
+}
