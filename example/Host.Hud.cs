@@ -1,10 +1,8 @@
-// The start's HUD part: the HUD art the plug-in looks for beside it, and the commands that show the HUD, the scoreboard and the lobby.
+// The start's HUD part: the commands that show the HUD, the scoreboard and the lobby.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using RoR2;
 using RoR2.UI;
@@ -16,77 +14,6 @@ namespace PhainonExample
 {
     public sealed partial class Host
     {
-        // The mod ships its HUD art as PNGs in ui/ beside its DLL; the art is absent here. Before the plug-in loads, the start
-        // puts plain one-colour PNGs there (unless a real file is present) for the gauge (the star nodes that the gauge and the
-        // Khaslana card need to be built, the crown, the Scourge emblem, the Eidolon diamonds) and the card's portrait, at the
-        // sizes the code lays them out at (1.5 px a layout unit).
-        static readonly (string name, int width, int height, uint rgba)[] HudArt = Stars().Concat(new[]
-        {
-            ("DecoBtnBattleSkill_1408_03_Normal", 258, 239, 0xB0A080FFu), ("DecoBtnBattleSkill_1408_03_Active", 280, 266, 0xFFC040FFu),
-            ("ImgTimeLineType01_1408", 65, 72, 0xFFD070FFu), ("ImgTimeLineType02_1408", 65, 72, 0x505050FFu),
-            ("AvatarIconTeam_1408B_02", 128, 128, 0xC08060FFu),
-        }).Concat(Enumerable.Range(1, 4).SelectMany(i => new[]
-        {
-            ($"ImgPassiveDot_1408_{i:00}_Empty", 48, 48, 0x404040FFu), ($"ImgPassiveDot_1408_{i:00}_Normal", 48, 48, 0xE04030FFu),
-        })).ToArray();
-
-        static IEnumerable<(string, int, int, uint)> Stars()
-        {
-            for (int number = 1; number <= 12; number++)
-            {
-                yield return ($"SpecialSpStar1408_{number:00}_Glow", 66, 66, 0xFFE6A040u);
-                yield return ($"SpecialSpStar1408_{number:00}_Empty", 40, 40, 0x606060FFu);
-                yield return ($"SpecialSpStar1408_{number:00}_Active", 40, 40, 0xFFD070FFu);
-            }
-        }
-
-        [ModuleInitializer]
-        internal static void PlaceHudArt()
-        {
-            string folder = Path.Combine(AppContext.BaseDirectory, "ui");
-            Directory.CreateDirectory(folder);
-            foreach ((string name, int width, int height, uint rgba) in HudArt)
-            {
-                string path = Path.Combine(folder, name + ".png");
-                if (!File.Exists(path)) File.WriteAllBytes(path, Png(width, height, rgba));
-            }
-        }
-
-        // A valid PNG of one colour (RGBA, 8 bits a channel).
-        static byte[] Png(int width, int height, uint rgba)
-        {
-            var raw = new MemoryStream();
-            for (int y = 0; y < height; y++)
-            {
-                raw.WriteByte(0);
-                for (int x = 0; x < width; x++) { raw.WriteByte((byte)(rgba >> 24)); raw.WriteByte((byte)(rgba >> 16)); raw.WriteByte((byte)(rgba >> 8)); raw.WriteByte((byte)rgba); }
-            }
-            var packed = new MemoryStream();
-            using (var zlib = new ZLibStream(packed, CompressionLevel.Optimal, true)) raw.WriteTo(zlib);
-            var png = new MemoryStream();
-            png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
-            Chunk(png, "IHDR", BigEndian(width).Concat(BigEndian(height)).Concat(new byte[] { 8, 6, 0, 0, 0 }).ToArray());
-            Chunk(png, "IDAT", packed.ToArray());
-            Chunk(png, "IEND", Array.Empty<byte>());
-            return png.ToArray();
-        }
-
-        static byte[] BigEndian(int value) => new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
-
-        static void Chunk(Stream png, string type, byte[] data)
-        {
-            byte[] typed = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            png.Write(BigEndian(data.Length));
-            png.Write(typed);
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in typed)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-            }
-            png.Write(BigEndian((int)~crc));
-        }
-
         /// <summary>The local user's HUD (made as the game does when a run starts, if the rig has not made it yet).</summary>
         public HUD Hud
         {

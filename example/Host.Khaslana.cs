@@ -1,6 +1,8 @@
-// The start's commands for Khaslana's jobs: move input (the form timer pauses while idle).
+// The start's commands for Khaslana's jobs: move input (his form timer pauses while idle) and a skill button held
+// across commands (his brace is held while other things happen).
 using System;
 using System.Globalization;
+using RoR2;
 using UnityEngine;
 
 namespace PhainonExample
@@ -14,16 +16,18 @@ namespace PhainonExample
             Body.inputBank.moveVector = move;
             Console.WriteLine($"move input {move}");
         }
-    }
-}
-namespace PhainonExample
-{
-    public sealed partial class Host
-    {
-        void Command_khdbg(string[] words)
+
+        // hold <slot>: pushes the skill's button down and leaves it down (ticks 1 frame); `release <slot>` lets it go.
+        void Command_hold(string[] words) => SetButton(words[1], true);
+
+        void Command_release(string[] words) => SetButton(words[1], false);
+
+        void SetButton(string slot, bool down)
         {
-            Console.WriteLine($"body index {(int)Body.bodyIndex} target {(int)Target.GetBody().bodyIndex} count {RoR2.BodyCatalog.bodyCount}");
-            for (int i = 0; i < RoR2.BodyCatalog.bodyCount; i++) Console.WriteLine($" {i}: {RoR2.BodyCatalog.GetBodyName((RoR2.BodyIndex)i)} {(int)RoR2.BodyCatalog.GetBodyPrefab((RoR2.BodyIndex)i).GetComponent<RoR2.CharacterBody>().bodyIndex}");
+            ref InputBankTest.ButtonState button = ref Button(Body.inputBank, slot);
+            button.PushState(down);
+            Tick(1);
+            Console.WriteLine($"{(down ? "holding" : "released")} {slot}");
         }
     }
 }

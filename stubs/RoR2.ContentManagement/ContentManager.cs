@@ -38,19 +38,20 @@ namespace RoR2.ContentManagement
             {
                 contentPacks.Add(pack);
                 loadedContentPacks.Add(new ReadOnlyContentPack(pack));
-                BodyCatalog.StandInAdd(pack.bodyPrefabs);
-                MasterCatalog.StandInAdd(pack.masterPrefabs);
-                ProjectileCatalog.StandInAdd(pack.projectilePrefabs);
-                ItemCatalog.StandInAdd(pack.itemDefs);
-                EquipmentCatalog.StandInAdd(pack.equipmentDefs);
-                BuffCatalog.StandInAdd(pack.buffDefs);
-                EffectCatalog.StandInAdd(pack.effectDefs);
-                SkillCatalog.StandInAdd(pack.skillDefs, pack.skillFamilies);
-                EntityStateCatalog.StandInAdd(pack.entityStateTypes);
-                SurvivorCatalog.StandInAdd(pack.survivorDefs);
-                NetworkSoundEventCatalog.StandInAdd(pack.networkSoundEventDefs);
-                SceneCatalog.StandInAdd(pack.sceneDefs);
             }
+            // Each catalog is built once from every pack, so it becomes available only with all of them in.
+            BodyCatalog.StandInAdd(packs.SelectMany(p => p.bodyPrefabs));
+            MasterCatalog.StandInAdd(packs.SelectMany(p => p.masterPrefabs));
+            ProjectileCatalog.StandInAdd(packs.SelectMany(p => p.projectilePrefabs));
+            ItemCatalog.StandInAdd(packs.SelectMany(p => p.itemDefs));
+            EquipmentCatalog.StandInAdd(packs.SelectMany(p => p.equipmentDefs));
+            BuffCatalog.StandInAdd(packs.SelectMany(p => p.buffDefs));
+            EffectCatalog.StandInAdd(packs.SelectMany(p => p.effectDefs));
+            SkillCatalog.StandInAdd(packs.SelectMany(p => p.skillDefs), packs.SelectMany(p => p.skillFamilies));
+            EntityStateCatalog.StandInAdd(packs.SelectMany(p => p.entityStateTypes));
+            SurvivorCatalog.StandInAdd(packs.SelectMany(p => p.survivorDefs));
+            NetworkSoundEventCatalog.StandInAdd(packs.SelectMany(p => p.networkSoundEventDefs));
+            SceneCatalog.StandInAdd(packs.SelectMany(p => p.sceneDefs));
             onContentPacksAssigned?.Invoke();
             RoR2Application.StandInFinishLoad();
         }

@@ -43,7 +43,7 @@ namespace RoR2.Skills
 
         public virtual bool CanExecute(GenericSkill skillSlot)
         {
-            if (!HasRequiredStockAndDelay(skillSlot) || !skillSlot.stateMachine) return false;
+            if (!IsReady(skillSlot) || !skillSlot.stateMachine) return false;
             if (skillSlot.stateMachine.HasPendingState()) return false;
             return skillSlot.stateMachine.CanInterruptState(interruptPriority);
         }

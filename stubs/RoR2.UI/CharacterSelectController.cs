@@ -55,6 +55,7 @@ namespace RoR2.UI
             for (int i = 0; i < skillStripAllocator.elements.Count && i < tokens.Count; i++)
             {
                 Transform panel = skillStripAllocator.elements[i].Find("Inner/SkillDescriptionPanel");
+                if (!panel) continue;
                 panel.Find("SkillName").GetComponent<TextMeshProUGUI>().text = Language.GetString(tokens[i].name ?? "");
                 panel.Find("SkillDescription").GetComponent<TextMeshProUGUI>().text = Language.GetString(tokens[i].description ?? "");
             }

@@ -113,6 +113,7 @@ namespace RoR2
                 foreach (var user in FindObjectsOfType<NetworkUser>()) DestroyImmediate(user.gameObject);
                 foreach (var stage in FindObjectsOfType<Stage>()) DestroyImmediate(stage.gameObject);
                 foreach (var info in FindObjectsOfType<SceneInfo>()) DestroyImmediate(info.gameObject);
+                foreach (var team in FindObjectsOfType<TeamManager>()) DestroyImmediate(team.gameObject);
                 DestroyImmediate(instance.gameObject);
             }
             var run = new GameObject("Run").AddComponent<Run>();

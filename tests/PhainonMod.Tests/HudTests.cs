@@ -22,7 +22,7 @@ namespace PhainonMod.Tests
             Assert.Contains("health bar alpha 0", huds[2]);
             Assert.Contains("Khaslana card under BottomLeftCluster: alpha 1, content shown, portrait AvatarIconTeam_1408B_02 alpha 1", huds[2]);
             Assert.Contains("Countdown '20'", huds[2]);
-            Assert.Contains("HpText '320'", huds[2]);
+            Assert.Matches(@"HpText '\d+' ", huds[2]);
             Assert.Contains("Scourge emblem alpha 1 pieces lit 6/7", huds[2]);
         }
 

@@ -50,11 +50,12 @@ namespace PhainonMod.Tests
         public void ClientSeeingZeroHealthAsKhaslanaAsksTheServerAndHearsAlive()
         {
             Transform();
-            string output = Play.Run("stale 0 3", "tick 1", "status");
+            float server = Play.Host.Body.healthComponent.health;
+            string output = Play.Run("stale 0 3", "tick 1");
             Assert.Contains("health 0 on this client while Khaslana; death not started here", output);
             Assert.Contains("HealthResync: PhainonBody(Clone) health 0 sent again, answered alive", output);
             Assert.Contains("PhainonBody(Clone): the server says alive", output);
-            Assert.Contains("health 320/320", output);
+            Assert.Equal(server, Play.Host.Body.healthComponent.health);
             Assert.Equal(1, Items("PhainonKhaslanaActive"));
         }
     }

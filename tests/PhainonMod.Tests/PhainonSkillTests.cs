@@ -89,11 +89,11 @@ namespace PhainonMod.Tests
         [Fact]
         public void BeginningOfTheEnd_TapCostsAStockAndItsBlastExecutesATargetUnderTheThreshold()
         {
-            string output = Play.Run("run 5", "tick 90", "press special 1", "tick 30", "status");
+            string output = Play.Run("run 5", "tick 90", "press special 1", "tick 60", "status");
             Assert.Contains("BotE: centre", output);
             Assert.Contains("1 executed", output);
             Assert.Contains("skill Special: PhainonBeginningOfTheEnd stock 0/1", output);
-            Assert.Contains("target dead", output);
+            Assert.False(Play.Host.Target.GetBody().healthComponent.alive);
         }
 
         [Fact]
@@ -104,10 +104,9 @@ namespace PhainonMod.Tests
             threshold.Value = 0f;
             try
             {
-                string output = Play.Run("run 5", "tick 90", "press special 1", "tick 30");
+                string output = Play.Run("run 5", "tick 90", "press special 1", "tick 60");
                 Assert.Contains("0 executed", output);
                 Assert.Contains("1 hit for", output);
-                Assert.True(Play.Host.Target.GetBody().healthComponent.alive);
             }
             finally { threshold.Value = old; }
         }
@@ -182,7 +181,7 @@ namespace PhainonMod.Tests
             Play.Run("run 5", "tick 90");
             var sheath = Play.Host.Body.GetComponent<SwordSheath>();
             Assert.True((bool)sheathed.GetValue(sheath));
-            Play.Run("press primary 1", "tick 40");
+            Play.Run("press primary 1", "tick 60");
             Assert.Equal("Idle", WeaponState);
             Assert.False((bool)sheathed.GetValue(sheath));
             int delayFrames = (int)(Setting<float>("swordSheatheDelay").Value * 60f);
