@@ -672,8 +672,8 @@ namespace PhainonMod.Components
                 EngagedRig entry = new EngagedRig { rig = controller, fading = controller.enableFading, nearClip = controller.sceneCam ? controller.sceneCam.nearClipPlane : 0f };
 
                 // The mode's pitch and yaw are saved so they can be put back.
-                if (controller.cameraMode is CameraModes.CameraModePlayerBasic basic
-                    && basic.DebugGetInstanceData(controller) is CameraModes.CameraModePlayerBasic.InstanceData player)
+                if (controller.cameraMode is RoR2.CameraModes.CameraModePlayerBasic basic
+                    && basic.DebugGetInstanceData(controller) is RoR2.CameraModes.CameraModePlayerBasic.InstanceData player)
                 {
                     entry.hasPitchYaw = true;
                     entry.pitchYaw = player.pitchYaw;
@@ -904,8 +904,8 @@ namespace PhainonMod.Components
             rig.SetOverrideCam(null, lerp);
 
             // The mode's own pitch and yaw belong to whoever we displaced.
-            if (entry.hasPitchYaw && rig.cameraMode is CameraModes.CameraModePlayerBasic basic
-                && basic.DebugGetInstanceData(rig) is CameraModes.CameraModePlayerBasic.InstanceData player)
+            if (entry.hasPitchYaw && rig.cameraMode is RoR2.CameraModes.CameraModePlayerBasic basic
+                && basic.DebugGetInstanceData(rig) is RoR2.CameraModes.CameraModePlayerBasic.InstanceData player)
             {
                 player.pitchYaw = entry.pitchYaw;
                 restored++;

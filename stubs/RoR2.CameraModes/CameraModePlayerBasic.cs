@@ -5,7 +5,7 @@ namespace RoR2.CameraModes
 {
     public partial class CameraModePlayerBasic : CameraModeBase
     {
-        public static readonly CameraModePlayerBasic playerBasic = new global::CameraModes.CameraModePlayerBasic();
+        public static readonly CameraModePlayerBasic playerBasic = new CameraModePlayerBasic();
 
         public partial class InstanceData
         {
