@@ -1,7 +1,12 @@
 // The start's commands for the plug-in's hooks on the game's methods: hits the player deals, buffs, damage over time, deaths.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using RoR2;
+using RoR2.Projectile;
+using RoR2.Stats;
+using RoR2.UI;
 using UnityEngine;
 
 namespace PhainonExample
@@ -74,6 +79,131 @@ namespace PhainonExample
                 rotation = Quaternion.identity, summonerBodyObject = Body.gameObject, ignoreTeamMemberLimit = true,
             }.Perform();
             Console.WriteLine(minion ? $"minion {minion.name} summoned, owner {(minion.minionOwnership.ownerMaster ? minion.minionOwnership.ownerMaster.name : "none")}" : "minion: summon refused");
+        }
+
+        // items: prints the HUD's item bar (each icon's item, count, disabled flag, overlay sprite and image colour) and the player's item count per tier.
+        void Command_items(string[] words)
+        {
+            HUD hud = Hud;
+            if (!hud || !hud.itemInventoryDisplay) { Console.WriteLine("no HUD item bar"); return; }
+            hud.itemInventoryDisplay.OnInventoryChanged();
+            Tick(1);
+            foreach (ItemIcon icon in hud.itemInventoryDisplay.itemIcons)
+                Console.WriteLine($"icon {ItemCatalog.GetItemDef(icon.itemIndex).name} x{icon.itemCount}{(icon._isItemDisabled ? " disabled" : "")}, "
+                    + $"overlay {(icon.disabledImage.enabled && icon.disabledImage.sprite ? icon.disabledImage.sprite.name : "none")}, image colour {icon.image.color}");
+            Console.WriteLine("tier counts: " + string.Join(", ", new[] { ItemTier.Tier1, ItemTier.Tier2, ItemTier.Tier3 }.Select(t => $"{t} {Player.inventory.GetTotalItemCountOfTier(t)}")));
+        }
+
+        // facing: prints where the player's body faces (its CharacterDirection) and where he aims.
+        void Command_facing(string[] words)
+        {
+            Vector3 forward = Body.characterDirection.forward;
+            Console.WriteLine($"facing ({forward.x:0.##}, {forward.z:0.##}), aim ({Body.inputBank.aimDirection.x:0.##}, {Body.inputBank.aimDirection.z:0.##})");
+        }
+
+        // escape: the run's escape sequence runs out and kills every character (the game's run-ending kill).
+        void Command_escape(string[] words)
+        {
+            CharacterBody body = Body;
+            var escape = new GameObject("EscapeSequenceController").AddComponent<EscapeSequenceController>();
+            escape.KillAllCharacters();
+            UnityEngine.Object.Destroy(escape.gameObject);
+            Tick(1);
+            Console.WriteLine($"escape: {body.name} {(body && body.healthComponent.alive ? "alive" : "dead")}");
+        }
+
+        // umbra: takes a shadow copy's data from the player's master (as the game's MasterCopySpawnCard does) and prints the items it would carry.
+        void Command_umbra(string[] words)
+        {
+            MasterCopySpawnCard card = MasterCopySpawnCard.FromMaster(Player, true, true);
+            var items = new List<string>();
+            for (int i = 0; i < card.srcItemStacks.Length; i++)
+                if (card.srcItemStacks[i] > 0) items.Add($"{ItemCatalog.GetItemDef((ItemIndex)i).name} x{card.srcItemStacks[i]}");
+            Console.WriteLine("umbra copy items: " + (items.Count > 0 ? string.Join(", ", items) : "none"));
+        }
+
+        // stun [seconds]: forces a stun (2 s) straight onto the player's Body machine, as other mods' crowd control does; prints the machine's state after a frame.
+        void Command_stun(string[] words)
+        {
+            EntityStateMachine.FindByCustomName(Body.gameObject, "Body").SetNextState(new EntityStates.StunState { duration = words.Length > 1 ? Number(words[1]) : 2f });
+            Tick(1);
+            Console.WriteLine($"stun: Body machine {EntityStateMachine.FindByCustomName(Body.gameObject, "Body").state?.GetType().Name}");
+        }
+
+        // fire [speed]: the target fires a plain straight projectile (20 m/s) at the player; prints its speed after its first frame (its Start).
+        void Command_fire(string[] words)
+        {
+            var prefab = new GameObject("StandInBolt");
+            prefab.AddComponent<TeamFilter>();
+            prefab.AddComponent<Rigidbody>().useGravity = false;
+            prefab.AddComponent<ProjectileController>();
+            prefab.AddComponent<ProjectileSimple>().desiredForwardSpeed = words.Length > 1 ? Number(words[1]) : 20f;
+            StandIn.MarkAsset(prefab);
+            CharacterBody shooter = Target.GetBody();
+            Vector3 from = shooter.corePosition;
+            GameObject bolt = ProjectileManager.instance.FireProjectile(new FireProjectileInfo
+            {
+                projectilePrefab = prefab, position = from, rotation = Util.QuaternionSafeLookRotation(Body.corePosition - from), owner = shooter.gameObject, damage = 1f,
+            });
+            ProjectileSimple simple = bolt.GetComponent<ProjectileSimple>();
+            Tick(1);
+            Console.WriteLine($"fire: {shooter.name}'s projectile speed {simple.desiredForwardSpeed:0.#}{(bolt ? "" : " (it hit something)")}");
+        }
+
+        // outro <win|loss> [wins]: the run ends (won or not) with the player's profile at that many Phainon wins (0, put back to 0 after); prints the outro line's token and its arguments.
+        void Command_outro(string[] words)
+        {
+            LocalUser user = LocalUserManager.GetFirstLocalUser();
+            ulong wins = words.Length > 2 ? ulong.Parse(words[2], CultureInfo.InvariantCulture) : 0;
+            user.userProfile.statSheet.SetStatValue(PerBodyStatDef.totalWins.FindStatName("PhainonBody"), wins);
+            var ending = ScriptableObject.CreateInstance<GameEndingDef>();
+            ending.isWin = words.Length < 2 || words[1] != "loss";
+            GameOverController gameOver = GameOverController.StandInCreate(Run.instance, ending);
+            var screen = new GameObject("GameEndReportPanel");
+            screen.AddComponent<MPEventSystem>().localUser = user;
+            var line = new GameObject("FlavorText");
+            line.transform.SetParent(screen.transform, false);
+            line.AddComponent<MPEventSystemLocator>();
+            var text = line.AddComponent<LanguageTextMeshController>();
+            line.AddComponent<OutroFlavorTextController>().languageTextMeshController = text;
+            Tick(1);
+            Console.WriteLine($"outro: {text.token} ({string.Join(", ", text.formatArgs)})");
+            user.userProfile.statSheet.SetStatValue(PerBodyStatDef.totalWins.FindStatName("PhainonBody"), 0);
+            UnityEngine.Object.Destroy(screen);
+            UnityEngine.Object.Destroy(gameOver.gameObject);
+            Tick(1);
+        }
+
+        // fin [juggles]: the player's hit of 100 on the target, juggled that many times (3) by Breaching Fin, through the game's Breaching Fin damage step.
+        void Command_fin(string[] words)
+        {
+            CharacterBody target = Target.GetBody();
+            target.SetBuffCount(DLC2Content.Buffs.KnockUpHitEnemiesJuggleCount.buffIndex, words.Length > 1 ? (int)Number(words[1]) : 3);
+            var info = new DamageInfo { damage = 100f, attacker = Body.gameObject };
+            KnockbackFinUtil.ModifyDamageInfo(ref info, Body, target);
+            Console.WriteLine($"fin: damage 100 -> {info.damage:0.#}");
+        }
+
+        // reap: the target does a Harvester's Reap (its Body machine enters ReapState) and hits everything around it; prints the player's health after.
+        void Command_reap(string[] words)
+        {
+            EntityStateMachine.FindByCustomName(Target.GetBodyObject(), "Body").SetNextState(new EntityStates.Reaper.ReapState());
+            Tick(90);
+            Console.WriteLine($"reap: player health {Body.healthComponent.health:0.#}/{Body.healthComponent.fullHealth:0.#}");
+        }
+
+        // devotion: every minion of the player becomes a Devotion lemurian (if not yet) and the Devotion evolution pass runs; prints each one's level.
+        void Command_devotion(string[] words)
+        {
+            var devotion = DevotionInventoryController.GetOrCreateDevotionInventoryController(Body.GetComponent<Interactor>());
+            foreach (CharacterMaster minion in CharacterMaster.readOnlyInstancesList.Where(m => m && m.minionOwnership.ownerMaster == Player).ToList())
+            {
+                DevotedLemurianController lemurian = minion.GetComponent<DevotedLemurianController>() ?? minion.gameObject.AddComponent<DevotedLemurianController>();
+                lemurian._devotionInventoryController = devotion;
+            }
+            devotion.UpdateAllMinions(true);
+            foreach (DevotedLemurianController lemurian in CharacterMaster.readOnlyInstancesList.Select(m => m ? m.GetComponent<DevotedLemurianController>() : null).Where(l => l && l._devotionInventoryController == devotion))
+                Console.WriteLine($"devotion: {lemurian.name} evolution level {lemurian.DevotedEvolutionLevel}{(lemurian.LemurianBody ? "" : " (no body)")}");
         }
     }
 }

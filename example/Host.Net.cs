@@ -39,5 +39,19 @@ namespace PhainonExample
             health.Networkhealth = server;
             Console.WriteLine($"client's copy of {Body.name}'s health read {words[1]} for {frames} frame(s); server health {server:0.#}");
         }
+
+        // sounds: each sound event posted so far (by name, or by Wwise id: a network sound event's), with its count.
+        void Command_sounds(string[] words)
+        {
+            var posted = AkSoundEngine.StandInPosted.GroupBy(p => p.eventId).Select(g =>
+            {
+                string name = g.Select(p => p.eventName).FirstOrDefault(n => n != null);
+                NetworkSoundEventIndex index = NetworkSoundEventCatalog.FindNetworkSoundEventIndex(g.Key);
+                int byId = g.Count(p => p.eventName == null);
+                string network = index != NetworkSoundEventIndex.Invalid ? $", network event {(int)index}" : "";
+                return $"{name ?? NetworkSoundEventCatalog.GetEventNameFromNetworkIndex(index) ?? "?"} (id {g.Key}{network}) x{g.Count()}{(byId > 0 ? $" ({byId} by id)" : "")}";
+            }).OrderBy(s => s, StringComparer.Ordinal).ToList();
+            Console.WriteLine("sounds: " + (posted.Count > 0 ? string.Join(", ", posted) : "none"));
+        }
     }
 }

@@ -14,7 +14,19 @@ namespace PhainonExample
     public sealed partial class Host
     {
         // The optional mods' plug-in classes, loaded like BepInEx loads a plug-in when their flag lists them.
-        static readonly Type[] StandInMods = { typeof(AncientScepter.AncientScepterMain), typeof(BazaarIsMyHaven.BazaarIsMyHavenPlugin) };
+        static readonly Type[] StandInMods =
+        {
+            typeof(AncientScepter.AncientScepterMain), typeof(BazaarIsMyHaven.BazaarIsMyHavenPlugin), typeof(EnemiesReturns.EnemiesReturnsPlugin),
+            typeof(HunkMod.HunkPlugin), typeof(RiskOfRuinaMod.RiskOfRuinaPlugin), typeof(FRCSharp.ForgottenRelicsPlugin), typeof(MSU.MSUPlugin),
+        };
+
+        // Whether the optional mod of that flag is loaded (listed, with a live plug-in), as the plug-in's compat code asks.
+        static bool ModLoaded(string flag)
+        {
+            bool loaded = BepInEx.Bootstrap.Chainloader.PluginInfos.TryGetValue(OptionalMods[flag], out PluginInfo info) && info.Instance;
+            if (!loaded) Console.WriteLine(flag + ": not loaded");
+            return loaded;
+        }
 
         static partial void LoadStandInMod(PluginInfo info, string folder)
         {
@@ -53,6 +65,90 @@ namespace PhainonExample
             Console.WriteLine($"voice volume {AkSoundEngine.StandInGetRTPCValue("Volume_PhainonVoice"):0.#} (config {volume?.Value}), voiceovers {BaseVoiceoverLib.VoiceoverInfo.voiceoverList.Count}, body voice {(Body && Body.GetComponent<BaseVoiceoverLib.BaseVoiceoverComponent>() ? "yes" : "no")}");
             var lines = AkSoundEngine.StandInPlaying.OrderBy(p => p.Key).Select(p => p.Value).Where(n => n.Contains("VO_")).ToList();
             Console.WriteLine("voice lines: " + (lines.Count > 0 ? string.Join(", ", lines) : "none"));
+        }
+    
+        static string StateOf(CharacterBody body) => EntityStateMachine.FindByCustomName(body.gameObject, "Body")?.state?.GetType().Name ?? "none";
+
+        // `team <TeamIndex>`: the target joins that team (e.g. Neutral).
+        void Command_team(string[] words)
+        {
+            CharacterBody target = Target.GetBody();
+            target.teamComponent.teamIndex = (TeamIndex)Enum.Parse(typeof(TeamIndex), words[1], true);
+            Console.WriteLine($"team: {target.name} is on {target.teamComponent.teamIndex}");
+        }
+
+        // `emote`: EnemiesReturns' Arraign no-weapon emote is set as the target's next state; prints the state it is in a frame later.
+        void Command_emote(string[] words)
+        {
+            if (!ModLoaded("enemiesreturns")) return;
+            CharacterBody target = Target.GetBody();
+            EntityStateMachine.FindByCustomName(target.gameObject, "Body").SetNextState(new EnemiesReturns.ModdedEntityStates.Judgement.Arraign.Phase1.SomebodyGettingFucked());
+            Tick(1);
+            Console.WriteLine($"emote: {target.name} state {StateOf(target)}");
+        }
+
+        // `lock [player|target] [seconds]`: Risk of Ruina's Lock on the body; prints its state and its model's overlays a frame later.
+        void Command_lock(string[] words)
+        {
+            if (!ModLoaded("ruina")) return;
+            CharacterBody body = words.Length > 1 && words[1] == "target" ? Target.GetBody() : Body;
+            RiskOfRuinaMod.RiskOfRuinaPlugin.Lock(body, words.Length > 2 ? Number(words[2]) : 3f);
+            Tick(1);
+            CharacterModel model = body.modelLocator.modelTransform.GetComponent<CharacterModel>();
+            var overlays = model.temporaryOverlays.Select(o => o.originalMaterial ? o.originalMaterial.name : "none").ToList();
+            Console.WriteLine($"lock: {body.name} state {StateOf(body)}, overlays: {(overlays.Count > 0 ? string.Join(", ", overlays) : "none")}");
+        }
+
+        // `shrine`: a Forgotten Relics Shrine of Tar at the player's feet, which he tries to use; prints what it offers him and his Essence of Tar.
+        void Command_shrine(string[] words)
+        {
+            if (!ModLoaded("relics")) return;
+            var shrine = new GameObject("ShrineOfTar");
+            shrine.transform.position = Body.transform.position;
+            shrine.AddComponent<PurchaseInteraction>();
+            shrine.AddComponent<FRCSharp.ShrineOfTarComponent>();
+            Tick(1);
+            Interactor interactor = Body.GetComponent<Interactor>();
+            Interactability offer = shrine.GetComponent<PurchaseInteraction>().GetInteractability(interactor);
+            interactor.AttemptInteraction(shrine);
+            Tick(1);
+            Console.WriteLine($"shrine: {offer} to {Body.name}; {EssenceCounts()}");
+        }
+
+        static string EssenceCounts() =>
+            $"EssenceOfTar x{Instance.Player.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.essenceOfTarDef)}, "
+            + $"TarCorruptionHidden x{Instance.Player.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.tarCorruptionHiddenDef)}, "
+            + $"controller {(Instance.Player.GetComponent<FRCSharp.EssenceOfTarController>() ? "yes" : "no")}";
+
+        // `tar`: a Forgotten Relics Tar Essence orb reaches the player (or, with `grant`, the essence is given as the shrine gives it).
+        void Command_tar(string[] words)
+        {
+            if (!ModLoaded("relics")) return;
+            if (words.Length > 1 && words[1] == "grant") FRCSharp.EssenceOfTarController.Grant(Player);
+            else new TarEssenceOrb { target = Body.mainHurtBox }.OnArrival();
+            Tick(1);
+            Console.WriteLine("tar: " + EssenceCounts());
+        }
+
+        // `chest [red]`: a chest beside the player (a white item inside, or a red one), which he buys through his interactor.
+        void Command_chest(string[] words)
+        {
+            ItemTier tier = words.Length > 1 && words[1] == "red" ? ItemTier.Tier3 : ItemTier.Tier1;
+            ItemDef item = ItemCatalog.allItemDefs.First(d => d.tier == tier && !d.hidden && PickupCatalog.FindPickupIndex(d.itemIndex).isValid);
+            var chestObject = new GameObject("Chest1");
+            chestObject.transform.position = Body.transform.position + Vector3.right;
+            var purchase = chestObject.AddComponent<PurchaseInteraction>();
+            var chest = chestObject.AddComponent<ChestBehavior>();
+            chest.currentPickup = new UniquePickup(PickupCatalog.FindPickupIndex(item.itemIndex));
+            purchase.onPurchase.AddListener(_ => chest.Open());
+            Tick(1);
+            uint before = AkSoundEngine.StandInPlaying.Keys.DefaultIfEmpty(0u).Max();
+            Body.GetComponent<Interactor>().AttemptInteraction(chestObject);
+            Tick(1);
+            // Network sound events are posted by their Wwise id; the catalog names them.
+            var sounds = AkSoundEngine.StandInPlaying.Where(p => p.Key > before).OrderBy(p => p.Key)
+                .Select(p => uint.TryParse(p.Value, out uint akId) ? NetworkSoundEventCatalog.GetEventNameFromNetworkIndex(NetworkSoundEventCatalog.FindNetworkSoundEventIndex(akId)) ?? p.Value : p.Value).ToList();
+            Console.WriteLine($"chest: {Body.name} bought a chest with {item.name} ({tier}), opened {chest.isOpened}; sounds: {(sounds.Count > 0 ? string.Join(", ", sounds) : "none")}");
         }
     }
 }

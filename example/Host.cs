@@ -31,6 +31,10 @@ namespace PhainonExample
             ["scepter"] = "com.DestroyedClone.AncientScepter",
             ["bazaar"] = "Def.BazaarIsMyHaven",
             ["enemiesreturns"] = "com.Viliger.EnemiesReturns",
+            ["hunk"] = "com.rob.Hunk",
+            ["ruina"] = "com.Almetro.UnofficialRiskOfRuina",
+            ["relics"] = "PlasmaCore.ForgottenRelics",
+            ["msu"] = "com.TeamMoonstorm.MSU",
         };
 
         public static Host Instance { get; private set; }

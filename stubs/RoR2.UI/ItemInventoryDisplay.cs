@@ -1,4 +1,4 @@
-// Stand-in for RoR2 (absent here): ItemInventoryDisplay, the HUD row of an inventory's items: item counts are read on each inventory change and one ItemIcon is kept per held item.
+// Stand-in for RoR2 (absent here): ItemInventoryDisplay, the HUD row of an inventory's items: item counts and the acquisition order are read on each inventory change, and at the next frame one ItemIcon is kept per item with a stack.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,6 +13,7 @@ namespace RoR2.UI
         public HashSet<ItemIndex> disabledItems = new HashSet<ItemIndex>();
         public List<ItemIcon> itemIcons = new List<ItemIcon>();
         private bool inventoryWasValid;
+        private bool updateRequestPending;
 
         public void SetSubscribedInventory(Inventory newInventory)
         {
@@ -38,6 +39,7 @@ namespace RoR2.UI
         private void Update()
         {
             if (inventoryWasValid && !inventory) { inventoryWasValid = false; OnInventoryChanged(); }
+            if (updateRequestPending) { updateRequestPending = false; UpdateDisplay(); }
         }
 
         public void OnInventoryChanged() => On.RoR2.UI.ItemInventoryDisplay.Chain_OnInventoryChanged(s => s.OnInventoryChangedBody())(this);
@@ -49,20 +51,11 @@ namespace RoR2.UI
             if (itemStacks.Length != count) itemStacks = new int[count];
             System.Array.Clear(itemStacks, 0, itemStacks.Length);
             disabledItems.Clear();
-            List<ItemIndex> order = new List<ItemIndex>();
             if (inventory)
-            {
-                for (int i = 0; i < count; i++)
-                {
-                    ItemIndex index = (ItemIndex)i;
-                    int stack = inventory.GetItemCount(index);
-                    itemStacks[i] = stack;
-                    if (stack > 0) order.Add(index);
-                }
-            }
-            itemOrder = order.ToArray();
+                for (int i = 0; i < count; i++) itemStacks[i] = inventory.GetItemCount((ItemIndex)i);
+            itemOrder = inventory ? inventory.itemAcquisitionOrder.ToArray() : new ItemIndex[0];
             itemOrderCount = itemOrder.Length;
-            UpdateDisplay();
+            updateRequestPending = true;
         }
 
         public void UpdateDisplay() => On.RoR2.UI.ItemInventoryDisplay.Chain_UpdateDisplay(s => s.UpdateDisplayBody())(this);
@@ -70,19 +63,22 @@ namespace RoR2.UI
         private void UpdateDisplayBody()
         {
             itemIcons.RemoveAll(icon => !icon);
-            while (itemIcons.Count > itemOrderCount)
+            List<ItemIndex> shown = new List<ItemIndex>();
+            for (int i = 0; i < itemOrderCount; i++)
+                if (itemStacks[(int)itemOrder[i]] > 0) shown.Add(itemOrder[i]);
+            while (itemIcons.Count > shown.Count)
             {
                 ItemIcon last = itemIcons[itemIcons.Count - 1];
                 itemIcons.RemoveAt(itemIcons.Count - 1);
                 if (last) Destroy(last.gameObject);
             }
-            while (itemIcons.Count < itemOrderCount)
+            while (itemIcons.Count < shown.Count)
             {
                 itemIcons.Add(ItemIcon.StandInCreate(transform));
             }
-            for (int i = 0; i < itemOrderCount; i++)
+            for (int i = 0; i < shown.Count; i++)
             {
-                ItemIndex index = itemOrder[i];
+                ItemIndex index = shown[i];
                 itemIcons[i].SetItemIndex(index, itemStacks[(int)index], disabledItems.Contains(index));
             }
         }

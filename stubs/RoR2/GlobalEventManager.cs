@@ -65,7 +65,7 @@ namespace RoR2
 
         public void OnHitAll(DamageInfo damageInfo, GameObject hitObject)
         {
-            if (damageInfo.procCoefficient == 0f || damageInfo.rejected || !damageInfo.attacker) return;
+            if (damageInfo.rejected || !damageInfo.attacker) return;
             OnHitAllProcess(damageInfo, hitObject);
         }
 
@@ -75,7 +75,7 @@ namespace RoR2
         private void OnHitAllProcessBody(DamageInfo damageInfo, GameObject hitObject)
         {
             var attackerBody = damageInfo.attacker.GetComponent<CharacterBody>();
-            if (attackerBody) attackerBody.OnDamageDealt();
+            if (attackerBody && damageInfo.procCoefficient != 0f) attackerBody.OnDamageDealt();
         }
 
         public void OnCharacterHitGroundServer(CharacterBody characterBody, CharacterMotor.HitGroundInfo hitGroundInfo)

@@ -1,5 +1,6 @@
-// Stand-in for RoR2 (absent here): OverlapAttack, a melee attack that hits each enemy hurt box inside its hit box group once.
+// Stand-in for RoR2 (absent here): OverlapAttack, a melee attack that hits each enemy hurt box inside its hit box group once (its impact sound emitted from the server on each hit).
 using System.Collections.Generic;
+using RoR2.Audio;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -81,6 +82,7 @@ namespace RoR2
                 if (hitEffectPrefab) EffectManager.SimpleImpactEffect(hitEffectPrefab, info.hitPosition, -info.pushDirection, true);
                 var victim = info.hurtBox.healthComponent.gameObject;
                 info.hurtBox.healthComponent.TakeDamage(damageInfo);
+                if (impactSound != NetworkSoundEventIndex.Invalid) EntitySoundManager.EmitSoundServer(impactSound, victim);
                 var gem = GlobalEventManager.EnsureInstance();
                 gem.OnHitEnemy(damageInfo, victim);
                 gem.OnHitAll(damageInfo, victim);

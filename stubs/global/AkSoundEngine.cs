@@ -1,4 +1,4 @@
-// Stand-in for the Wwise sound engine (absent here): AkSoundEngine, which posts events and returns increasing playing ids; nothing is heard.
+// Stand-in for the Wwise sound engine (absent here): AkSoundEngine, which posts events and returns increasing playing ids, and keeps a record of the events posted; nothing is heard.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,14 +8,17 @@ public static partial class AkSoundEngine
     private static readonly Dictionary<uint, string> playing = new Dictionary<uint, string>();
     private static readonly Dictionary<string, float> rtpcs = new Dictionary<string, float>();
     private static readonly HashSet<string> banks = new HashSet<string>();
+    private static readonly List<(uint eventId, string eventName)> posted = new List<(uint, string)>();
 
     public static IReadOnlyDictionary<uint, string> StandInPlaying => playing;
+    // Every event posted so far, in order: its Wwise id, and its name when it was posted by name (null when by id).
+    public static IReadOnlyList<(uint eventId, string eventName)> StandInPosted => posted;
     public static bool IsInitialized() => true;
 
     public static uint GetIDFromString(string name)
     {
         uint hash = 2166136261;
-        foreach (char c in (name ?? "").ToLowerInvariant()) { hash ^= c; hash *= 16777619; }
+        foreach (char c in (name ?? "").ToLowerInvariant()) { hash *= 16777619; hash ^= (byte)c; }
         return hash;
     }
 
@@ -24,6 +27,7 @@ public static partial class AkSoundEngine
         if (string.IsNullOrEmpty(eventName)) return 0u;
         uint id = ++nextPlayingId;
         playing[id] = eventName;
+        posted.Add((GetIDFromString(eventName), eventName));
         return id;
     }
 
@@ -32,6 +36,7 @@ public static partial class AkSoundEngine
         if (eventId == 0u) return 0u;
         uint id = ++nextPlayingId;
         playing[id] = eventId.ToString();
+        posted.Add((eventId, null));
         return id;
     }
 

@@ -106,5 +106,113 @@ namespace PhainonMod.Tests
                 Assert.Contains(line, log);
             Assert.DoesNotContain("failed; that feature is off this session", log);
         }
+
+        // How many times an effect has played in this process, from the `effects` line.
+        static int Played(string output, string effect)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(output, @"\b" + effect + @" x(\d+)");
+            return match.Success ? int.Parse(match.Groups[1].Value) : 0;
+        }
+
+        [Fact]
+        public void BehemothBlastsAroundHisSkillHitsAndBanishedKillsPlayTheBanishPuff()
+        {
+            string before = Play_(Start, new[] { "effects" });
+            string output = Play.Run("give Behemoth 1", "press primary 20", "tick 60", "effects");
+            Assert.Equal(Played(before, "OmniExplosionVFXQuick") + 1, Played(output, "OmniExplosionVFXQuick"));
+            // The slash alone leaves the target at 84.1 of 110; the blast takes more.
+            Assert.True(Play.Host.Target.GetBody().healthComponent.health < 80f, "target health " + Play.Host.Target.GetBody().healthComponent.health);
+            output = Play.Run("press special 60", "tick 60", "effects");
+            Assert.Contains("1 executed", output);
+            Assert.Equal(Played(before, "PhainonBanishDeath") + 1, Played(output, "PhainonBanishDeath"));
+        }
+
+        [Fact]
+        public void ConvertedStacksShowDimmedOnTheHudItemBarAndCountInTheirTier()
+        {
+            string output = Play_(Start, new[] { "give KnockBackHitEnemies 2", "give Syringe 3", "items" });
+            Assert.Contains("icon KnockBackHitEnemies x2 disabled, overlay texPhainonItemConverted, image colour RGBA(0.500, 0.500, 0.500, 1.000)", output);
+            Assert.Contains("icon Syringe x3, overlay none, image colour RGBA(1.000, 1.000, 1.000, 1.000)", output);
+            Assert.Contains("tier counts: Tier1 3, Tier2 2, Tier3 0", output);
+        }
+
+        [Fact]
+        public void AsPhainonForcedStunsAndReapsLandAndShadowCopiesKeepOnlyGameItems()
+        {
+            string output = Play_(Start, new[] { "give Syringe 3", "stun", "reap", "umbra" });
+            Assert.Contains("stun: Body machine StunState", output);
+            Assert.True(Play.Host.Body.healthComponent.health < 160f);
+            Assert.Matches(@"copy of PlayerMaster .*: dropped PhainonCoreflame \d+, PhainonScourge 2 \(base kit only\)", output);
+            Assert.Contains("umbra copy items: Syringe x3" + System.Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void KhaslanaRefusesForcedStunReapAndStoredDevotionEvolutionButNotTheRunEndKill()
+        {
+            string output = Play_(Start, new[] { "minion", "devotion" }, Transform, new[] { "devotion", "stun", "reap", "umbra", "escape" });
+            Assert.Contains("Devotion evolution skipped while stored (owner PlayerMaster)", output);
+            Assert.Contains("devotion: LemurianMaster(Clone) evolution level 1 (no body)", output);
+            Assert.Contains("refused crowd control EntityStates.StunState from PhainonExample", output);
+            Assert.Contains("stun: Body machine PhainonMain", output);
+            Assert.Contains("hunt Harvester Reap soul rip refused (Khaslana)", output);
+            Assert.Contains("reap: player health 320/320", output);
+            Assert.Contains("PhainonKhaslanaActive 1 (base kit only)", output);
+            Assert.Contains("umbra copy items: none", output);
+            Assert.Contains("run-ending suicide allowed through", output);
+            Assert.Contains("escape: PhainonBody(Clone) dead", output);
+        }
+
+        [Fact]
+        public void TheBraceSpeedsUpTauntedProjectilesAndKhaslanaLandsOutOfHisFallGrace()
+        {
+            string output = Play_(new[] { "run 20", "tick 300", "fire" }, Transform, new[] { "hold secondary", "tick 30", "fire", "release secondary", "tick 120" });
+            Assert.Contains("fire: LemurianBody(Clone)'s projectile speed 20", output);
+            Assert.Contains("fire: LemurianBody(Clone)'s projectile speed 40", output);
+            output = Play.Run("kill suicide", "tick 600");
+            Assert.Contains("airborne: fall grace bdIgnoreFallDamage", output);
+            Assert.Contains("fall grace cleared (landed", output);
+            Assert.False(Play.Host.Body.HasBuff(JunkContent.Buffs.IgnoreFallDamage));
+        }
+
+        [Fact]
+        public void BeginningOfTheEndHoldsHisFacingThroughTheWindUp()
+        {
+            Play_(Start, new[] { "move 1 0", "press special 5", "tick 10" });
+            try
+            {
+                Assert.True(Play.Host.Body.characterDirection.forward.z > 0.9f, "facing " + Play.Host.Body.characterDirection.forward);
+                Play.Run("tick 60");
+                Assert.True(Play.Host.Body.characterDirection.forward.x > 0.9f, "facing " + Play.Host.Body.characterDirection.forward);
+            }
+            finally { Play.Run("move 0 0"); }
+        }
+
+        [Fact]
+        public void OutroLinesCarryTheWinCountAndIgnoreAllyDebuffsDropsBreachingFin()
+        {
+            string output = Play_(Start, new[] { "outro win 3", "outro win 12", "outro win 0", "outro loss 12", "fin" });
+            Assert.Contains("outro: PHAINON_BODY_OUTRO_FLAVOR (3)", output);
+            Assert.Contains("outro: PHAINON_BODY_OUTRO_FLAVOR_ENDURED (12, 11)", output);
+            // The win this outro speaks for counts before the tally has it.
+            Assert.Contains("outro: PHAINON_BODY_OUTRO_FLAVOR (1)", output);
+            Assert.Contains("outro: PHAINON_BODY_OUTRO_FAILURE (12)", output);
+            Assert.Contains("fin: damage 100 -> 130", output);
+            try
+            {
+                output = Play.Run("setting Balance/Ignore_Ally_Debuffs true", "fin");
+                Assert.Contains("fin: damage 100 -> 100", output);
+            }
+            finally { Play.Run("setting Balance/Ignore_Ally_Debuffs false"); }
+        }
+
+        [Fact]
+        public void HooksWithoutAStandInPathReportThemselvesInstalled()
+        {
+            string log = Play.LoadLog;
+            Assert.Contains("RuinGuardHooks: Ruin's inventory listener guarded", log);
+            Assert.Contains("AiTargetHooks: masters with ignoreFliers (0): none", log);
+            Assert.Contains("ReincarnationHooks: RitualCircle.Kill.KillAllMarked registered", log);
+            Assert.Contains("FlightSpawnHooks: spawns re-centre under an airborne Khaslana", log);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using PhainonMod.Components;
 using PhainonMod.SkillStates.Khaslana;
 using RoR2;
@@ -163,6 +164,36 @@ namespace PhainonMod.Tests
             Assert.Contains("flight off", output);
             Assert.False(body.characterMotor.isFlying);
             Assert.False(body.GetComponent<KhaslanaHoverVisual>().enabled || body.GetComponent<KhaslanaAmbience>().enabled);
+        }
+
+        [Fact]
+        public void WithTheAmbienceSettingOnTheLoopPlaysWhileTheFormLasts()
+        {
+            var ambience = Play.Host.Setting("Sound/Khaslana Ambience");
+            object old = ambience.BoxedValue;
+            ambience.BoxedValue = true;
+            try
+            {
+                string output = Transformed("5");
+                var on = System.Text.RegularExpressions.Regex.Match(output, @"Khaslana ambience on \(playing id (\d+)\)");
+                Assert.True(on.Success, output);
+                uint id = uint.Parse(on.Groups[1].Value);
+                Assert.Equal("Play_Phainon_Ambience", AkSoundEngine.StandInPlaying[id]);
+                output = Play.Run("move 0 1", "tick 1300", "move 0 0");
+                Assert.Contains($"Khaslana ambience off (playing id {id}, 1000 ms fade)", output);
+                Assert.Contains("reverted to Phainon", output);
+                Assert.False(AkSoundEngine.StandInPlaying.ContainsKey(id));
+            }
+            finally { ambience.BoxedValue = old; }
+        }
+
+        [Fact]
+        public void WithTheAmbienceSettingOffByDefaultNoLoopPlays()
+        {
+            Assert.Equal(false, Play.Host.Setting("Sound/Khaslana Ambience").BoxedValue);
+            int before = AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Ambience");
+            Assert.DoesNotContain("Khaslana ambience on", Transformed("5"));
+            Assert.Equal(before, AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Ambience"));
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using RoR2;
 using Xunit;
 
@@ -14,6 +15,48 @@ namespace PhainonMod.Tests
         }
 
         static int Items(string name) => Play.Host.Player.inventory.GetItemCount(ItemCatalog.FindItemIndex(name));
+
+        // How often the network sound event of that name was emitted so far (posted by its Wwise id, not by name).
+        static int Emitted(string eventName)
+        {
+            _ = Play.Host;
+            uint akId = NetworkSoundEventCatalog.GetAkIdFromNetworkSoundEventIndex(NetworkSoundEventCatalog.FindNetworkSoundEventIndex(eventName));
+            Assert.NotEqual(0u, akId);
+            return AkSoundEngine.StandInPosted.Count(p => p.eventId == akId && p.eventName == null);
+        }
+
+        [Fact]
+        public void HitsOfSlashLightBotEAndBloodthornEmitTheirNetworkSoundEvents()
+        {
+            int slash = Emitted("Play_Phainon_Slash1Hit"), light = Emitted("Play_Phainon_LightHit");
+            int execute = Emitted("Play_Phainon_ExecuteKill"), bloodthorn = Emitted("Play_Phainon_BloodthornHit");
+            Play.Run("run 5", "tick 90", "press primary 30");
+            Assert.Equal(slash + 1, Emitted("Play_Phainon_Slash1Hit"));
+            Play.Run("run 5", "tick 90", "press secondary 2", "tick 40");
+            Assert.Equal(light + 1, Emitted("Play_Phainon_LightHit"));
+            Assert.Contains("1 executed", Play.Run("run 5", "tick 90", "press special 1", "tick 60"));
+            Assert.Equal(execute + 1, Emitted("Play_Phainon_ExecuteKill"));
+            Transform(5);
+            Play.Run("press primary 5", "tick 120");
+            Assert.True(Emitted("Play_Phainon_BloodthornHit") > bloodthorn);
+            Assert.Contains("Play_Phainon_BloodthornHit (id ", Play.Run("sounds"));
+        }
+
+        [Fact]
+        public void BotEsBlastThatExecutesNoOneEmitsNoKillCue()
+        {
+            var threshold = Play.Host.Setting("Skills/Beginning of the End Execute Max Base Health");
+            Assert.NotNull(threshold);
+            object old = threshold.BoxedValue;
+            threshold.BoxedValue = 0f;
+            try
+            {
+                int execute = Emitted("Play_Phainon_ExecuteKill");
+                Assert.Contains("0 executed", Play.Run("run 5", "tick 90", "press special 1", "tick 60"));
+                Assert.Equal(execute, Emitted("Play_Phainon_ExecuteKill"));
+            }
+            finally { threshold.BoxedValue = old; }
+        }
 
         [Fact]
         public void ExitOfARemoteOwnersKhaslanaIsSentToItsFormMachine()

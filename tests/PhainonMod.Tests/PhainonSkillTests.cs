@@ -196,5 +196,14 @@ namespace PhainonMod.Tests
             Assert.Equal("PhainonDeath", Play.Host.Body.GetComponents<EntityStateMachine>().First(m => m.customName == "Body").state.GetType().Name);
             Assert.Contains("Death: PhainonBody(Clone): no ragdoll, no death clip", output);
         }
+
+        [Fact]
+        public void Death_PlaysThePhainonDeathCueSetOnTheBodysSfxLocator()
+        {
+            Assert.Contains("SfxLocator.deathSound <no SfxLocator> -> 'Play_Phainon_Death'", Play.LoadLog);
+            int before = AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Death");
+            Play.Run("run 5", Settle, "hurt 100000", "tick 5");
+            Assert.Equal(before + 1, AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Death"));
+        }
     }
 }

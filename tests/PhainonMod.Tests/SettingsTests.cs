@@ -33,8 +33,11 @@ namespace PhainonMod.Tests
         {
             string folder = Path.Combine(Path.GetTempPath(), "phainon-settings-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "config"));
-            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".json")))
+            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".json") || f.EndsWith(".bnk")))
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            Directory.CreateDirectory(Path.Combine(folder, "ui"));
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ui")))
+                File.Copy(file, Path.Combine(folder, "ui", Path.GetFileName(file)));
             return folder;
         }
 
@@ -43,10 +46,6 @@ namespace PhainonMod.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
             File.AppendAllText(Path.Combine(folder, file), text);
         }
-
-        // A Wwise bank header (BKHD, chunk size, version, bank id) is all the stand-in sound engine reads.
-        static void VoiceBank(string folder) =>
-            File.WriteAllBytes(Path.Combine(folder, "PhainonVoice.bnk"), new byte[] { (byte)'B', (byte)'K', (byte)'H', (byte)'D', 8, 0, 0, 0, 140, 0, 0, 0, 57, 48, 0, 0 });
 
         // A 64x64 PNG: signature, IHDR, one IDAT, IEND (the stand-in reads the size from IHDR).
         static void Png(string folder, string file)
@@ -136,7 +135,6 @@ namespace PhainonMod.Tests
             string folder = NewFolder();
             try
             {
-                VoiceBank(folder);
                 Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[Sound]\nVoice Volume = 40\n");
                 string output = Start(folder, "voiceover", "run", "voice lobby", "tick 700", "press secondary", "tick 30", "voice");
                 Assert.Contains("Voice: PhainonVoiceoverComponent registered for PhainonBody", output);
@@ -160,6 +158,88 @@ namespace PhainonMod.Tests
                 Assert.Contains("RewardListPhainon = ITEM_ANCIENT_SCEPTER", File.ReadAllText(Path.Combine(folder, "config", "Def.BazaarIsMyHaven.cfg")));
             }
             finally { Directory.Delete(folder, true); }
+        }
+
+        // Starts the example with the mods listed, in a folder of its own, and returns what it printed.
+        static string StartWith(string mods, params string[] commands)
+        {
+            string folder = NewFolder();
+            try { return Start(folder, mods, commands); }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        // The commands that transform the player into Khaslana and cast Stardeath Verdict at the target.
+        static readonly string[] Stardeath = { "give PhainonCoreflame 12", "press special 40", "tick 120", "press special 3", "tick 400", "status" };
+
+        [Fact]
+        public void EnemiesReturns_GiantMeteorBreaksArraignsArmorAndTheEmoteIsSkipped_OnlyWhenInstalled()
+        {
+            Assert.Contains("EnemiesReturnsCompat: EnemiesReturns not installed.", Play.LoadLog);
+            Assert.Contains("no buff ImmuneToAllDamageExceptHammer", Play.Run("run", "buff ImmuneToAllDamageExceptHammer 1 target"));
+            string output = StartWith("enemiesreturns", new[] { "run 5", "tick 90", "emote", "buff ImmuneToAllDamageExceptHammer 1 target" }.Concat(Stardeath).ToArray());
+            Assert.Contains("EnemiesReturnsCompat: LemurianBody(Clone) would emote", output);
+            Assert.Contains("emote: LemurianBody(Clone) state GenericCharacterMain", output);
+            // The small meteors bounce off the armor; the giant one carries the boss weapon type and kills.
+            Assert.Contains("[Info:EnemiesReturns] LemurianBody(Clone) is armored: a hit of", output);
+            Assert.Contains("Stardeath giant: LemurianBody(Clone) is armored; the hit carries EnemiesReturns' boss weapon type", output);
+            Assert.Contains("target dead", output);
+        }
+
+        [Fact]
+        public void Hunk_ANeutralGVirusHostIsAnEnemy_OnlyWhenInstalled()
+        {
+            Assert.Contains("HunkCompat: Hunk not installed.", Play.LoadLog);
+            string without = Play.Run(new[] { "run 5", "tick 90", "team Neutral" }.Concat(Stardeath).ToArray());
+            Assert.Contains("timer 20 s), 0 enemies", without);
+            Assert.Contains("target LemurianBody(Clone) health 110/110", without);
+            string output = StartWith("hunk", new[] { "run 5", "tick 90", "team Neutral", "buff buffHunkInfected 1 target" }.Concat(Stardeath).ToArray());
+            Assert.Contains("G-Virus host (buffHunkInfected found) and its parasite (RobHunkParasiteBody found)", output);
+            Assert.Contains("timer 20 s), 1 enemies", output);
+            Assert.Contains("target dead", output);
+        }
+
+        [Fact]
+        public void RiskOfRuina_NoLockChainsWhereTheGuardRefusesLock_OnlyWhenInstalled()
+        {
+            Assert.Contains("RiskOfRuinaCompat: Risk of Ruina not installed.", Play.LoadLog);
+            Assert.Contains("ruina: not loaded", Play.Run("run", "lock"));
+            string output = StartWith("ruina", "run 5", "tick 90", "give PhainonCoreflame 12", "press special 40", "tick 120", "lock player", "lock target");
+            Assert.Contains("refused modded state RiskOfRuinaMod.Modules.Misc.LockState from RiskOfRuinaMod on PhainonBody(Clone) (Body machine, Khaslana)", output);
+            string player = output.Split('\n').First(l => l.StartsWith("lock: PhainonBody(Clone)"));
+            Assert.Contains("state PhainonMain", player);
+            Assert.DoesNotContain("matChains", player);
+            Assert.Contains("lock: LemurianBody(Clone) state LockState, overlays: matChains", output);
+        }
+
+        [Fact]
+        public void ForgottenRelics_NoShrineOfTarOrEssenceOfTarForPhainon_OnlyWhenInstalled()
+        {
+            Assert.Contains("ForgottenRelicsCompat: Forgotten Relics not installed.", Play.LoadLog);
+            Assert.Contains("relics: not loaded", Play.Run("run", "shrine"));
+            string output = StartWith("relics", "run 5", "tick 90", "shrine", "tar grant");
+            Assert.Contains("shrine: ConditionsNotMet to PhainonBody(Clone); EssenceOfTar x0, TarCorruptionHidden x0, controller no", output);
+            Assert.Contains("removed 1 FRCSharp.EssenceOfTarController (1 spawn re-grant(s) unsubscribed), EssenceOfTar x1", output);
+            Assert.Contains("tar: EssenceOfTar x0, TarCorruptionHidden x0, controller no", output);
+        }
+
+        // The wrap is an IL patch of R2API's GetStatMods, whose body the stand-in cannot hold: it reports its pattern
+        // missing, and with MSU listed the MSU wrap reports that it depends on it.
+        [Fact]
+        public void Msu_StatArgSlowHooksReportTheirWraps_AndMsuOnlyWhenInstalled()
+        {
+            Assert.Contains("StatArgSlowHooks: R2API.RecalculateStats 1.0.0: GetStatMods is not as expected (0 StatHookEventHandler.Invoke calls, 1 expected)", Play.LoadLog);
+            Assert.Contains("StatArgSlowHooks: Moonstorm Shared Utils not installed; nothing to wrap.", Play.LoadLog);
+            string output = StartWith("msu");
+            Assert.Contains("StatArgSlowHooks: MSU 1.0.0: MSUContentBehaviour.GetStatCoefficients not wrapped, as R2API's stat handlers are not", output);
+        }
+
+        [Fact]
+        public void BaseVoiceoverLib_BuyingARedChestEmitsTheChestLine_OnlyWhenInstalled()
+        {
+            Assert.Contains("sounds: none", Play.Run("run", "tick 700", "chest red"));
+            string output = StartWith("voiceover", "run 5", "tick 700", "chest red");
+            Assert.Contains("Voice: Play_PhainonVO_ChestRed emitted (chest, legendary inside)", output);
+            Assert.Contains("chest: PhainonBody(Clone) bought a chest with BounceNearby (Tier3), opened True; sounds: Play_PhainonVO_ChestRed", output);
         }
     }
 }

@@ -211,7 +211,7 @@ namespace PhainonMod.SkillStates.Phainon
             }
             if (executed > 0)
             {
-                PhainonSounds.Play(PhainonSounds.ExecuteKill, gameObject);
+                PhainonSounds.EmitServer(PhainonSounds.executeKillDef, gameObject);
             }
             Log.Info($"BotE: centre {centre.ToString("F1")} (target {targetName}), radius {radius:0.#} m: {executed} executed "
                      + $"(max base health {executeMax:0}), {struck} hit for {damage:0}{(crit ? " (crit)" : "")}"

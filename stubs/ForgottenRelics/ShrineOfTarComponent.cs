@@ -1,0 +1,23 @@
+// Stand-in for Forgotten Relics (absent here): the Shrine of Tar, whose purchase begins the tar: its buyer gets the Essence of Tar.
+using RoR2;
+using UnityEngine;
+
+namespace FRCSharp
+{
+    public partial class ShrineOfTarComponent : MonoBehaviour
+    {
+        private void Awake()
+        {
+            PurchaseInteraction purchase = GetComponent<PurchaseInteraction>();
+            if (purchase) purchase.onPurchase.AddListener(Begin);
+        }
+
+        public void Begin(Interactor interactor)
+        {
+            CharacterBody body = interactor ? interactor.GetComponent<CharacterBody>() : null;
+            if (!body || !body.master) return;
+            EssenceOfTarController.Grant(body.master);
+            Debug.Log($"Shrine of Tar: {body.name} takes the Essence of Tar.");
+        }
+    }
+}
