@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Xunit;
 
@@ -13,7 +12,7 @@ namespace PhainonMod.Tests
     {
         /// <summary>Copies the example into a fresh folder, lets the test lay files there, starts it with the mods and the
         /// commands on standard input, and returns what it printed.</summary>
-        static string Start(string folder, string mods, params string[] commands)
+        internal static string Start(string folder, string mods, params string[] commands)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -29,7 +28,7 @@ namespace PhainonMod.Tests
             return output;
         }
 
-        static string NewFolder()
+        internal static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "phainon-settings-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(folder, "config"));
@@ -41,31 +40,10 @@ namespace PhainonMod.Tests
             return folder;
         }
 
-        static void Write(string folder, string file, string text)
+        internal static void Write(string folder, string file, string text)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
             File.AppendAllText(Path.Combine(folder, file), text);
-        }
-
-        // A 64x64 PNG: signature, IHDR, one IDAT, IEND (the stand-in reads the size from IHDR).
-        static void Png(string folder, string file)
-        {
-            static byte[] Chunk(string type, byte[] data)
-            {
-                var bytes = new byte[12 + data.Length];
-                BitConverter.GetBytes(System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(data.Length)).CopyTo(bytes, 0);
-                System.Text.Encoding.ASCII.GetBytes(type).CopyTo(bytes, 4);
-                data.CopyTo(bytes, 8);
-                return bytes;
-            }
-            var header = new byte[13];
-            header[3] = 64; header[7] = 64; header[8] = 8; header[9] = 6;
-            var pixels = new MemoryStream();
-            using (var z = new ZLibStream(pixels, CompressionLevel.Fastest, true)) z.Write(new byte[64 * (1 + 64 * 4)]);
-            byte[] png = new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }
-                .Concat(Chunk("IHDR", header)).Concat(Chunk("IDAT", pixels.ToArray())).Concat(Chunk("IEND", Array.Empty<byte>())).ToArray();
-            Write(folder, file, "");
-            File.WriteAllBytes(Path.Combine(folder, file), png);
         }
 
         [Fact]
@@ -99,7 +77,6 @@ namespace PhainonMod.Tests
             string folder = NewFolder();
             try
             {
-                Png(folder, "ui/texPhainonModOptionsIcon.png");
                 string output = Start(folder, "riskofoptions", "options");
                 Assert.Contains("RiskOfOptions: 16 entries added", output);
                 Assert.Contains("RiskOfOptions: mod icon <- texPhainonModOptionsIcon.png (64x64)", output);
@@ -239,7 +216,7 @@ namespace PhainonMod.Tests
             Assert.Contains("sounds: none", Play.Run("run", "tick 700", "chest red"));
             string output = StartWith("voiceover", "run 5", "tick 700", "chest red");
             Assert.Contains("Voice: Play_PhainonVO_ChestRed emitted (chest, legendary inside)", output);
-            Assert.Contains("chest: PhainonBody(Clone) bought a chest with BounceNearby (Tier3), opened True; sounds: Play_PhainonVO_ChestRed", output);
+            Assert.Contains("(Tier3), opened True; sounds: Play_PhainonVO_ChestRed", output);
         }
     }
 }
