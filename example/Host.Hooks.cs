@@ -44,6 +44,100 @@ namespace PhainonExample
             Console.WriteLine($"buff {words[1]} on {body.name}: now {body.GetBuffCount(index)}; attack speed {body.attackSpeed:0.##} armor {body.armor:0.#} move {body.moveSpeed:0.##}");
         }
 
+        // ritual [gold]: the player holds the N'tormat in a ritual circle at his feet, whose Kill state runs; then the trip's stage
+        // exit (its machine transitioning out of the scene) turns his gold (1000) into XP over a 30 s step; prints the sacrifice,
+        // how long the gold-to-XP step ran, the gold left and the team's XP.
+        void Command_ritual(string[] words)
+        {
+            Player.money = words.Length > 1 ? (uint)Number(words[1]) : 1000u;
+            Player.inventory.SetKeyItemIndex(DLC4Content.KeyItems.CursedBook.keyItemIndex);
+            var circle = new GameObject("RitualCircle");
+            circle.transform.position = Body.footPosition;
+            circle.AddComponent<VerticalTubeZone>().radius = 3f;
+            var kill = new EntityStates.CursedBook.RitualCircle.Kill();
+            circle.AddComponent<EntityStateMachine>().SetState(kill);
+            Console.WriteLine($"ritual: sacrifice {(kill.sacrificeSucceeded ? "went through" : "failed")}, {Body.name} {(Body.healthComponent.alive ? "alive" : "dead")}");
+            var exit = new GameObject("SceneExit");
+            exit.transform.position = Body.footPosition;
+            exit.AddComponent<EntityStateMachine>().SetState(new EntityStates.CursedBook.Spells.TransitioningOutOfScene());
+            var controller = exit.AddComponent<SceneExitController>();
+            controller.extractExpDuration = 30f;
+            ulong xp = TeamManager.instance.GetTeamExperience(TeamIndex.Player);
+            controller.Begin();
+            int frames = 0;
+            while (controller.exitState != SceneExitController.ExitState.TeleportOut && frames < 60 * 40) { Tick(1); frames++; }
+            Console.WriteLine($"ritual exit: gold-to-XP ran {frames / 60f:0.0} s, gold left {Player.money}, team XP +{TeamManager.instance.GetTeamExperience(TeamIndex.Player) - xp}");
+            Player.inventory.SetKeyItemIndex(KeyItemIndex.None);
+            UnityEngine.Object.Destroy(exit);
+            UnityEngine.Object.Destroy(circle);
+            Tick(1);
+        }
+
+        // spawn <ground|air> [height]: the player is lifted that high (50 m) over the stage's ground (a world-layer slab) and a combat
+        // director spawns a Lemurian near him as it does (a ground or an air card, placement Approximate within 30 m); prints where.
+        void Command_spawn(string[] words)
+        {
+            bool air = words.Length > 1 && words[1] == "air";
+            var ground = new GameObject("StandInGround") { layer = LayerIndex.world.intVal };
+            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            ground.transform.position = Vector3.down * 0.5f;
+            Body.transform.position = new Vector3(Body.transform.position.x, words.Length > 2 ? Number(words[2]) : 50f, Body.transform.position.z);
+            Tick(1);
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab("LemurianBody");
+            if (!bodyPrefab && StandInPrefabs.TryBuild("Prefabs/CharacterBodies/LemurianBody", typeof(GameObject), out UnityEngine.Object built))
+                bodyPrefab = built as GameObject;
+            var card = ScriptableObject.CreateInstance<CharacterSpawnCard>();
+            card.prefab = MasterCatalog.StandInMasterPrefabFor(bodyPrefab, "LemurianBody");
+            card.nodeGraphType = air ? RoR2.Navigation.MapNodeGroup.GraphType.Air : RoR2.Navigation.MapNodeGroup.GraphType.Ground;
+            var director = new GameObject("StandInDirector").AddComponent<CombatDirector>();
+            CharacterMaster spawned = null;
+            director.onSpawnedServer += instance => spawned = instance.GetComponent<CharacterMaster>();
+            bool ok = director.Spawn(new CombatDirector.SpawnArgs
+            {
+                spawnCard = card, spawnTarget = Body.transform,
+                placementRule = new DirectorPlacementRule { placementMode = DirectorPlacementRule.PlacementMode.Approximate, spawnOnTarget = Body.transform, maxDistance = 30f },
+            });
+            CharacterBody body = spawned ? spawned.GetBody() : null;
+            Console.WriteLine($"spawn ({card.nodeGraphType}) near {Body.name} at height {Body.footPosition.y:0.#} ({(Body.characterMotor.isGrounded ? "grounded" : "airborne")}): " +
+                (ok ? $"{(body ? body.name : "a master")} at y {(body ? body.transform.position.y : 0f):0.#}" : "failed"));
+            UnityEngine.Object.Destroy(director.gameObject);
+            UnityEngine.Object.Destroy(ground);
+        }
+
+        static DroneDef standInDrone;
+
+        // scrap [option]: a drone scrapper beside the player lists his drones in its picker (through his interactor), and he picks
+        // that option (the last); prints the options, the scrap's tier and count, and how many minions he still has. Drone1Body
+        // is a scrappable white drone in the drone catalog, as in the game's.
+        void Command_scrap(string[] words)
+        {
+            if (!standInDrone)
+            {
+                StandInPrefabs.TryBuild("Prefabs/CharacterBodies/Drone1Body", typeof(GameObject), out UnityEngine.Object built);
+                standInDrone = ScriptableObject.CreateInstance<DroneDef>();
+                standInDrone.bodyPrefab = built as GameObject;
+                standInDrone.nameToken = "DRONE_GUNNER_BODY_NAME";
+                DroneCatalog.StandInAdd(new[] { standInDrone });
+            }
+            var scrapperObject = new GameObject("DroneScrapper");
+            scrapperObject.transform.position = Body.transform.position + Vector3.forward * 3f;
+            scrapperObject.AddComponent<EntityStateMachine>();
+            var picker = scrapperObject.AddComponent<DroneScrapperPickerController>();
+            var scrapper = scrapperObject.AddComponent<DroneScrapperController>();
+            scrapper.AssignDronesFromInteractor(Body.GetComponent<Interactor>());
+            foreach (DroneScrapperPickerController.Option option in picker.options)
+            {
+                GameObject drone = UnityEngine.Networking.NetworkServer.FindLocalObject(option.networkID);
+                Console.WriteLine($"scrap option: {(drone ? drone.name : "gone")}, drone {option.droneIndex}, upgrades {option.droneUpgradeCount}");
+            }
+            int minions() => CharacterMaster.readOnlyInstancesList.Count(m => m && m.minionOwnership && m.minionOwnership.ownerMaster == Player);
+            int before = minions();
+            picker.SubmitChoice(words.Length > 1 ? (int)Number(words[1]) : picker.options.Length - 1);
+            Tick(1);
+            Console.WriteLine($"scrap: {picker.options.Length} option(s); scrapped {scrapper.lastScrappedTier} x{scrapper.lastScrapDropCount}; minions {before} -> {minions()}");
+            UnityEngine.Object.Destroy(scrapperObject);
+        }
+
         // dot: the target inflicts a bleed on the player.
         void Command_dot(string[] words)
         {

@@ -56,6 +56,8 @@ namespace PhainonExample
                     $"stars lit {Lit(card.transform, "Content/FrontFade/Front/RingRoot/Ring/Stars", "Active")}/12, " +
                     string.Join(", ", card.GetComponentsInChildren<TextMeshProUGUI>(true).Where(t => t.name == "Countdown" || t.name == "HpText").Select(t => Text(t.transform))));
             }
+            BuffDisplay buffs = hud.buffDisplay;
+            Console.WriteLine("buff icons: " + (buffs && buffs.buffIcons.Count > 0 ? string.Join(", ", buffs.buffIcons.Select(i => $"{i.buffDef.name} x{i.buffCount}")) : "none"));
         }
 
         // scoreboard [close]: opens (or closes) the scoreboard, as holding the Info key does, runs frames, and prints the

@@ -1,4 +1,4 @@
-// Stand-in for RoR2 (absent here): the ritual circle's Kill state: the marked bodies inside its zone are sacrificed; it reports whether the sacrifice went through.
+// Stand-in for RoR2 (absent here): the ritual circle's Kill state: the bodies inside its zone are sacrificed (invincible ones skipped); it reports whether the sacrifice went through.
 using System.Linq;
 using RoR2;
 using UnityEngine;
@@ -21,7 +21,7 @@ namespace EntityStates.CursedBook.RitualCircle
         public bool KillAllMarked() =>
             On.EntityStates.CursedBook.RitualCircle.Kill.Chain_KillAllMarked(s => s.KillAllMarkedBody())(this);
 
-        // Every living body inside the zone dies; the sacrifice succeeds when at least one did and none survived.
+        // Every living body inside the zone dies (an invincible one is skipped); the sacrifice succeeds when at least one did and none survived.
         private bool KillAllMarkedBody()
         {
             if (!verticalTubeZone) return false;
@@ -29,7 +29,7 @@ namespace EntityStates.CursedBook.RitualCircle
             foreach (CharacterBody body in CharacterBody.readOnlyInstancesList.ToArray())
             {
                 if (!body || !body.healthComponent || !body.healthComponent.alive) continue;
-                if (!verticalTubeZone.IsInBounds(body.corePosition)) continue;
+                if (!verticalTubeZone.IsInBounds(body.corePosition) || Util.IsBodyInvincible(body)) continue;
                 any = true;
                 body.healthComponent.Suicide(gameObject, gameObject, DamageType.Generic);
                 if (body.healthComponent.alive) survivor = true;

@@ -20,6 +20,7 @@ namespace RoR2
         {
             pickupPickerController = GetComponent<DroneScrapperPickerController>();
             esm = GetComponent<EntityStateMachine>();
+            if (pickupPickerController) pickupPickerController.onOptionChosen += option => BeginScrapping(option.networkID, option.droneIndex);
         }
 
         public void AssignDronesFromInteractor(Interactor activator)

@@ -211,8 +211,39 @@ namespace PhainonMod.Tests
             string log = Play.LoadLog;
             Assert.Contains("RuinGuardHooks: Ruin's inventory listener guarded", log);
             Assert.Contains("AiTargetHooks: masters with ignoreFliers (0): none", log);
-            Assert.Contains("ReincarnationHooks: RitualCircle.Kill.KillAllMarked registered", log);
-            Assert.Contains("FlightSpawnHooks: spawns re-centre under an airborne Khaslana", log);
+        }
+
+        [Fact]
+        public void AnInvincibleKeyHolderTravelsAliveThroughTheRitualAndHisGoldToXpIsCapped()
+        {
+            // 40 m keeps the target out of the circle.
+            string output = Play.Run("run 40", "tick 300", "buff bdHiddenInvincibility 1", "ritual");
+            Assert.Contains("ritual: sacrifice went through, PhainonBody(Clone) alive", output);
+            Assert.Contains("700 leftover gold converted", output);
+            Assert.Contains("ritual exit: gold-to-XP ran 5.0 s, gold left 0, team XP +650", output);
+            output = Play.Run("run 40", "tick 300", "ritual");
+            Assert.Contains("ritual: sacrifice went through, PhainonBody(Clone) dead", output);
+            Assert.Contains("ritual exit: gold-to-XP ran 30.0 s, gold left 0, team XP +1000", output);
+        }
+
+        [Fact]
+        public void FailedSpawnsNearAnAirborneKhaslanaAreRetriedOnTheGroundBelowOrTheNearestAirNode()
+        {
+            string output = Play.Run("run 40", "tick 300", "spawn ground");
+            Assert.Contains("spawn (Ground) near PhainonBody(Clone) at height 49 (airborne): failed", output);
+            output = Play_(Transform, new[] { "spawn ground", "spawn air" });
+            Assert.Contains("spawn (Ground) near PhainonBody(Clone) at height 49 (airborne): LemurianBody(Clone) at y 0", output);
+            Assert.Contains("spawn (Air) near PhainonBody(Clone) at height 49 (airborne): LemurianBody(Clone) at y 10", output);
+        }
+
+        [Fact]
+        public void AStoredDroneIsListedAtTheDroneScrapperAndScrapped()
+        {
+            string output = Play_(Start, new[] { "minion Drone1Body" }, Transform, new[] { "scrap" });
+            Assert.Contains("transformation stored 1 (Drone1Body)", output);
+            Assert.Contains("scrap option: Drone1Master(Clone), drone 0, upgrades 0", output);
+            Assert.Contains("scrapped stored Drone1Body at the drone scrapper (Tier1, upgrades 0: 1 scrap); 0 still stored.", output);
+            Assert.Contains("scrap: 1 option(s); scrapped Tier1 x1; minions 1 -> 0", output);
         }
     }
 }

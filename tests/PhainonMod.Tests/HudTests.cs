@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace PhainonMod.Tests
@@ -47,6 +48,23 @@ namespace PhainonMod.Tests
             Assert.Contains("row 2: Slash hidden", pages[2]);
             Assert.Contains("row 8: Creation: Bloodthorn Ferry shown", pages[2]);
             Assert.Contains("KhaslanaPageButton: ButtonText 'Khaslana' #FFFFFFFF, current page", pages[2]);
+        }
+
+        [Fact]
+        public void EnableGaugeOff_ShowsTheCountersAsBuffIconsInsteadOfTheGauge()
+        {
+            // Read once at load: the example starts as a child process whose config has the gauge off.
+            string folder = SettingsTests.NewFolder();
+            try
+            {
+                SettingsTests.Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[HUD]\nEnable Gauge = false\n");
+                string output = SettingsTests.Start(folder, null, "run 5", "tick 90", "give PhainonCoreflame 3", "tick 1", "hud");
+                Assert.Contains("HUD gauge: off (config HUD / Enable Gauge); counter buffs shown.", output);
+                Assert.DoesNotContain("gauge under", output);
+                Assert.Matches(@"buff icons: .*PhainonCoreflameMirror x\d+", output);
+            }
+            finally { Directory.Delete(folder, true); }
+            Assert.DoesNotContain("CoreflameMirror", Play.Run("run 5", "tick 90", "give PhainonCoreflame 3", "tick 1", "hud"));
         }
     }
 }
