@@ -190,19 +190,13 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
-        public void Death_EntersPhainonDeath()
-        {
-            string output = Play.Run("run 5", Settle, "hurt 100000", "tick 120");
-            Assert.Equal("PhainonDeath", Play.Host.Body.GetComponents<EntityStateMachine>().First(m => m.customName == "Body").state.GetType().Name);
-            Assert.Contains("Death: PhainonBody(Clone): no ragdoll, no death clip", output);
-        }
-
-        [Fact]
-        public void Death_PlaysThePhainonDeathCueSetOnTheBodysSfxLocator()
+        public void Death_EntersPhainonDeathAndPlaysTheDeathCueSetOnTheBodysSfxLocator()
         {
             Assert.Contains("SfxLocator.deathSound <no SfxLocator> -> 'Play_Phainon_Death'", Play.LoadLog);
             int before = AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Death");
-            Play.Run("run 5", Settle, "hurt 100000", "tick 5");
+            string output = Play.Run("run 5", Settle, "hurt 100000", "tick 120");
+            Assert.Equal("PhainonDeath", Play.Host.Body.GetComponents<EntityStateMachine>().First(m => m.customName == "Body").state.GetType().Name);
+            Assert.Contains("Death: PhainonBody(Clone): no ragdoll, no death clip", output);
             Assert.Equal(before + 1, AkSoundEngine.StandInPosted.Count(p => p.eventName == "Play_Phainon_Death"));
         }
     }
