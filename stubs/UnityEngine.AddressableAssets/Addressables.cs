@@ -10,18 +10,18 @@ namespace UnityEngine.AddressableAssets
         private static readonly Dictionary<(string, Type), Object> cache = new Dictionary<(string, Type), Object>();
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
-            new AsyncOperationHandle<TObject>((TObject)(object)Load(key?.ToString() ?? "", typeof(TObject)));
+            new AsyncOperationHandle<TObject>((TObject)(object)StandInLoad(key?.ToString() ?? "", typeof(TObject)));
 
-        private static Object Load(string key, Type type)
+        internal static Object StandInLoad(string key, Type type)
         {
             if (cache.TryGetValue((key, type), out Object cached) && cached) return cached;
-            Object asset = RoR2.StandInPrefabs.TryBuild(key, type, out Object built) && built ? built : Blank(key, type);
+            Object asset = RoR2.StandInPrefabs.TryBuild(key, type, out Object built) && built ? built : StandInBlank(key, type);
             cache[(key, type)] = asset;
             return asset;
         }
 
         // The name a real asset at that address carries: the last path part without its extension.
-        private static Object Blank(string key, Type type)
+        private static Object StandInBlank(string key, Type type)
         {
             string name = key.Substring(key.LastIndexOf('/') + 1);
             int dot = name.LastIndexOf('.');
