@@ -62,7 +62,6 @@ namespace RoR2
         public MinionOwnership minionOwnership { get; private set; }
         public PlayerCharacterMasterController playerCharacterMasterController { get; private set; }
         public bool hasBody => bodyInstanceObject;
-        public bool hasAuthority => true;
         public CharacterBody GetBody() => bodyInstanceObject ? bodyInstanceObject.GetComponent<CharacterBody>() : null;
         public GameObject GetBodyObject() => bodyInstanceObject;
 

@@ -18,7 +18,7 @@ namespace RoR2
         public CharacterMaster master => masterObject ? masterObject.GetComponent<CharacterMaster>() : null;
         public PlayerCharacterMasterController masterController => masterObject ? masterObject.GetComponent<PlayerCharacterMasterController>() : null;
         public bool isParticipating => masterObject;
-        public bool isLocalPlayer => localUser != null;
+        public new bool isLocalPlayer => localUser != null;
 
         private void OnEnable() { if (!instancesList.Contains(this)) instancesList.Add(this); }
         private void OnDisable() => instancesList.Remove(this);
