@@ -54,11 +54,11 @@ namespace PhainonMod.Tests
         public void EnableGaugeOff_ShowsTheCountersAsBuffIconsInsteadOfTheGauge()
         {
             // Read once at load: the example starts as a child process whose config has the gauge off.
-            string folder = SettingsTests.NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                SettingsTests.Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[HUD]\nEnable Gauge = false\n");
-                string output = SettingsTests.Start(folder, null, "run 5", "tick 90", "give PhainonCoreflame 3", "tick 1", "hud");
+                Play.Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[HUD]\nEnable Gauge = false\n");
+                string output = Play.Start(folder, null, "run 5", "tick 90", "give PhainonCoreflame 3", "tick 1", "hud");
                 Assert.Contains("HUD gauge: off (config HUD / Enable Gauge); counter buffs shown.", output);
                 Assert.DoesNotContain("gauge under", output);
                 Assert.Matches(@"buff icons: .*PhainonCoreflameMirror x\d+", output);

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using PhainonMod.Components;
@@ -139,13 +138,8 @@ namespace PhainonMod.Tests
         public void WithTheScepterAndSixChargeStardeathCastsTwice()
         {
             // The scepter is an optional mod, so this runs the example itself with it listed.
-            string example = Path.Combine(AppContext.BaseDirectory, "PhainonExample.dll");
-            var start = new ProcessStartInfo("dotnet", $"\"{example}\" --mods=scepter") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-            using Process process = Process.Start(start);
-            process.StandardInput.Write("run 5\ntick 90\ngive PhainonCoreflame 12\ngive ITEM_ANCIENT_SCEPTER\npress special 40\ntick 120\ngive PhainonScepterCharge 6\npress special 3\ntick 600\nstatus\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
+            string output = Play.StartWith("scepter", "run 5", "tick 90", "give PhainonCoreflame 12", "give ITEM_ANCIENT_SCEPTER", "press special 40",
+                "tick 120", "give PhainonScepterCharge 6", "press special 3", "tick 600", "status");
             Assert.Contains("Stardeath: start (double 1/2)", output);
             Assert.Contains("Stardeath: start (double 2/2)", output);
             Assert.Contains("double Stardeath spent 6 Charge (6 -> 0, after both casts)", output);

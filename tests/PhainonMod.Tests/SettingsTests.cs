@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -10,49 +9,13 @@ namespace PhainonMod.Tests
     /// folder of its own), and without it (the shared in-process start, which lists no optional mod).</summary>
     public class SettingsTests
     {
-        /// <summary>Copies the example into a fresh folder, lets the test lay files there, starts it with the mods and the
-        /// commands on standard input, and returns what it printed.</summary>
-        internal static string Start(string folder, string mods, params string[] commands)
-        {
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-            };
-            start.ArgumentList.Add(Path.Combine(folder, "PhainonExample.dll"));
-            if (mods != null) start.ArgumentList.Add("--mods=" + mods);
-            using Process child = Process.Start(start);
-            foreach (string command in commands) child.StandardInput.WriteLine(command);
-            child.StandardInput.Close();
-            string output = child.StandardOutput.ReadToEnd();
-            Assert.True(child.WaitForExit(120_000));
-            return output;
-        }
-
-        internal static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "phainon-settings-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "config"));
-            foreach (string file in Directory.GetFiles(AppContext.BaseDirectory).Where(f => f.EndsWith(".dll") || f.EndsWith(".json") || f.EndsWith(".bnk")))
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            Directory.CreateDirectory(Path.Combine(folder, "ui"));
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "ui")))
-                File.Copy(file, Path.Combine(folder, "ui", Path.GetFileName(file)));
-            return folder;
-        }
-
-        internal static void Write(string folder, string file, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file)));
-            File.AppendAllText(Path.Combine(folder, file), text);
-        }
-
         [Fact]
         public void ConfigFile_IsWritten_AndItsChangesAndOldDefaultsTakeEffectAtTheNextStart()
         {
-            string folder = NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                string first = Start(folder, null, "voice");
+                string first = Play.Start(folder, null, "voice");
                 string cfg = File.ReadAllText(Path.Combine(folder, "config", "com.Evlelor.PhainonMod.cfg"));
                 Assert.Contains("Voice Volume = 100", cfg);
                 Assert.Contains("Enable Gauge = true", cfg);
@@ -60,9 +23,9 @@ namespace PhainonMod.Tests
                 Assert.Contains("voice volume 100 (config 100)", first);
 
                 // The player edits the cfg; the unsaved defaults file still holds an old default.
-                Write(folder, "config/com.Evlelor.PhainonMod.cfg", "\n[Sound]\nVoice Volume = 40\n\n[Skills]\nLegacy Soulscorch Edict = true\n");
-                Write(folder, "BepInEx/config/PhainonMod.unsaved-defaults.cfg", "[Damage]\nSoulscorch Edict = 15\n");
-                string second = Start(folder, null, "voice");
+                Play.Write(folder, "config/com.Evlelor.PhainonMod.cfg", "\n[Sound]\nVoice Volume = 40\n\n[Skills]\nLegacy Soulscorch Edict = true\n");
+                Play.Write(folder, "BepInEx/config/PhainonMod.unsaved-defaults.cfg", "[Damage]\nSoulscorch Edict = 15\n");
+                string second = Play.Start(folder, null, "voice");
                 Assert.Contains("Soulscorch Edict: legacy mode", second);
                 Assert.Contains("voice volume 40 (config 40)", second);
                 Assert.Contains("'Soulscorch Edict' still held the old default 15; updated to the new default 9.5", second);
@@ -74,10 +37,10 @@ namespace PhainonMod.Tests
         public void RiskOfOptions_PageGetsTheOptionsAndTheIcon_OnlyWhenInstalled()
         {
             Assert.Contains("options: none", Play.Run("options"));
-            string folder = NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                string output = Start(folder, "riskofoptions", "options");
+                string output = Play.Start(folder, "riskofoptions", "options");
                 Assert.Contains("RiskOfOptions: 16 entries added", output);
                 Assert.Contains("RiskOfOptions: mod icon <- texPhainonModOptionsIcon.png (64x64)", output);
                 Assert.Contains("options com.Evlelor.PhainonMod: 16 option(s), icon texPhainonModOptionsIcon", output);
@@ -91,10 +54,10 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("AncientScepter: not installed.", Play.LoadLog);
             Assert.Contains("no item ITEM_ANCIENT_SCEPTER", Play.Run("run", "give ITEM_ANCIENT_SCEPTER"));
-            string folder = NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                string output = Start(folder, "scepter", "run", "status", "give ITEM_ANCIENT_SCEPTER", "status");
+                string output = Play.Start(folder, "scepter", "run", "status", "give ITEM_ANCIENT_SCEPTER", "status");
                 Assert.Contains("AncientScepter: Beginning of the End registered for PhainonBody.", output);
                 Assert.Contains("AncientScepter: item ITEM_ANCIENT_SCEPTER", output);
                 string[] after = output.Split("> give ITEM_ANCIENT_SCEPTER");
@@ -109,11 +72,11 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("Voice: lib not loaded", Play.LoadLog);
             Assert.Contains("voiceovers 0, body voice no", Play.Run("run", "voice"));
-            string folder = NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[Sound]\nVoice Volume = 40\n");
-                string output = Start(folder, "voiceover", "run", "voice lobby", "tick 700", "press secondary", "tick 30", "voice");
+                Play.Write(folder, "config/com.Evlelor.PhainonMod.cfg", "[Sound]\nVoice Volume = 40\n");
+                string output = Play.Start(folder, "voiceover", "run", "voice lobby", "tick 700", "press secondary", "tick 30", "voice");
                 Assert.Contains("Voice: PhainonVoiceoverComponent registered for PhainonBody", output);
                 Assert.Contains("voice volume 40 (config 40), voiceovers 1, body voice yes", output);
                 Assert.Contains("voice lines: Play_PhainonVO_Lobby, Play_PhainonVO_Spawn, Play_PhainonVO_LetThereBeLight", output);
@@ -125,11 +88,11 @@ namespace PhainonMod.Tests
         public void Bazaar_DonationRewardIsSetAndAnOldDefaultMoved_OnlyWhenInstalled()
         {
             Assert.DoesNotContain("BazaarIsMyHaven", Play.LoadLog);
-            string folder = NewFolder();
+            string folder = Play.NewFolder();
             try
             {
-                Write(folder, "config/Def.BazaarIsMyHaven.cfg", "[11 Donate]\nRewardListPhainon = 3xScrapGreen\n");
-                string output = Start(folder, "bazaar,scepter");
+                Play.Write(folder, "config/Def.BazaarIsMyHaven.cfg", "[11 Donate]\nRewardListPhainon = 3xScrapGreen\n");
+                string output = Play.Start(folder, "bazaar,scepter");
                 Assert.Contains("BazaarIsMyHaven: Donation Altar reward default for Phainon: ITEM_ANCIENT_SCEPTER.", output);
                 Assert.Contains("BazaarIsMyHaven: RewardListPhainon 3xScrapGreen -> ITEM_ANCIENT_SCEPTER.", output);
                 Assert.Contains("RewardListPhainon = ITEM_ANCIENT_SCEPTER", File.ReadAllText(Path.Combine(folder, "config", "Def.BazaarIsMyHaven.cfg")));
@@ -138,13 +101,6 @@ namespace PhainonMod.Tests
         }
 
         // Starts the example with the mods listed, in a folder of its own, and returns what it printed.
-        static string StartWith(string mods, params string[] commands)
-        {
-            string folder = NewFolder();
-            try { return Start(folder, mods, commands); }
-            finally { Directory.Delete(folder, true); }
-        }
-
         // The commands that transform the player into Khaslana and cast Stardeath Verdict at the target.
         static readonly string[] Stardeath = { "give PhainonCoreflame 12", "press special 40", "tick 120", "press special 3", "tick 400", "status" };
 
@@ -153,7 +109,7 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("EnemiesReturnsCompat: EnemiesReturns not installed.", Play.LoadLog);
             Assert.Contains("no buff ImmuneToAllDamageExceptHammer", Play.Run("run", "buff ImmuneToAllDamageExceptHammer 1 target"));
-            string output = StartWith("enemiesreturns", new[] { "run 5", "tick 90", "emote", "buff ImmuneToAllDamageExceptHammer 1 target" }.Concat(Stardeath).ToArray());
+            string output = Play.StartWith("enemiesreturns", new[] { "run 5", "tick 90", "emote", "buff ImmuneToAllDamageExceptHammer 1 target" }.Concat(Stardeath).ToArray());
             Assert.Contains("EnemiesReturnsCompat: LemurianBody(Clone) would emote", output);
             Assert.Contains("emote: LemurianBody(Clone) state GenericCharacterMain", output);
             // The small meteors bounce off the armor; the giant one carries the boss weapon type and kills.
@@ -169,7 +125,7 @@ namespace PhainonMod.Tests
             string without = Play.Run(new[] { "run 5", "tick 90", "team Neutral" }.Concat(Stardeath).ToArray());
             Assert.Contains("timer 20 s), 0 enemies", without);
             Assert.Contains("target LemurianBody(Clone) health 110/110", without);
-            string output = StartWith("hunk", new[] { "run 5", "tick 90", "team Neutral", "buff buffHunkInfected 1 target" }.Concat(Stardeath).ToArray());
+            string output = Play.StartWith("hunk", new[] { "run 5", "tick 90", "team Neutral", "buff buffHunkInfected 1 target" }.Concat(Stardeath).ToArray());
             Assert.Contains("G-Virus host (buffHunkInfected found) and its parasite (RobHunkParasiteBody found)", output);
             Assert.Contains("timer 20 s), 1 enemies", output);
             Assert.Contains("target dead", output);
@@ -180,7 +136,7 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("RiskOfRuinaCompat: Risk of Ruina not installed.", Play.LoadLog);
             Assert.Contains("ruina: not loaded", Play.Run("run", "lock"));
-            string output = StartWith("ruina", "run 5", "tick 90", "give PhainonCoreflame 12", "press special 40", "tick 120", "lock player", "lock target");
+            string output = Play.StartWith("ruina", "run 5", "tick 90", "give PhainonCoreflame 12", "press special 40", "tick 120", "lock player", "lock target");
             Assert.Contains("refused modded state RiskOfRuinaMod.Modules.Misc.LockState from RiskOfRuinaMod on PhainonBody(Clone) (Body machine, Khaslana)", output);
             string player = output.Split('\n').First(l => l.StartsWith("lock: PhainonBody(Clone)"));
             Assert.Contains("state PhainonMain", player);
@@ -193,7 +149,7 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("ForgottenRelicsCompat: Forgotten Relics not installed.", Play.LoadLog);
             Assert.Contains("relics: not loaded", Play.Run("run", "shrine"));
-            string output = StartWith("relics", "run 5", "tick 90", "shrine", "tar grant");
+            string output = Play.StartWith("relics", "run 5", "tick 90", "shrine", "tar grant");
             Assert.Contains("shrine: ConditionsNotMet to PhainonBody(Clone); EssenceOfTar x0, TarCorruptionHidden x0, controller no", output);
             Assert.Contains("removed 1 FRCSharp.EssenceOfTarController (1 spawn re-grant(s) unsubscribed), EssenceOfTar x1", output);
             Assert.Contains("tar: EssenceOfTar x0, TarCorruptionHidden x0, controller no", output);
@@ -206,7 +162,7 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("StatArgSlowHooks: R2API.RecalculateStats 1.0.0: GetStatMods is not as expected (0 StatHookEventHandler.Invoke calls, 1 expected)", Play.LoadLog);
             Assert.Contains("StatArgSlowHooks: Moonstorm Shared Utils not installed; nothing to wrap.", Play.LoadLog);
-            string output = StartWith("msu");
+            string output = Play.StartWith("msu");
             Assert.Contains("StatArgSlowHooks: MSU 1.0.0: MSUContentBehaviour.GetStatCoefficients not wrapped, as R2API's stat handlers are not", output);
         }
 
@@ -214,7 +170,7 @@ namespace PhainonMod.Tests
         public void BaseVoiceoverLib_BuyingARedChestEmitsTheChestLine_OnlyWhenInstalled()
         {
             Assert.Contains("sounds: none", Play.Run("run", "tick 700", "chest red"));
-            string output = StartWith("voiceover", "run 5", "tick 700", "chest red");
+            string output = Play.StartWith("voiceover", "run 5", "tick 700", "chest red");
             Assert.Contains("Voice: Play_PhainonVO_ChestRed emitted (chest, legendary inside)", output);
             Assert.Contains("(Tier3), opened True; sounds: Play_PhainonVO_ChestRed", output);
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using PhainonMod.Components;
@@ -139,24 +138,11 @@ namespace PhainonMod.Tests
         public void UseBundleModelOff_KeepsTheMercPlaceholderModel()
         {
             // The setting is read at startup: the example starts as a child process in a folder whose BepInEx config has it off.
-            string folder = Path.Combine(Path.GetTempPath(), "phainon-visuals-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Path.Combine(folder, "BepInEx", "config"));
+            string folder = Play.NewFolder();
             try
             {
-                foreach (string file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll").Concat(Directory.GetFiles(AppContext.BaseDirectory, "*.json")))
-                    File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-                File.WriteAllText(Path.Combine(folder, "BepInEx", "config", "PhainonMod.unsaved-defaults.cfg"), "[Phainon]\nUse Bundle Model = false\n");
-                var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-                {
-                    WorkingDirectory = folder, RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false,
-                };
-                start.ArgumentList.Add(Path.Combine(folder, "PhainonExample.dll"));
-                using Process child = Process.Start(start);
-                child.StandardInput.WriteLine("run 5");
-                child.StandardInput.WriteLine("status");
-                child.StandardInput.Close();
-                string output = child.StandardOutput.ReadToEnd();
-                Assert.True(child.WaitForExit(120_000));
+                Play.Write(folder, "BepInEx/config/PhainonMod.unsaved-defaults.cfg", "[Phainon]\nUse Bundle Model = false\n");
+                string output = Play.Start(folder, null, "run 5", "status");
                 Assert.Contains("Model: 'Use Bundle Model' is off; keeping the Merc placeholder model", output);
                 Assert.Contains("body PhainonBody(Clone)", output);
             }
