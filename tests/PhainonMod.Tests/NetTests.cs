@@ -59,6 +59,17 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
+        public void TransformationOfARemoteOwnersBodyIsSentToItsFormMachine()
+        {
+            // The owner's client entered the transformation; the server's copy of the Weapon machine gets it relayed.
+            string output = Play.Run("run 5", "tick 90", "give PhainonCoreflame 12", "owner client", "relay Weapon TransformIntoKhaslana", "client tick 1", "status");
+            Assert.Contains("FormStateNet: PhainonBody(Clone) -> KhaslanaSpawn (message to owner connection 1).", output);
+            Assert.Contains("EnterFormStateMessage: PhainonBody(Clone) state 0 (received as owner).", output);
+            Assert.Contains("machine Form: KhaslanaSpawn", output);
+            Assert.Contains("Transform: ok", Play.Run("client tick 120", "owner host"));
+        }
+
+        [Fact]
         public void ExitOfARemoteOwnersKhaslanaIsSentToItsFormMachine()
         {
             Transform();
