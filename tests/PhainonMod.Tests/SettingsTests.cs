@@ -37,16 +37,11 @@ namespace PhainonMod.Tests
         public void RiskOfOptions_PageGetsTheOptionsAndTheIcon_OnlyWhenInstalled()
         {
             Assert.Contains("options: none", Play.Run("options"));
-            string folder = Play.NewFolder();
-            try
-            {
-                string output = Play.Start(folder, "riskofoptions", "options");
-                Assert.Contains("RiskOfOptions: 16 entries added", output);
-                Assert.Contains("RiskOfOptions: mod icon <- texPhainonModOptionsIcon.png (64x64)", output);
-                Assert.Contains("options com.Evlelor.PhainonMod: 16 option(s), icon texPhainonModOptionsIcon", output);
-                Assert.Contains("option [Sound] Voice Volume = 100 (StepSliderOption)", output);
-            }
-            finally { Directory.Delete(folder, true); }
+            string output = Play.StartWith("riskofoptions", "options");
+            Assert.Contains("RiskOfOptions: 16 entries added", output);
+            Assert.Contains("RiskOfOptions: mod icon <- texPhainonModOptionsIcon.png (64x64)", output);
+            Assert.Contains("options com.Evlelor.PhainonMod: 16 option(s), icon texPhainonModOptionsIcon", output);
+            Assert.Contains("option [Sound] Voice Volume = 100 (StepSliderOption)", output);
         }
 
         [Fact]
@@ -54,17 +49,12 @@ namespace PhainonMod.Tests
         {
             Assert.Contains("AncientScepter: not installed.", Play.LoadLog);
             Assert.Contains("no item ITEM_ANCIENT_SCEPTER", Play.Run("run", "give ITEM_ANCIENT_SCEPTER"));
-            string folder = Play.NewFolder();
-            try
-            {
-                string output = Play.Start(folder, "scepter", "run", "status", "give ITEM_ANCIENT_SCEPTER", "status");
-                Assert.Contains("AncientScepter: Beginning of the End registered for PhainonBody.", output);
-                Assert.Contains("AncientScepter: item ITEM_ANCIENT_SCEPTER", output);
-                string[] after = output.Split("> give ITEM_ANCIENT_SCEPTER");
-                Assert.Contains("skill Special: PhainonBeginningOfTheEnd stock", after[0]);
-                Assert.Contains("skill Special: PhainonBeginningOfTheEndScepter stock", after[1]);
-            }
-            finally { Directory.Delete(folder, true); }
+            string output = Play.StartWith("scepter", "run", "status", "give ITEM_ANCIENT_SCEPTER", "status");
+            Assert.Contains("AncientScepter: Beginning of the End registered for PhainonBody.", output);
+            Assert.Contains("AncientScepter: item ITEM_ANCIENT_SCEPTER", output);
+            string[] after = output.Split("> give ITEM_ANCIENT_SCEPTER");
+            Assert.Contains("skill Special: PhainonBeginningOfTheEnd stock", after[0]);
+            Assert.Contains("skill Special: PhainonBeginningOfTheEndScepter stock", after[1]);
         }
 
         [Fact]
