@@ -238,7 +238,7 @@ namespace PhainonMod.Visuals
             mesh = filter ? filter.sharedMesh : null;
             var tinted = new List<string>();
             Material material = mesh && renderer && renderer.sharedMaterial ? TintedCopy(renderer.sharedMaterial, palette, tinted, true) : null;
-            AddEntry(field, key, key, null, false, material
+            AddEntry(field, key, key, material ? source : null, false, material
                 ? $"shell {mesh.name} / {material.name} [{string.Join(",", tinted)}]"
                 : "shell: " + (!source ? "source missing" : "no mesh with a material"));
             return material;

@@ -7,6 +7,7 @@ using RoR2.CharacterAI;
 using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.Rendering;
 
 namespace RoR2
 {
@@ -46,6 +47,7 @@ namespace RoR2
             else if (file.EndsWith("Display") && (key.EndsWith(".prefab") || key.StartsWith("Prefabs/CharacterDisplays/"))) prefab = Display(file);
             else if (!legacy && key.EndsWith(".asset") && file.StartsWith("idrs")) return TryItemDisplayRuleSet(file, type, out asset);
             else if (!legacy && key.EndsWith(".prefab") && file == "MeteorStorm") prefab = MeteorStorm();
+            else if (!legacy && key.EndsWith(".prefab") && (file == "GrandParentSun" || file == "GrandparentGravSphereGhost")) prefab = Sphere(file);
             else if (IsEffectKey(key, file, legacy)) prefab = Effect(file);
             if (!prefab) return false;
             if (type == null || type == typeof(GameObject) || type == typeof(UnityEngine.Object)) { asset = prefab; return true; }
@@ -322,9 +324,58 @@ namespace RoR2
             root.AddComponent<EffectComponent>().applyScale = true;
             root.AddComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Always;
             root.AddComponent<DestroyOnTimer>().duration = 2f;
+            // Its look: particle parts drawn with materials on the game's effect shaders.
+            foreach (var (child, material, shader) in effectParts.TryGetValue(effectName, out var parts) ? parts : new[] { ("Particles", "mat" + effectName, CloudRemap) })
+                Child(root.transform, child).AddComponent<ParticleSystem>().GetComponent<ParticleSystemRenderer>().sharedMaterial = EffectMaterial(material, shader);
             // The game's own effects are in the EffectCatalog: taken in with the content packs, or at once when built later.
             if (EffectCatalog.availability.available) EffectCatalog.StandInAdd(new[] { new EffectDef(root) });
             else gameEffects.Add(new EffectDef(root));
+            return root;
+        }
+
+        private const string CloudRemap = "Hopoo Games/FX/Cloud Remap";
+
+        // The parts of the game's effects whose names the code reads (child, material, shader); any other effect has one Cloud Remap part.
+        private static readonly Dictionary<string, (string child, string material, string shader)[]> effectParts = new Dictionary<string, (string, string, string)[]>
+        {
+            ["VoidMegaCrabAntimatterExplosion"] = new[]
+            {
+                ("Sphere", "matVoidCrabAntiMatterParticleSphere", CloudRemap), ("Donut", "matVoidCrabAntiMatterParticleDonut", "Hopoo Games/FX/Cloud Intersection Remap"),
+                ("Distortion", "matVoidCrabAntiMatterDistortion", "Hopoo Games/FX/Distortion"), ("Debris", "matVoidCrabAntiMatterDebris", CloudRemap),
+            },
+        };
+
+        // A material on one of the game's effect shaders; a remap shader's material has its own ramp.
+        private static Material EffectMaterial(string materialName, string shaderName)
+        {
+            var material = new Material(EffectShader(shaderName)) { name = materialName };
+            if (material.HasProperty("_RemapTex")) material.SetTexture("_RemapTex", new Texture2D(256, 1) { name = "texRamp" + materialName.Substring(3) });
+            return material;
+        }
+
+        // The game's remap shaders (Cloud Remap and its kin) declare the properties that effect code reads and sets; the others none.
+        private static Shader EffectShader(string shaderName)
+        {
+            Shader shader = Shader.Find(shaderName);
+            if (!shaderName.Contains("Remap") || shader.GetPropertyCount() > 0) return shader;
+            shader.RegisterProperty("_TintColor", ShaderPropertyType.Color);
+            foreach (string texture in new[] { "_MainTex", "_RemapTex" }) shader.RegisterProperty(texture, ShaderPropertyType.Texture);
+            // Additive (One / One) by default.
+            foreach (string one in new[] { "_SrcBlend", "_DstBlend", "_Boost", "_AlphaBoost", "_InvFade" }) shader.RegisterProperty(one, ShaderPropertyType.Float, 1f);
+            foreach (string zero in new[] { "_AlphaBias", "_CloudsOn", "_Cull" }) shader.RegisterProperty(zero, ShaderPropertyType.Float);
+            return shader;
+        }
+
+        // The Grandparent's sun and grav sphere (kept per key by Addressables): a sphere mesh (its six poles, radius 1) with its Cloud Remap material.
+        private static GameObject Sphere(string prefabName)
+        {
+            var root = new GameObject(prefabName);
+            StandIn.MarkAsset(root);
+            var mesh = new Mesh { name = prefabName + "Mesh" };
+            mesh.vertices = new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down, Vector3.forward, Vector3.back };
+            mesh.triangles = new[] { 0, 2, 4, 2, 1, 4, 1, 3, 4, 3, 0, 4, 2, 0, 5, 1, 2, 5, 3, 1, 5, 0, 3, 5 };
+            root.AddComponent<MeshFilter>().sharedMesh = mesh;
+            root.AddComponent<MeshRenderer>().sharedMaterial = EffectMaterial("mat" + prefabName, CloudRemap);
             return root;
         }
 

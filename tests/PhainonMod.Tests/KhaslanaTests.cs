@@ -128,6 +128,7 @@ namespace PhainonMod.Tests
             Assert.Contains("Stardeath: start (Scourge 6 -> 2", output);
             Assert.Contains("Stardeath: done", output);
             Assert.DoesNotContain("Stardeath: done, 0 mini hits", output);
+            Assert.Matches(@"KhaslanaStardeathBall x\d+, KhaslanaStardeathMini x\d+", Play.Run("effects"));
             Assert.Equal(2, Count("PhainonScourge"));
             output = Play.Run("press special 3", "tick 60");
             Assert.DoesNotContain("Stardeath: start", output);

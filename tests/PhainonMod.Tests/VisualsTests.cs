@@ -55,8 +55,8 @@ namespace PhainonMod.Tests
 
             string after = Play.Run("tick 60", "status");
             Assert.Contains("bursts PhainonTransformFlash x6, KhaslanaFinalHitNova x8", after);
-            // No flare material without the game's Cloud Remap effects: the chest flare is the placeholder "none".
-            Assert.Contains("chest flare none (no flare material)", after);
+            Assert.Contains("sphere spawned", after);
+            Assert.Contains("chest flare 0.4-0.65 s on HandR", after);
             Assert.Contains("machine Body: PhainonMain", after);
             Assert.True(Shown("PhainonTransformFlash") > flashes);
             Assert.Equal(novas + 1, Shown("KhaslanaFinalHitNova"));
@@ -150,16 +150,18 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
-        public void RecolouredEffects_AreBuiltFromTheGamesEffects_AndRegistered()
+        public void RecolouredEffects_AreBuiltFromTheGamesEffects_InTheirPalette_AndRegistered()
         {
-            Assert.Matches(@"Effects: 20 of 25 built, 19 EffectDef\(s\)", Play.LoadLog);
+            Assert.Matches(@"Effects: 25 of 25 built, 21 EffectDef\(s\)", Play.LoadLog);
+            Assert.Contains("PhainonSlashSwing from RoR2/Base/Merc/MercSwordSlash.prefab: 1 material instance(s) [_RemapTex x1, _TintColor x1], 1 particle system(s)", Play.LoadLog);
+            Assert.Contains("[4 arcs on, core on", Play.LoadLog);
             Assert.Contains("Stardeath visuals: warning KhaslanaMeteorWarning, travel KhaslanaMeteorTravel", Play.LoadLog);
-            var names = Enumerable.Range(0, EffectCatalog.effectCount).Select(i => EffectCatalog.GetEffectDef((EffectIndex)i).prefab.name).ToList();
-            foreach (string effect in new[] { "PhainonSlashSwing", "PhainonTransformFlash", "KhaslanaFinalHit", "KhaslanaMeteorImpact" })
-                Assert.Contains(effect, names);
-            // What is left off needs the art: the brace shells (meshes) and the flare trail (a Cloud Remap material).
-            Assert.Contains("braceFieldSun = none", Play.LoadLog);
-            Assert.Contains("flaresTrail = none", Play.LoadLog);
+            var prefabs = Enumerable.Range(0, EffectCatalog.effectCount).Select(i => EffectCatalog.GetEffectDef((EffectIndex)i).prefab).ToList();
+            foreach (string effect in new[] { "PhainonTransformFlash", "KhaslanaFinalHit", "KhaslanaMeteorImpact", "KhaslanaStardeathBall", "KhaslanaStardeathMini" })
+                Assert.Contains(effect, prefabs.Select(p => p.name));
+            string Ramp(string effect) => prefabs.First(p => p.name == effect).GetComponentInChildren<ParticleSystemRenderer>().sharedMaterial.GetTexture("_RemapTex").name;
+            Assert.Equal("texPhainonRampPhainonGold", Ramp("PhainonSlashSwing"));
+            Assert.Equal("texPhainonRampKhaslanaIce", Ramp("KhaslanaSlashSwing"));
         }
     }
 }
