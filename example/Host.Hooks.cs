@@ -106,19 +106,28 @@ namespace PhainonExample
 
         static DroneDef standInDrone;
 
-        // scrap [option]: a drone scrapper beside the player lists his drones in its picker (through his interactor), and he picks
-        // that option (the last); prints the options, the scrap's tier and count, and how many minions he still has. Drone1Body
-        // is a scrappable white drone in the drone catalog, as in the game's.
-        void Command_scrap(string[] words)
+        // Drone1Body is a scrappable white drone in the drone catalog, as in the game's.
+        static DroneDef StandInDrone()
         {
             if (!standInDrone)
             {
                 StandInPrefabs.TryBuild("Prefabs/CharacterBodies/Drone1Body", typeof(GameObject), out UnityEngine.Object built);
                 standInDrone = ScriptableObject.CreateInstance<DroneDef>();
                 standInDrone.bodyPrefab = built as GameObject;
+                standInDrone.masterPrefab = MasterCatalog.StandInMasterPrefabFor(standInDrone.bodyPrefab, "Drone1Body");
                 standInDrone.nameToken = "DRONE_GUNNER_BODY_NAME";
                 DroneCatalog.StandInAdd(new[] { standInDrone });
             }
+            return standInDrone;
+        }
+
+        int Minions(bool withBody = false) => CharacterMaster.readOnlyInstancesList.Count(m => m && m.minionOwnership && m.minionOwnership.ownerMaster == Player && (!withBody || m.GetBody()));
+
+        // scrap [option]: a drone scrapper beside the player lists his drones in its picker (through his interactor), and he picks
+        // that option (the last); prints the options, the scrap's tier and count, and how many minions he still has.
+        void Command_scrap(string[] words)
+        {
+            StandInDrone();
             var scrapperObject = new GameObject("DroneScrapper");
             scrapperObject.transform.position = Body.transform.position + Vector3.forward * 3f;
             scrapperObject.AddComponent<EntityStateMachine>();
@@ -130,12 +139,55 @@ namespace PhainonExample
                 GameObject drone = UnityEngine.Networking.NetworkServer.FindLocalObject(option.networkID);
                 Console.WriteLine($"scrap option: {(drone ? drone.name : "gone")}, drone {option.droneIndex}, upgrades {option.droneUpgradeCount}");
             }
-            int minions() => CharacterMaster.readOnlyInstancesList.Count(m => m && m.minionOwnership && m.minionOwnership.ownerMaster == Player);
-            int before = minions();
+            int before = Minions();
             picker.SubmitChoice(words.Length > 1 ? (int)Number(words[1]) : picker.options.Length - 1);
             Tick(1);
-            Console.WriteLine($"scrap: {picker.options.Length} option(s); scrapped {scrapper.lastScrappedTier} x{scrapper.lastScrapDropCount}; minions {before} -> {minions()}");
+            Console.WriteLine($"scrap: {picker.options.Length} option(s); scrapped {scrapper.lastScrappedTier} x{scrapper.lastScrapDropCount}; minions {before} -> {Minions()}");
             UnityEngine.Object.Destroy(scrapperObject);
+        }
+
+        // summon <drone|vendor|egg>: beside the player a drone for sale (a summoning purchase), the drone vendor's terminal, or a
+        // Lemurian egg (a pickup picker), which he uses through his interactor, offering the egg his first item; prints what it
+        // offered him and how many of his minions have a body before and after.
+        void Command_summon(string[] words)
+        {
+            var station = new GameObject(words[1]);
+            station.transform.position = Body.transform.position + Vector3.forward * 2f;
+            switch (words[1])
+            {
+                case "drone":
+                    var summon = station.AddComponent<SummonMasterBehavior>();
+                    summon.masterPrefab = MasterPrefab("Drone1Body");
+                    station.AddComponent<PurchaseInteraction>().onPurchase.AddListener(summon.OpenSummon);
+                    break;
+                case "vendor":
+                    var vendor = station.AddComponent<DroneVendorTerminalBehavior>();
+                    vendor.droneIndex = StandInDrone().droneIndex;
+                    station.AddComponent<PurchaseInteraction>().onPurchase.AddListener(vendor.DispatchDrone);
+                    break;
+                default:
+                    var egg = station.AddComponent<RoR2.CharacterAI.LemurianEggController>();
+                    egg.masterPrefab = MasterPrefab("LemurianBody");
+                    station.AddComponent<PickupPickerController>().onPickupSelected.AddListener(egg.OfferItem);
+                    break;
+            }
+            Tick(1);
+            Interactor interactor = Body.GetComponent<Interactor>();
+            Interactability offer = station.GetComponent<IInteractable>().GetInteractability(interactor);
+            int before = Minions(true);
+            interactor.AttemptInteraction(station);
+            var picker = station.GetComponent<PickupPickerController>();
+            if (picker && picker.interactor)
+            {
+                // As the egg does: it takes the picker's user and lists his items, and he picks the first.
+                station.GetComponent<RoR2.CharacterAI.LemurianEggController>().AssignPotentialInteractor(picker.interactor);
+                ItemDef item = ItemCatalog.allItemDefs.First(d => !d.hidden && Player.inventory.GetItemCountPermanent(d) > 0);
+                picker.SetOptionsServer(new[] { new PickupPickerController.Option { pickup = new UniquePickup(PickupCatalog.FindPickupIndex(item.itemIndex)), available = true } });
+                picker.SubmitChoice(0);
+            }
+            Tick(1);
+            Console.WriteLine($"summon {words[1]}: {offer} to {Body.name}; minions with a body {before} -> {Minions(true)}");
+            if (station) UnityEngine.Object.Destroy(station);
         }
 
         // dot: the target inflicts a bleed on the player.
@@ -163,16 +215,21 @@ namespace PhainonExample
         // minion [body]: summons a minion (a monster body, LemurianBody by default) owned by the player, beside him.
         void Command_minion(string[] words)
         {
-            string bodyName = words.Length > 1 ? words[1] : "LemurianBody";
-            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
-            if (!bodyPrefab && StandInPrefabs.TryBuild("Prefabs/CharacterBodies/" + bodyName, typeof(GameObject), out UnityEngine.Object built))
-                bodyPrefab = built as GameObject;
             CharacterMaster minion = new MasterSummon
             {
-                masterPrefab = MasterCatalog.StandInMasterPrefabFor(bodyPrefab, bodyName), position = Body.transform.position + Vector3.right * 3f,
+                masterPrefab = MasterPrefab(words.Length > 1 ? words[1] : "LemurianBody"), position = Body.transform.position + Vector3.right * 3f,
                 rotation = Quaternion.identity, summonerBodyObject = Body.gameObject, ignoreTeamMemberLimit = true,
             }.Perform();
             Console.WriteLine(minion ? $"minion {minion.name} summoned, owner {(minion.minionOwnership.ownerMaster ? minion.minionOwnership.ownerMaster.name : "none")}" : "minion: summon refused");
+        }
+
+        // The master prefab of a body (a catalog body, or a plain game body built by name).
+        static GameObject MasterPrefab(string bodyName)
+        {
+            GameObject bodyPrefab = BodyCatalog.FindBodyPrefab(bodyName);
+            if (!bodyPrefab && StandInPrefabs.TryBuild("Prefabs/CharacterBodies/" + bodyName, typeof(GameObject), out UnityEngine.Object built))
+                bodyPrefab = built as GameObject;
+            return MasterCatalog.StandInMasterPrefabFor(bodyPrefab, bodyName);
         }
 
         // items: prints the HUD's item bar (each icon's item, count, disabled flag, overlay sprite and image colour) and the player's item count per tier.
@@ -195,15 +252,31 @@ namespace PhainonExample
             Console.WriteLine($"facing ({forward.x:0.##}, {forward.z:0.##}), aim ({Body.inputBank.aimDirection.x:0.##}, {Body.inputBank.aimDirection.z:0.##})");
         }
 
-        // escape: the run's escape sequence runs out and kills every character (the game's run-ending kill).
+        // escape [zone|void|champ]: a run-ending kill: the escape sequence runs out and kills every character, or the escape ship's zone
+        // leaves and kills the stragglers outside it, or a zone void-kills every player outside it, or a Champ Rush fails.
         void Command_escape(string[] words)
         {
             CharacterBody body = Body;
-            var escape = new GameObject("EscapeSequenceController").AddComponent<EscapeSequenceController>();
-            escape.KillAllCharacters();
-            UnityEngine.Object.Destroy(escape.gameObject);
+            var killer = new GameObject("RunEndKill");
+            killer.transform.position = body.transform.position + Vector3.forward * 100f;
+            switch (words.Length > 1 ? words[1] : "")
+            {
+                case "zone": killer.AddComponent<EscapeSequenceExtractionZone>().KillAllStragglers(); break;
+                case "void": killer.AddComponent<MultiBodyTrigger>().KillAllOutsideWithVoidDeath(); break;
+                case "champ": killer.AddComponent<EntityStateMachine>().SetState(new EntityStates.Missions.ChampRush.FailChampRush()); break;
+                default: killer.AddComponent<EscapeSequenceController>().KillAllCharacters(); break;
+            }
+            UnityEngine.Object.Destroy(killer);
             Tick(1);
             Console.WriteLine($"escape: {body.name} {(body && body.healthComponent.alive ? "alive" : "dead")}");
+        }
+
+        // numbers: prints the damage numbers shown since the last `numbers` (each hit's amount and the colour DamageColor gave it).
+        void Command_numbers(string[] words)
+        {
+            var shown = DamageNumberManager.instance.standInShown;
+            Console.WriteLine("damage numbers: " + (shown.Count > 0 ? string.Join(", ", shown.Select(n => $"{n.amount:0.#} #{ColorUtility.ToHtmlStringRGB(n.color)}")) : "none"));
+            shown.Clear();
         }
 
         // umbra: takes a shadow copy's data from the player's master (as the game's MasterCopySpawnCard does) and prints the items it would carry.

@@ -99,35 +99,39 @@ namespace PhainonExample
             Console.WriteLine($"lock: {body.name} state {StateOf(body)}, overlays: {(overlays.Count > 0 ? string.Join(", ", overlays) : "none")}");
         }
 
-        // `shrine`: a Forgotten Relics Shrine of Tar at the player's feet, which he tries to use; prints what it offers him and his Essence of Tar.
+        // `shrine [begin]`: a Forgotten Relics Shrine of Tar at the player's feet, which he tries to use (or, with `begin`, whose purchase
+        // he begins straight, as another path would, past its interactability); prints what it offers him and his Essence of Tar.
         void Command_shrine(string[] words)
         {
             if (!ModLoaded("relics")) return;
             var shrine = new GameObject("ShrineOfTar");
             shrine.transform.position = Body.transform.position;
-            shrine.AddComponent<PurchaseInteraction>();
+            var purchase = shrine.AddComponent<PurchaseInteraction>();
             shrine.AddComponent<FRCSharp.ShrineOfTarComponent>();
             Tick(1);
             Interactor interactor = Body.GetComponent<Interactor>();
-            Interactability offer = shrine.GetComponent<PurchaseInteraction>().GetInteractability(interactor);
-            interactor.AttemptInteraction(shrine);
+            Interactability offer = purchase.GetInteractability(interactor);
+            if (words.Length > 1 && words[1] == "begin") purchase.OnInteractionBegin(interactor);
+            else interactor.AttemptInteraction(shrine);
             Tick(1);
-            Console.WriteLine($"shrine: {offer} to {Body.name}; {EssenceCounts()}");
+            Console.WriteLine($"shrine: {offer} to {Body.name}; {EssenceCounts(Player)}");
         }
 
-        static string EssenceCounts() =>
-            $"EssenceOfTar x{Instance.Player.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.essenceOfTarDef)}, "
-            + $"TarCorruptionHidden x{Instance.Player.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.tarCorruptionHiddenDef)}, "
-            + $"controller {(Instance.Player.GetComponent<FRCSharp.EssenceOfTarController>() ? "yes" : "no")}";
+        static string EssenceCounts(CharacterMaster master) =>
+            $"EssenceOfTar x{master.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.essenceOfTarDef)}, "
+            + $"TarCorruptionHidden x{master.inventory.GetItemCountTotal(FRCSharp.VF2ContentPackProvider.tarCorruptionHiddenDef)}, "
+            + $"controller {(master.GetComponent<FRCSharp.EssenceOfTarController>() ? "yes" : "no")}";
 
-        // `tar`: a Forgotten Relics Tar Essence orb reaches the player (or, with `grant`, the essence is given as the shrine gives it).
+        // `tar [grant|target]`: a Forgotten Relics Tar Essence orb reaches the player (or the target), or, with `grant`, the essence is
+        // given to the player as the shrine gives it; prints the Essence of Tar of the one it reached.
         void Command_tar(string[] words)
         {
             if (!ModLoaded("relics")) return;
+            CharacterMaster master = words.Length > 1 && words[1] == "target" ? Target : Player;
             if (words.Length > 1 && words[1] == "grant") FRCSharp.EssenceOfTarController.Grant(Player);
-            else new TarEssenceOrb { target = Body.mainHurtBox }.OnArrival();
+            else new TarEssenceOrb { target = master.GetBody().mainHurtBox }.OnArrival();
             Tick(1);
-            Console.WriteLine("tar: " + EssenceCounts());
+            Console.WriteLine("tar: " + EssenceCounts(master));
         }
 
         // `chest [red]`: a chest beside the player (a white item inside, or a red one), which he buys through his interactor.

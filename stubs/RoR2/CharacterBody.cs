@@ -271,10 +271,18 @@ namespace RoR2
         private void OnInventoryChangedBody()
         {
             statsDirty = true;
+            if (skillLocator && skillLocator.special && inventory) ReplaceSkillIfItemPresent(skillLocator.special, RoR2Content.Items.LunarSpecialReplacement.itemIndex, CommonAssets.lunarSpecialReplacementSkillDef);
             RecalculateStats();
             if (healthComponent) healthComponent.OnInventoryChanged();
             onInventoryChanged?.Invoke();
             onBodyInventoryChangedGlobal?.Invoke(this);
+        }
+
+        // A lunar replacement item overrides the slot with its skill while it is held (Essence of Heresy: Ruin on the special).
+        private void ReplaceSkillIfItemPresent(GenericSkill skill, ItemIndex itemIndex, Skills.SkillDef skillDef)
+        {
+            if (inventory.GetItemCountEffective(itemIndex) > 0) skill.SetSkillOverride(this, skillDef, GenericSkill.SkillOverridePriority.Replacement);
+            else skill.UnsetSkillOverride(this, skillDef, GenericSkill.SkillOverridePriority.Replacement);
         }
 
         private void EnsureBuffArray()

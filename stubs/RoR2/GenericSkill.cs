@@ -24,8 +24,10 @@ namespace RoR2
         public SkillOverride[] skillOverrides = new SkillOverride[0];
         public int stock;
         public float rechargeStopwatch;
-        public float cooldownScale = 1f;
-        public float flatCooldownReduction;
+        private float _cooldownScale = 1f;
+        private float _flatCooldownReduction;
+        public float cooldownScale { get => _cooldownScale; set { _cooldownScale = value; RecalculateFinalRechargeInterval(); } }
+        public float flatCooldownReduction { get => _flatCooldownReduction; set { _flatCooldownReduction = value; RecalculateFinalRechargeInterval(); } }
 
         public SkillFamily skillFamily => _skillFamily;
         public SkillDef defaultSkillDef => _skillFamily ? _skillFamily.defaultSkillDef : null;
@@ -34,7 +36,8 @@ namespace RoR2
         public int maxStock { get; private set; } = 1;
         public float baseRechargeInterval => skillDef ? skillDef.GetRechargeInterval(this) : 0f;
         public int rechargeStock => skillDef ? skillDef.GetRechargeStock(this) : 1;
-        public float finalRechargeInterval => Mathf.Min(baseRechargeInterval, Mathf.Max(0.5f, baseRechargeInterval * cooldownScale - flatCooldownReduction));
+        // Kept until the values are recalculated (RecalculateValues, a new skill, a new cooldown scale or reduction).
+        public float finalRechargeInterval { get; private set; }
         public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
         public BaseSkillInstanceData skillInstanceData { get; set; }
         public CharacterBody characterBody { get; private set; }
@@ -109,6 +112,7 @@ namespace RoR2
             _stateMachine = skillDef ? EntityStateMachine.FindByCustomName(gameObject, skillDef.activationStateMachineName) : null;
             if (skillDef) skillInstanceData = skillDef.OnAssigned(this);
             RecalculateMaxStock();
+            RecalculateFinalRechargeInterval();
             if (skillDef && skillDef.fullRestockOnAssign) { stock = maxStock; rechargeStopwatch = 0f; }
             else if (skillDef && skillDef.dontAllowPastMaxStocks) stock = Mathf.Min(stock, maxStock);
             onSkillChanged?.Invoke(this);
@@ -119,9 +123,13 @@ namespace RoR2
             maxStock = skillDef ? skillDef.GetMaxStock(this) : 1;
         }
 
+        private void RecalculateFinalRechargeInterval()
+            => finalRechargeInterval = Mathf.Min(baseRechargeInterval, Mathf.Max(0.5f, baseRechargeInterval * cooldownScale - flatCooldownReduction));
+
         public void RecalculateValues()
         {
             RecalculateMaxStock();
+            RecalculateFinalRechargeInterval();
             if (skillDef && skillDef.dontAllowPastMaxStocks) stock = Mathf.Min(stock, maxStock);
         }
 

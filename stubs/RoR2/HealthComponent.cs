@@ -179,11 +179,13 @@ namespace RoR2
 
             var report = new DamageReport(damageInfo, this, dealt, combinedBefore) { hitLowHealth = isHealthLow };
             GlobalEventManager.ServerDamageDealt(report);
-            GlobalEventManager.ClientDamageNotified(new DamageDealtMessage
+            var message = new DamageDealtMessage
             {
                 victim = gameObject, attacker = damageInfo.attacker, damage = dealt, crit = damageInfo.crit, position = damageInfo.position,
                 damageType = damageInfo.damageType, damageColorIndex = damageInfo.damageColorIndex, hitLowHealth = report.hitLowHealth,
-            });
+            };
+            GlobalEventManager.ClientDamageNotified(message);
+            DamageNumberManager.instance.SpawnDamageNumber(message.damage, message.position, message.crit, TeamComponent.GetObjectTeam(gameObject), message.damageColorIndex);
 
             if (!alive && wasAlive)
             {

@@ -21,6 +21,7 @@ namespace RoR2
             public static ItemDef IncreaseHealing = ItemCatalog.StandInVanilla("IncreaseHealing", ItemTier.Tier3);
             public static ItemDef InvadingDoppelganger = ItemCatalog.StandInVanilla("InvadingDoppelganger", ItemTier.NoTier, true);
             public static ItemDef LunarDagger = ItemCatalog.StandInVanilla("LunarDagger", ItemTier.Lunar);
+            public static ItemDef LunarSpecialReplacement = ItemCatalog.StandInVanilla("LunarSpecialReplacement", ItemTier.Lunar);
         }
 
         public static partial class Buffs

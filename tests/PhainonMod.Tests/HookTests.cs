@@ -1,5 +1,4 @@
 using RoR2;
-using UnityEngine;
 using Xunit;
 
 namespace PhainonMod.Tests
@@ -78,10 +77,50 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
-        public void TrueDamageHasItsOwnColour()
+        public void KhaslanasTrueDamageHitShowsItsOwnColour()
         {
-            Assert.Equal((Color)new Color32(0x98, 0x9a, 0xb6, 0xff), DamageColor.FindColor((DamageColorIndex)230));
-            Assert.NotEqual(DamageColor.FindColor((DamageColorIndex)230), DamageColor.FindColor(DamageColorIndex.Default));
+            try
+            {
+                // Weak meteors leave the target alive for the Eidolon 6 true-damage hit, the last number shown.
+                string output = Play_(Start, new[] { "give PhainonEidolon 6", "setting Damage/Stardeath_Small_Meteor 0.1", "setting Damage/Stardeath_Giant_Meteor 1" },
+                    Transform, new[] { "numbers", "press special 3", "tick 400", "numbers" });
+                Assert.Matches(@"damage numbers: ([\d.]+ #FFFFFF, )+[\d.]+ #989AB6\r?\n", output);
+            }
+            finally { Play.Run("setting Damage/Stardeath_Small_Meteor 10", "setting Damage/Stardeath_Giant_Meteor 100"); }
+        }
+
+        [Fact]
+        public void HeresysRuinListenerRunsThroughTheGuardOnAnInventoryChange()
+        {
+            // Ruin's cooldown grows with the second Essence only when its listener recalculates the slot.
+            string output = Play_(Start, new[] { "give LunarSpecialReplacement", "press special", "give LunarSpecialReplacement", "status" });
+            Assert.Contains("skill Special: LunarDetonator stock 0/1 cooldown 15.97", output);
+        }
+
+        [Fact]
+        public void DronesVendorDronesAndEggLemuriansJoinPhainonButNotKhaslana()
+        {
+            string output = Play_(Start, new[] { "give Syringe", "summon drone", "summon vendor", "summon egg" });
+            Assert.Contains("summon drone: Available to PhainonBody(Clone); minions with a body 0 -> 1", output);
+            Assert.Contains("summon vendor: Available to PhainonBody(Clone); minions with a body 1 -> 2", output);
+            Assert.Contains("summon egg: Available to PhainonBody(Clone); minions with a body 2 -> 3", output);
+            output = Play_(Transform, new[] { "summon drone", "summon vendor", "summon egg" });
+            Assert.Contains("drone purchase arrived while he is Khaslana", output);
+            Assert.Contains("summon drone: Available to PhainonBody(Clone); minions with a body 0 -> 0", output);
+            Assert.Contains("drone vendor drone arrived while he is Khaslana", output);
+            Assert.Contains("summon vendor: Available to PhainonBody(Clone); minions with a body 0 -> 0", output);
+            Assert.Contains("summon egg: ConditionsNotMet to PhainonBody(Clone); minions with a body 0 -> 0", output);
+        }
+
+        [Fact]
+        public void EveryRunEndingKillGoesThroughToKhaslana()
+        {
+            foreach (string kill in new[] { "zone", "void", "champ" })
+            {
+                string output = Play_(Start, Transform, new[] { "escape " + kill });
+                Assert.Contains("run-ending suicide allowed through", output);
+                Assert.Contains("escape: PhainonBody(Clone) dead", output);
+            }
         }
 
         [Fact]
@@ -209,7 +248,6 @@ namespace PhainonMod.Tests
         public void HooksWithoutAStandInPathReportThemselvesInstalled()
         {
             string log = Play.LoadLog;
-            Assert.Contains("RuinGuardHooks: Ruin's inventory listener guarded", log);
             Assert.Contains("AiTargetHooks: masters with ignoreFliers (0): none", log);
         }
 

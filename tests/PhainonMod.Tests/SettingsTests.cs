@@ -145,6 +145,21 @@ namespace PhainonMod.Tests
             Assert.Contains("tar: EssenceOfTar x0, TarCorruptionHidden x0, controller no", output);
         }
 
+        [Fact]
+        public void ForgottenRelics_AShrineOfTarBegunPastItsBlockIsSkippedForPhainon()
+        {
+            string output = Play.StartWith("relics", "run 5", "tick 90", "shrine begin");
+            Assert.Contains("ForgottenRelicsCompat: PhainonBody(Clone) reached the Shrine of Tar; skipped (Phainon).", output);
+        }
+
+        [Fact]
+        public void ForgottenRelics_ATarEssenceOrbDoesNothingOnPhainonButGivesOnTheTarget()
+        {
+            string output = Play.StartWith("relics", "run 5", "tick 90", "tar", "tar target");
+            Assert.Contains("ForgottenRelicsCompat: a Tar Essence orb reached PhainonBody(Clone); skipped", output);
+            Assert.Contains("tar: EssenceOfTar x1, TarCorruptionHidden x1, controller yes", output);
+        }
+
         // The wrap is an IL patch of R2API's GetStatMods, whose body the stand-in cannot hold: it reports its pattern
         // missing, and with MSU listed the MSU wrap reports that it depends on it.
         [Fact]
