@@ -28,13 +28,14 @@ namespace PhainonExample
             NetworkServer.StandInAs(RemoteClient, () => Execute(string.Join(" ", words.Skip(1))));
         }
 
-        // relay <machine> <state>: the server's copy of one of the body's state machines enters a state, as the game's
-        // NetworkStateMachine relays the state that the owning client's copy entered (one copy of each object here).
+        // relay <machine> <state>: the owning client's copy of one of the body's state machines enters a state, and the
+        // game's NetworkStateMachine relays it with its payload to the server's copy (one copy of each object here).
         void Command_relay(string[] words)
         {
             EntityStateMachine machine = EntityStateMachine.FindByCustomName(Body.gameObject, words[1]);
             Type type = typeof(PhainonMod.PhainonPlugin).Assembly.GetTypes().First(t => t.Name == words[2]);
-            machine.SetNextState(EntityStateCatalog.InstantiateState(type));
+            NetworkServer.StandInAs(RemoteClient, () => machine.SetState(EntityStateCatalog.InstantiateState(type)));
+            machine.StandInRelay();
             Tick(1);
             Console.WriteLine($"relayed {type.Name} to the server's {machine.customName} machine");
         }

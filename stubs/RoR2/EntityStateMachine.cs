@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using EntityStates;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace RoR2
 {
@@ -122,13 +123,43 @@ namespace RoR2
             return null;
         }
 
+        // The server's copy of the state that the owner's client entered on this machine, relayed with its payload as the
+        // game's NetworkStateMachine relays it (one object here, so it runs beside the owner's copy): it enters, runs and
+        // leaves on the server, leaving when the owner's copy does.
+        EntityState serverCopy, ownersCopy;
+
+        public void StandInRelay()
+        {
+            var payload = new NetworkWriter();
+            state.OnSerialize(payload);
+            ownersCopy = state;
+            serverCopy = EntityStateCatalog.InstantiateState(state.GetType());
+            serverCopy.outer = this;
+            serverCopy.OnDeserialize(new NetworkReader(payload));
+            NetworkServer.StandInAs(null, serverCopy.OnEnter);
+        }
+
         private void FixedUpdate()
         {
             if (nextState != null) SetState(nextState);
+            if (serverCopy != null) NetworkServer.StandInAs(null, RunServerCopy);
             EntityState current = state;
             if (current == null) return;
             current.fixedAge += Time.fixedDeltaTime;
             current.FixedUpdate();
+        }
+
+        private void RunServerCopy()
+        {
+            if (state == ownersCopy)
+            {
+                serverCopy.fixedAge += Time.fixedDeltaTime;
+                serverCopy.FixedUpdate();
+                return;
+            }
+            serverCopy.ModifyNextState(state);
+            serverCopy.OnExit();
+            serverCopy = null;
         }
 
         private void Update()

@@ -67,6 +67,18 @@ namespace PhainonMod.Tests
             Assert.Contains("EnterFormStateMessage: PhainonBody(Clone) state 0 (received as owner).", output);
             Assert.Contains("machine Form: KhaslanaSpawn", output);
             Assert.Contains("Transform: ok", Play.Run("client tick 120", "owner host"));
+            // The server's copy left the state on the server, and its invincibility with it.
+            Play.Run("hurt 50");
+            Assert.True(Play.Host.Body.healthComponent.health < Play.Host.Body.healthComponent.fullHealth);
+        }
+
+        [Fact]
+        public void RelayedBeginningOfTheEndBlastsOnTheServerAtTheOwnersCentre()
+        {
+            // The centre is the owner's payload: the server's copy names no target of its own.
+            string output = Play.Run("run 5", "tick 90", "owner client", "relay Weapon BeginningOfTheEnd", "client tick 90", "status");
+            Assert.Contains("BotE: centre (0.0, 2.0, 0.7) (target none), radius 50 m: 1 executed", output);
+            Assert.Contains("machine Weapon: Idle", output);
         }
 
         [Fact]
