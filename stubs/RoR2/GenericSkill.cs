@@ -156,7 +156,8 @@ namespace RoR2
         public void RunRecharge(float dt)
         {
             if (stock >= maxStock) { rechargeStopwatch = 0f; return; }
-            rechargeStopwatch += dt;
+            // A skill that begins its cooldown on its end holds it while its machine runs its activation state.
+            if (!skillDef.beginSkillCooldownOnSkillEnd || stateMachine.state?.GetType() != skillDef.activationState.stateType) rechargeStopwatch += dt;
             float interval = finalRechargeInterval;
             while (rechargeStopwatch >= interval && stock < maxStock)
             {

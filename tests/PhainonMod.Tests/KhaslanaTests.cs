@@ -88,6 +88,8 @@ namespace PhainonMod.Tests
             Assert.Contains("1 enemies taunted, +1 Scourge (now 7)", output);
             Assert.True(Play.Host.Target.GetBody().HasBuff(BuffCatalog.FindBuffIndex("PhainonBraceTaunt")));
             Assert.Contains("PhainonKhaslanaTimeHeld x1", output);
+            // The cooldown begins when the brace ends.
+            Assert.Contains("skill Secondary: KhaslanaSoulscorchEdict stock 0/1 cooldown 3", output);
             output = Play.Run("release secondary", "tick 120", "status");
             Assert.Contains("-> slam", output);
             Assert.Contains("Soulscorch: line 175x50 m", output);
