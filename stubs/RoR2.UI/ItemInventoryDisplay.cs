@@ -1,4 +1,4 @@
-// Stand-in for RoR2 (absent here): ItemInventoryDisplay, the HUD row of an inventory's items: item counts and the acquisition order are read on each inventory change, and at the next frame one ItemIcon is kept per item with a stack.
+// Stand-in for RoR2 (absent here): ItemInventoryDisplay, the HUD row of an inventory's items: item counts and the acquisition order are read on each inventory change, and at the next frame one ItemIcon is kept per item with a stack that is not hidden.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -65,7 +65,7 @@ namespace RoR2.UI
             itemIcons.RemoveAll(icon => !icon);
             List<ItemIndex> shown = new List<ItemIndex>();
             for (int i = 0; i < itemOrderCount; i++)
-                if (itemStacks[(int)itemOrder[i]] > 0) shown.Add(itemOrder[i]);
+                if (itemStacks[(int)itemOrder[i]] > 0 && !ItemCatalog.GetItemDef(itemOrder[i]).hidden) shown.Add(itemOrder[i]);
             while (itemIcons.Count > shown.Count)
             {
                 ItemIcon last = itemIcons[itemIcons.Count - 1];

@@ -134,6 +134,9 @@ namespace PhainonMod.Tests
             Assert.Contains("icon KnockBackHitEnemies x2 disabled, overlay texPhainonItemConverted, image colour RGBA(0.500, 0.500, 0.500, 1.000)", output);
             Assert.Contains("icon Syringe x3, overlay none, image colour RGBA(1.000, 1.000, 1.000, 1.000)", output);
             Assert.Contains("tier counts: Tier1 3, Tier2 2, Tier3 0", output);
+            // The hidden counter items get no icon.
+            Assert.DoesNotContain("icon PhainonCoreflame", output);
+            Assert.DoesNotContain("icon PhainonScourge", output);
         }
 
         [Fact]
