@@ -49,7 +49,8 @@ namespace RoR2.ContentManagement
             EffectCatalog.StandInAdd(packs.SelectMany(p => p.effectDefs));
             SkillCatalog.StandInAdd(packs.SelectMany(p => p.skillDefs), packs.SelectMany(p => p.skillFamilies));
             EntityStateCatalog.StandInAdd(packs.SelectMany(p => p.entityStateTypes));
-            SurvivorCatalog.StandInAdd(packs.SelectMany(p => p.survivorDefs));
+            // The game's own survivors first: the Merc, whose body the stand-in builds.
+            SurvivorCatalog.StandInAdd(packs.SelectMany(p => p.survivorDefs).Prepend(StandInPrefabs.Survivor("Merc")));
             NetworkSoundEventCatalog.StandInAdd(packs.SelectMany(p => p.networkSoundEventDefs));
             SceneCatalog.StandInAdd(packs.SelectMany(p => p.sceneDefs));
             onContentPacksAssigned?.Invoke();

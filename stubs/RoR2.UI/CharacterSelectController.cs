@@ -63,7 +63,8 @@ namespace RoR2.UI
 
         // Builds a live character select screen as the game lays it out: the loadout panel's tab bar (a header button per
         // tab, the Skills tab showing the skill strip container) and the strip container (a vertical layout) whose rows are
-        // copies of a row prefab (a button with Inner/Icon and Inner/SkillDescriptionPanel/{SkillName, SkillDescription}).
+        // copies of a row prefab (a button with Inner/Icon and Inner/SkillDescriptionPanel/{SkillName, SkillDescription});
+        // the container is 500 x 800, room for six of the prefab's 100-unit rows.
         public static CharacterSelectController StandInCreate()
         {
             GameObject root = new GameObject("CharacterSelectUI", typeof(RectTransform));
@@ -72,6 +73,7 @@ namespace RoR2.UI
             HGHeaderNavigationController header = panel.AddComponent<HGHeaderNavigationController>();
             GameObject buttons = HUD.StandInChild(panel.transform, "HeaderButtons");
             controller.skillStripContainer = (RectTransform)HUD.StandInChild(panel.transform, "SkillStripContainer").transform;
+            controller.skillStripContainer.sizeDelta = new Vector2(500f, 800f);
             controller.skillStripContainer.gameObject.AddComponent<VerticalLayoutGroup>();
             GameObject loadout = HUD.StandInChild(panel.transform, "LoadoutContainer");
             loadout.SetActive(false);

@@ -1,4 +1,4 @@
-// Stand-in for RoR2 (absent here): builds the game prefabs that the code loads by key (bodies, masters, displays, effects), as plain marked assets.
+// Stand-in for RoR2 (absent here): builds the game prefabs that the code loads by key (bodies, masters, displays, effects), as plain marked assets, and the game's survivor entries for them.
 using System;
 using System.Collections.Generic;
 using EntityStates;
@@ -54,6 +54,17 @@ namespace RoR2
         }
 
         public static CharacterBody BodyPrefab(string bodyName) => Body(bodyName).GetComponent<CharacterBody>();
+
+        // A game survivor's entry: its body and display prefabs and its name token.
+        public static SurvivorDef Survivor(string survivorName)
+        {
+            var def = ScriptableObject.CreateInstance<SurvivorDef>();
+            def.cachedName = survivorName;
+            def.bodyPrefab = Body(survivorName + "Body");
+            def.displayPrefab = Display(survivorName + "Display");
+            def.displayNameToken = survivorName.ToUpperInvariant() + "_BODY_NAME";
+            return def;
+        }
 
         private static bool TryItemDisplayRuleSet(string file, Type type, out UnityEngine.Object asset)
         {

@@ -51,6 +51,17 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
+        public void LobbyFitsPhainonsPageAndGivesItsRowsBackForAnotherSurvivor()
+        {
+            // A fresh process: the page's size is logged once per lobby.
+            string output = Play.StartWith(null, "lobby", "lobby merc");
+            Assert.Contains("Lobby skill pages: Phainon page adaptive, description size 13", output);
+            string merc = output.Substring(output.IndexOf("> lobby merc"));
+            Assert.Contains("lobby: MercBody picked", merc);
+            Assert.Contains("no page buttons", merc);
+        }
+
+        [Fact]
         public void EnableGaugeOff_ShowsTheCountersAsBuffIconsInsteadOfTheGauge()
         {
             // Read once at load: the example starts as a child process whose config has the gauge off.
