@@ -223,9 +223,13 @@ namespace RoR2
 
             damage = baseDamage + levelDamage * lv;
             if (HasBuff(RoR2Content.Buffs.Weak)) damage *= 0.6f;
-            float attackSpeedReduction = 1f + args.attackSpeedReductionMultAdd + 0.05f * GetBuffCount(RoR2Content.Buffs.BeetleJuice);
+            // The built-in slows multiply, as the plug-in's fallback table of them takes them (the only account of them here):
+            // Light Flux Pauldron, Beetle Juice, the DLC3 slow and Tonic Affliction.
+            float slows = (1f - 0.05f * GetBuffCount(RoR2Content.Buffs.BeetleJuice)) / (1f + (inventory ? inventory.GetItemCountEffective(DLC1Content.Items.HalfAttackSpeedHalfCooldowns) : 0));
+            if (HasBuff(DLC3Content.Buffs.TransferDebuffOnHit)) slows *= 0.7f * Mathf.Pow(0.9f, Mathf.Max((inventory ? inventory.GetItemCountEffective(DLC3Content.Items.TransferDebuffOnHit) : 0) - 1, 0));
+            if (!HasBuff(RoR2Content.Buffs.TonicBuff)) slows *= Mathf.Pow(0.95f, inventory ? inventory.GetItemCountEffective(RoR2Content.Items.TonicAffliction) : 0);
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * lv + args.baseAttackSpeedAdd + args.levelAttackSpeedAdd * lv)
-                * (1f + args.attackSpeedMultAdd + 0.15f * (inventory ? inventory.GetItemCountEffective(RoR2Content.Items.Syringe) : 0)) * args.attackSpeedTotalMult / attackSpeedReduction;
+                * (1f + args.attackSpeedMultAdd + 0.15f * (inventory ? inventory.GetItemCountEffective(RoR2Content.Items.Syringe) : 0)) * args.attackSpeedTotalMult * slows / (1f + args.attackSpeedReductionMultAdd);
             crit = baseCrit + levelCrit * lv;
             armor = baseArmor + levelArmor * lv + args.armorAdd;
             if (HasBuff(RoR2Content.Buffs.Cripple)) armor -= 20f;

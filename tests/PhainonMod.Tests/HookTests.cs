@@ -29,6 +29,10 @@ namespace PhainonMod.Tests
             Assert.Equal(1f, body.attackSpeed, 3);
             // 13 base x 1.13 for two greens, then more for the Syringes' attack speed.
             Assert.True(body.damage > 13f * 1.13f + 0.5f, "damage " + body.damage);
+            // A slow is measured out of the converted attack speed: four Beetle Juice stacks leave the damage as it was.
+            float damage = body.damage;
+            Play.Run("buff bdBeetleJuice 4");
+            Assert.Equal(damage, body.damage, 2);
         }
 
         [Fact]
