@@ -28,6 +28,10 @@ namespace PhainonMod.Tests
             Assert.Equal(1f, body.attackSpeed, 3);
             // 13 base x 1.13 for two greens, then more for the Syringes' attack speed.
             Assert.True(body.damage > 13f * 1.13f + 0.5f, "damage " + body.damage);
+            // A slow is measured out of the converted attack speed: four Beetle Juice stacks leave the damage as it was.
+            float damage = body.damage;
+            Play.Run("buff bdBeetleJuice 4");
+            Assert.Equal(damage, body.damage, 2);
         }
 
         [Fact]
@@ -173,6 +177,9 @@ namespace PhainonMod.Tests
             Assert.Contains("icon KnockBackHitEnemies x2 disabled, overlay texPhainonItemConverted, image colour RGBA(0.500, 0.500, 0.500, 1.000)", output);
             Assert.Contains("icon Syringe x3, overlay none, image colour RGBA(1.000, 1.000, 1.000, 1.000)", output);
             Assert.Contains("tier counts: Tier1 3, Tier2 2, Tier3 0", output);
+            // The hidden counter items get no icon.
+            Assert.DoesNotContain("icon PhainonCoreflame", output);
+            Assert.DoesNotContain("icon PhainonScourge", output);
         }
 
         [Fact]
