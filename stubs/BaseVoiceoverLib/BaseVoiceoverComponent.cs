@@ -57,14 +57,5 @@ namespace BaseVoiceoverLib
         public bool CanPlayVoiceline() => voiceCooldown <= 0f && ComponentEnableVoicelines();
 
         public void SetVoiceCooldown(float cooldown) => voiceCooldown = cooldown;
-
-        // Plays a line when allowed (or forced) and holds other lines back for its length.
-        public bool TryPlaySound(string soundName, float soundLength, bool forcePlay)
-        {
-            if (!forcePlay && !CanPlayVoiceline()) return false;
-            Util.PlaySound(soundName, gameObject);
-            SetVoiceCooldown(soundLength);
-            return true;
-        }
     }
 }

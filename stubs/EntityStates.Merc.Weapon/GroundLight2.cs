@@ -7,10 +7,8 @@ namespace EntityStates.Merc.Weapon
     {
         public static float baseDuration = 0.4f;
         public float damageCoefficient = 1.3f;
-        public string hitboxGroupName = "Sword";
         public GameObject swingEffectPrefab;
         public GameObject hitEffectPrefab;
-        public string mecanimHitboxActiveParameter = "Sword.active";
         public string animationStateName = "GroundLight1";
         public float duration;
 

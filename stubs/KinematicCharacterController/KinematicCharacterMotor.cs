@@ -9,16 +9,9 @@ namespace KinematicCharacterController
         public float CapsuleRadius = 0.5f;
         public float CapsuleHeight = 2f;
         public Vector3 BaseVelocity;
-        public float MaxStableSlopeAngle = 60f;
-        public bool SafeMovement = true;
-        public bool InteractiveRigidbodyHandling = true;
         public float mustUnground;
-        public Vector3 CharacterUp => transform.up;
-        public Vector3 CharacterForward => transform.forward;
         public Vector3 TransientPosition => transform.position;
-        public Quaternion TransientRotation => transform.rotation;
         public Vector3 InitialSimulationPosition { get; private set; }
-        public Vector3 Velocity => BaseVelocity;
         public bool MustUnground() => mustUnground > 0f;
 
         public void SetPosition(Vector3 position, bool bypassInterpolation = true)
@@ -29,7 +22,6 @@ namespace KinematicCharacterController
 
         public void SetRotation(Quaternion rotation, bool bypassInterpolation = true) => transform.rotation = rotation;
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation, bool bypassInterpolation = true) { SetPosition(position); SetRotation(rotation); }
-        public void MoveCharacter(Vector3 toPosition) => SetPosition(toPosition);
         public void ForceUnground(float time = 0.1f) => mustUnground = Mathf.Max(mustUnground, time);
         public bool movementCollisionsSolvingActive { get; private set; } = true;
         public bool groundSolvingActive { get; private set; } = true;
@@ -37,7 +29,6 @@ namespace KinematicCharacterController
         public void SetMovementCollisionsSolvingActivation(bool movementCollisionsSolvingActive) => this.movementCollisionsSolvingActive = movementCollisionsSolvingActive;
         public void SetGroundSolvingActivation(bool stabilitySolvingActive) => groundSolvingActive = stabilitySolvingActive;
         public void RebuildCollidableLayers() => CollidableLayers = ~(1 << gameObject.layer);
-        public void SetCapsuleDimensions(float radius, float height, float yOffset) { CapsuleRadius = radius; CapsuleHeight = height; }
 
         private void Awake() { if (!Capsule) Capsule = GetComponent<CapsuleCollider>(); if (Capsule) { CapsuleRadius = Capsule.radius; CapsuleHeight = Capsule.height; } }
         private void FixedUpdate() { if (mustUnground > 0f) mustUnground -= Time.fixedDeltaTime; }

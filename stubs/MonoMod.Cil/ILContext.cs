@@ -19,7 +19,6 @@ namespace MonoMod.Cil
         public Collection<Instruction> Instrs => Body.Instructions;
         public event Action OnDispose;
         internal readonly List<ILLabel> labels = new List<ILLabel>();
-        public IEnumerable<ILLabel> Labels => labels;
         public readonly List<Delegate> StandInDelegates = new List<Delegate>();
 
         public ILContext(MethodDefinition method)

@@ -36,9 +36,6 @@ namespace MonoMod.Cil
             get => index < Instrs.Count ? Instrs[index] : null;
             set => Goto(value);
         }
-        public Instruction Prev => index > 0 ? Instrs[index - 1] : null;
-        public Instruction Previous => Prev;
-        public IEnumerable<ILLabel> IncomingLabels => Next == null ? Enumerable.Empty<ILLabel>() : Context.GetIncomingLabels(Next);
 
         public ILCursor Goto(int newIndex, MoveType moveType = MoveType.Before, bool setTarget = false)
         {
@@ -56,9 +53,6 @@ namespace MonoMod.Cil
             if (at < 0) throw new ArgumentException("Instruction is not in this method body.", nameof(instruction));
             return Goto(at, moveType, setTarget);
         }
-
-        public ILCursor MoveAfterLabels() { afterLabels = true; return this; }
-        public ILCursor MoveBeforeLabels() { afterLabels = false; return this; }
 
         private static bool Matches(Collection<Instruction> instrs, int start, Func<Instruction, bool>[] predicates)
         {
@@ -116,42 +110,6 @@ namespace MonoMod.Cil
         {
             if (!TryGotoPrev(moveType, predicates)) throw new KeyNotFoundException("No matching instructions before index " + index + " in " + Method.FullName);
             return this;
-        }
-
-        // Finds each predicate in turn (each after the previous one) without moving this cursor.
-        public bool TryFindNext(out ILCursor[] cursors, params Func<Instruction, bool>[] predicates)
-        {
-            cursors = new ILCursor[predicates.Length];
-            int from = index;
-            for (int p = 0; p < predicates.Length; p++)
-            {
-                int i = from;
-                while (i < Instrs.Count && !predicates[p](Instrs[i])) i++;
-                if (i >= Instrs.Count) return false;
-                cursors[p] = Clone().Goto(i);
-                from = i + 1;
-            }
-            return true;
-        }
-
-        public void FindNext(out ILCursor[] cursors, params Func<Instruction, bool>[] predicates)
-        {
-            if (!TryFindNext(out cursors, predicates)) throw new KeyNotFoundException("No matching instructions after index " + index + " in " + Method.FullName);
-        }
-
-        public bool TryFindPrev(out ILCursor[] cursors, params Func<Instruction, bool>[] predicates)
-        {
-            cursors = new ILCursor[predicates.Length];
-            int from = index - 1;
-            for (int p = predicates.Length - 1; p >= 0; p--)
-            {
-                int i = from;
-                while (i >= 0 && !predicates[p](Instrs[i])) i--;
-                if (i < 0) return false;
-                cursors[p] = Clone().Goto(i);
-                from = i - 1;
-            }
-            return true;
         }
 
         public ILLabel DefineLabel() => Context.DefineLabel();

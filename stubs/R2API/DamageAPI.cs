@@ -17,9 +17,6 @@ namespace R2API
         public static void AddModdedDamageType(this DamageInfo damageInfo, ModdedDamageType moddedDamageType)
             => onDamageInfo.GetOrCreateValue(damageInfo).Add(moddedDamageType);
 
-        public static bool RemoveModdedDamageType(this DamageInfo damageInfo, ModdedDamageType moddedDamageType)
-            => onDamageInfo.TryGetValue(damageInfo, out var types) && types.Remove(moddedDamageType);
-
         public static bool HasModdedDamageType(this DamageInfo damageInfo, ModdedDamageType moddedDamageType)
             => onDamageInfo.TryGetValue(damageInfo, out var types) && types.Contains(moddedDamageType);
     }

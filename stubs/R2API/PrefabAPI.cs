@@ -30,7 +30,5 @@ namespace R2API
         {
             if (!StandInNetworkPrefabs.Contains(g)) StandInNetworkPrefabs.Add(g);
         }
-
-        public static bool IsPrefabHashed(GameObject prefabToCheck) => StandInNetworkPrefabs.Contains(prefabToCheck);
     }
 }

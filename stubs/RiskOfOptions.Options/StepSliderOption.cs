@@ -26,7 +26,5 @@ namespace RiskOfOptions.Options
                 entry.Value = config.increment > 0f ? Mathf.Clamp(config.min + Mathf.Round((clamped - config.min) / config.increment) * config.increment, config.min, config.max) : clamped;
             }
         }
-
-        public string FormattedValue => string.Format(System.Globalization.CultureInfo.InvariantCulture, config.FormatString, entry.Value);
     }
 }

@@ -8,18 +8,8 @@ namespace RoR2.Achievements
         public AchievementDef achievementDef;
         public bool isInstalled { get; private set; }
 
-        public void StandInInstall(LocalUser user, AchievementDef def)
-        {
-            localUser = user;
-            userProfile = user?.userProfile;
-            achievementDef = def;
-            isInstalled = true;
-            OnInstall();
-        }
-
         public virtual void OnInstall() { }
         public virtual void OnUninstall() { isInstalled = false; }
-        public virtual float ProgressForAchievement() => 0f;
         public void Grant() => AchievementManager.Grant(userProfile, achievementDef);
     }
 }

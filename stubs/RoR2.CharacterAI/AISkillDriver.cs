@@ -13,7 +13,6 @@ namespace RoR2.CharacterAI
         public string customName;
         public SkillSlot skillSlot = SkillSlot.None;
         public bool requireSkillReady;
-        public bool requireEquipmentReady;
         public float minUserHealthFraction = float.NegativeInfinity;
         public float maxUserHealthFraction = float.PositiveInfinity;
         public float minTargetHealthFraction = float.NegativeInfinity;
@@ -21,25 +20,16 @@ namespace RoR2.CharacterAI
         public float minDistance;
         public float maxDistance = float.PositiveInfinity;
         public bool selectionRequiresTargetLoS;
-        public bool selectionRequiresOnGround;
-        public bool selectionRequiresAimTarget;
         public bool selectionRequiresTargetNonFlier;
         public int maxTimesSelected = -1;
         public TargetType moveTargetType = TargetType.CurrentEnemy;
-        public bool activationRequiresTargetLoS;
-        public bool activationRequiresAimTargetLoS;
         public bool activationRequiresAimConfirmation;
         public MovementType movementType = MovementType.ChaseMoveTarget;
         public float moveInputScale = 1f;
         public AimType aimType = AimType.AtCurrentEnemy;
-        public bool ignoreNodeGraph;
         public bool shouldSprint;
-        public bool shouldFireEquipment;
         public ButtonPressType buttonPressType = ButtonPressType.Hold;
         public float driverUpdateTimerOverride = -1f;
-        public bool resetCurrentEnemyOnNextDriverSelection;
-        public bool noRepeat;
-        public AISkillDriver nextHighPriorityOverride;
         public int timesSelected;
 
         public float minDistanceSqr => minDistance * minDistance;

@@ -27,7 +27,6 @@ namespace RoR2.CharacterAI
                     bestHurtBox = characterBody ? characterBody.mainHurtBox : null;
                 }
             }
-            public bool hasLoS => gameObjectValue;
             public bool GetBullseyePosition(out Vector3 position)
             {
                 position = bestHurtBox ? bestHurtBox.transform.position : characterBody ? characterBody.corePosition : gameObjectValue ? gameObjectValue.transform.position : Vector3.zero;
@@ -43,8 +42,6 @@ namespace RoR2.CharacterAI
             public Target aimTarget;
             public float separationSqrMagnitude;
         }
-
-        public bool fullVision;
         public bool neverRetaliateFriendlies = true;
         public float enemyAttentionDuration = 5f;
         public float enemyAttention;

@@ -17,7 +17,6 @@ namespace RoR2.ContentManagement
         public static event Action onContentPacksAssigned;
 
         private static readonly List<ReadOnlyContentPack> loadedContentPacks = new List<ReadOnlyContentPack>();
-        public static IReadOnlyList<ReadOnlyContentPack> allLoadedContentPacks => loadedContentPacks;
         public static readonly List<ContentPack> contentPacks = new List<ContentPack>();
 
         public static void StandInLoadAll()

@@ -4,7 +4,6 @@ namespace RoR2.ContentManagement
     public partial class GetContentPackAsyncArgs
     {
         public ContentPack output = new ContentPack();
-        public int retriesRemaining;
         public float progress;
         public void ReportProgress(float fraction) => progress = fraction;
     }

@@ -1,12 +1,7 @@
-// Stand-in for RoR2 (absent here): IHologramContentProvider, something that shows a floating hologram (e.g. a price) to nearby viewers.
-using UnityEngine;
-
+// Stand-in for RoR2 (absent here): the RoR2.Hologram namespace that src/ imports; nothing here shows a hologram.
 namespace RoR2.Hologram
 {
     public partial interface IHologramContentProvider
     {
-        bool ShouldDisplayHologram(GameObject viewer);
-        GameObject GetHologramContentPrefab();
-        void UpdateHologramContent(GameObject hologramContentObject, Transform viewerBody);
     }
 }

@@ -8,8 +8,6 @@ namespace RoR2.Items
         public static readonly Dictionary<ItemIndex, ItemIndex> originalToTransformed = new Dictionary<ItemIndex, ItemIndex>();
         private static readonly List<(Inventory inventory, ItemIndex original, ItemIndex transformed)> pending = new List<(Inventory, ItemIndex, ItemIndex)>();
 
-        public static ItemIndex GetTransformedItemIndex(ItemIndex itemIndex) => originalToTransformed.TryGetValue(itemIndex, out ItemIndex transformed) ? transformed : ItemIndex.None;
-
         public static void OnInventoryChangedGlobal(Inventory inventory)
         {
             foreach (KeyValuePair<ItemIndex, ItemIndex> pair in originalToTransformed)

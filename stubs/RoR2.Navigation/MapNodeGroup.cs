@@ -7,6 +7,5 @@ namespace RoR2.Navigation
     {
         public enum GraphType { Ground, Air, Rail, Count }
         public GraphType graphType;
-        public NodeGraph nodeGraph;
     }
 }

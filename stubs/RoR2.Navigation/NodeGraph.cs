@@ -11,7 +11,6 @@ namespace RoR2.Navigation
         public partial struct NodeIndex : IEquatable<NodeIndex>
         {
             public int nodeIndex;
-            public static readonly NodeIndex invalid = new NodeIndex(-1);
             public NodeIndex(int nodeIndex) { this.nodeIndex = nodeIndex; }
             public bool Equals(NodeIndex other) => nodeIndex == other.nodeIndex;
             public override bool Equals(object obj) => obj is NodeIndex other && Equals(other);
@@ -48,13 +47,6 @@ namespace RoR2.Navigation
             return false;
         }
 
-        public bool GetNodeFlags(NodeIndex nodeIndex, out NodeFlags flags)
-        {
-            bool valid = nodeIndex.nodeIndex >= 0 && nodeIndex.nodeIndex < nodes.Length;
-            flags = valid ? nodes[nodeIndex.nodeIndex].flags : NodeFlags.None;
-            return valid;
-        }
-
         private bool Passes(int i, HullMask hullMask, NodeFlags requiredFlags, NodeFlags forbiddenFlags)
         {
             Node node = nodes[i];
@@ -81,9 +73,6 @@ namespace RoR2.Navigation
             return new NodeIndex(best);
         }
 
-        public List<NodeIndex> FindNodesInRange(Vector3 position, float minRange, float maxRange, HullMask hullMask)
-            => FindNodesInRangeWithFlagConditions(position, minRange, maxRange, hullMask, NodeFlags.None, NodeFlags.None, false);
-
         public List<NodeIndex> FindNodesInRangeWithFlagConditions(Vector3 position, float minRange, float maxRange, HullMask hullMask, NodeFlags requiredFlags, NodeFlags forbiddenFlags, bool preventOverhead)
         {
             var found = new List<NodeIndex>();
@@ -94,20 +83,6 @@ namespace RoR2.Navigation
                 float distance = (nodes[i].position - position).magnitude;
                 if (distance >= minRange && distance <= maxRange) found.Add(new NodeIndex(i));
             }
-            return found;
-        }
-
-        public List<NodeIndex> GetActiveNodesForHullMask(HullMask hullMask)
-        {
-            var found = new List<NodeIndex>();
-            for (int i = 0; i < nodes.Length; i++) if ((nodes[i].forbiddenHulls & hullMask) == 0) found.Add(new NodeIndex(i));
-            return found;
-        }
-
-        public List<NodeIndex> GetActiveNodesForHullMaskWithFlagConditions(HullMask hullMask, NodeFlags requiredFlags, NodeFlags forbiddenFlags)
-        {
-            var found = new List<NodeIndex>();
-            for (int i = 0; i < nodes.Length; i++) if (Passes(i, hullMask, requiredFlags, forbiddenFlags)) found.Add(new NodeIndex(i));
             return found;
         }
     }

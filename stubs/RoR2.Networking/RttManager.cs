@@ -8,6 +8,5 @@ namespace RoR2.Networking
     {
         private static readonly Dictionary<NetworkConnection, float> rtts = new Dictionary<NetworkConnection, float>();
         public static float GetConnectionFixedSmoothedRtt(NetworkConnection connection) => rtts.TryGetValue(connection, out float rtt) ? rtt : 0f;
-        public static void StandInSetRtt(NetworkConnection connection, float rtt) => rtts[connection] = rtt;
     }
 }

@@ -9,7 +9,6 @@ namespace RoR2.Orbs
         public HurtBox target;
         public float duration;
         public float age;
-        public float arrivalTime => duration;
 
         public virtual void Begin() { }
         public virtual void OnArrival() { }

@@ -7,7 +7,6 @@ namespace RoR2.Projectile
     {
         public float maxVelocity = 25f;
         public float acceleration = 3f;
-        public float turbulence;
         public float deathTimer = 10f;
         public float maxSeekDistance = 40f;
         public Transform target;

@@ -14,8 +14,6 @@ namespace RoR2.Projectile
         public float procCoefficient = 1f;
         public TeamFilter teamFilter;
         public Collider[] myColliders;
-        public bool isPrediction;
-        public bool allowPrediction = true;
         public float impactRadius = 1f;
         public bool destroyOnImpact = true;
         private bool started;

@@ -19,15 +19,5 @@ namespace RoR2.Skills
                     if (family && !skillFamilies.Contains(family)) { family.catalogIndex = skillFamilies.Count; skillFamilies.Add(family); }
             skillsDefined.MakeAvailable();
         }
-
-        public static SkillDef GetSkillDef(int skillDefIndex) =>
-            skillDefIndex >= 0 && skillDefIndex < skillDefs.Count ? skillDefs[skillDefIndex] : null;
-
-        public static int FindSkillIndexByName(string skillName)
-        {
-            for (int i = 0; i < skillDefs.Count; i++)
-                if (skillDefs[i] && skillDefs[i].skillName == skillName) return i;
-            return -1;
-        }
     }
 }

@@ -29,7 +29,6 @@ namespace RoR2.Skills
         public bool canceledFromSprinting;
         public bool isCombatSkill = true;
         public bool mustKeyPress;
-        public bool autoHandleLuminousShot = true;
 
         public int skillIndex { get; set; } = -1;
 

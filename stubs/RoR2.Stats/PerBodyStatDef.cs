@@ -17,7 +17,6 @@ namespace RoR2.Stats
 
         public readonly string prefix;
         private PerBodyStatDef(string prefix) { this.prefix = prefix; all.Add(this); }
-        public static IReadOnlyList<PerBodyStatDef> allPerBodyStatDefs => all;
         public string FindStatName(string bodyName) => prefix + "." + bodyName;
     }
 }

@@ -16,7 +16,5 @@ namespace RoR2.Stats
             if (count > runStatSheet.GetStatValueULong(stat)) runStatSheet.SetStatValue(stat, count);
             runStatSheet.PushStatValue("totalItemsCollected", (ulong)quantity);
         }
-
-        public static void StandInItemGiven(Inventory inventory, ItemIndex itemIndex, int quantity) => OnServerItemGiven(inventory, itemIndex, quantity);
     }
 }

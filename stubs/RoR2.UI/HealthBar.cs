@@ -21,12 +21,8 @@ namespace RoR2.UI
             public BarInfo trailingUnderHealthbarInfo;
             public BarInfo trailingOverHealthbarInfo;
             public BarInfo instantHealthbarInfo;
-            public BarInfo shieldBarInfo;
-            public BarInfo barrierBarInfo;
-            public BarInfo curseBarInfo;
             public BarInfo regainableHealthBarInfo;
             public BarInfo lowHealthUnderBarInfo;
-            public BarInfo lowHealthOverBarInfo;
             public BarInfo flashBarInfo;
         }
 

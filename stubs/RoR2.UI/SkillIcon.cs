@@ -16,7 +16,6 @@ namespace RoR2.UI
         public TextMeshProUGUI stockText;
         public GameObject flashPanelObject;
         public GameObject isReadyPanelObject;
-        public GameObject isCooldownPanelObject;
         public bool isReady { get; private set; }
 
         private void Update()

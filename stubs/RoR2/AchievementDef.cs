@@ -6,8 +6,6 @@ namespace RoR2
     public partial class AchievementDef
     {
         public string identifier;
-        public string unlockableRewardIdentifier;
-        public string prerequisiteAchievementIdentifier;
         public string nameToken;
         public string descriptionToken;
         public Type type;

@@ -8,7 +8,6 @@ namespace RoR2
     {
         private static readonly List<AchievementDef> defs = new List<AchievementDef>();
         public static AchievementDef[] achievementDefs = Array.Empty<AchievementDef>();
-        public static int achievementCount => defs.Count;
 
         public static void StandInRegister(AchievementDef def)
         {
@@ -16,8 +15,6 @@ namespace RoR2
             defs.Add(def);
             achievementDefs = defs.ToArray();
         }
-
-        public static AchievementDef GetAchievementDef(string identifier) => defs.Find(def => def.identifier == identifier);
 
         public static void Grant(UserProfile profile, AchievementDef def)
         {

@@ -15,10 +15,8 @@ namespace RoR2
         public float yawGiveupRange = 10f;
         public float giveupDuration = 3f;
         public float raisedApproachSpeed = 720f;
-        public float loweredApproachSpeed = 360f;
         public float smoothTime = 0.1f;
         public bool fullYaw;
-        public bool enableAimWeight;
         public float currentPitch { get; private set; }
         public float currentYaw { get; private set; }
         private Animator animator;

@@ -9,20 +9,10 @@ namespace RoR2
         private static readonly List<GameObject> prefabs = new List<GameObject>();
         private static readonly Dictionary<string, BodyIndex> byName = new Dictionary<string, BodyIndex>();
         public static ResourceAvailability availability;
-
-        public static int bodyCount => prefabs.Count;
-        public static IEnumerable<GameObject> allBodyPrefabs => prefabs;
-        public static IEnumerable<CharacterBody> allBodyPrefabBodyBodyComponents { get { foreach (var p in prefabs) yield return p.GetComponent<CharacterBody>(); } }
         public static GameObject GetBodyPrefab(BodyIndex bodyIndex) => bodyIndex >= 0 && (int)bodyIndex < prefabs.Count ? prefabs[(int)bodyIndex] : null;
         public static CharacterBody GetBodyPrefabBodyComponent(BodyIndex bodyIndex) { var p = GetBodyPrefab(bodyIndex); return p ? p.GetComponent<CharacterBody>() : null; }
         public static GenericSkill[] GetBodyPrefabSkillSlots(BodyIndex bodyIndex) { var p = GetBodyPrefab(bodyIndex); return p ? p.GetComponents<GenericSkill>() : null; }
-        public static string GetBodyName(BodyIndex bodyIndex) { var p = GetBodyPrefab(bodyIndex); return p ? p.name : null; }
         public static BodyIndex FindBodyIndex(string bodyName) => bodyName != null && byName.TryGetValue(bodyName, out var i) ? i : BodyIndex.None;
-        public static BodyIndex FindBodyIndexCaseInsensitive(string bodyName)
-        {
-            foreach (var kv in byName) if (string.Equals(kv.Key, bodyName, System.StringComparison.OrdinalIgnoreCase)) return kv.Value;
-            return BodyIndex.None;
-        }
         public static BodyIndex FindBodyIndex(GameObject bodyObject)
         {
             if (!bodyObject) return BodyIndex.None;

@@ -10,10 +10,7 @@ namespace RoR2
         public bool isDebuff;
         public bool isCooldown;
         public bool isHidden;
-        public bool ignoreGrowthNectar;
-        public bool isDOT;
         public Sprite iconSprite;
-        public NetworkSoundEventDef startSfx;
         public BuffIndex buffIndex { get; set; } = BuffIndex.None;
     }
 }

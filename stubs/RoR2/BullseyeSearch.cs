@@ -60,9 +60,6 @@ namespace RoR2
             }
         }
 
-        public void FilterCandidatesByHealthFraction(float minHealthFraction = 0f, float maxHealthFraction = 1f)
-            => candidates.RemoveAll(c => { float f = c.hurtBox.healthComponent.combinedHealthFraction; return f < minHealthFraction || f > maxHealthFraction; });
-
         public void FilterOutGameObject(GameObject gameObject)
             => candidates.RemoveAll(c => c.hurtBox.healthComponent.gameObject == gameObject);
 

@@ -14,7 +14,6 @@ namespace RoR2
         public static readonly ReadOnlyCollection<CameraRigController> readOnlyInstancesList = instancesList.AsReadOnly();
 
         public Camera sceneCam;
-        public Camera uiCam;
         public bool createHud = true;
         public bool enableFading;
         public float baseFov = 60f;

@@ -33,11 +33,7 @@ namespace RoR2
 
         public CharacterCameraParams cameraParams;
         public Transform cameraPivotTransform;
-        public bool dontRaycastToPivot;
-        public AimType aimMode;
         private readonly List<CameraParamsOverride> overrides = new List<CameraParamsOverride>();
-
-        public IReadOnlyList<CameraParamsOverride> activeOverrides => overrides;
 
         public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
         {

@@ -32,7 +32,6 @@ namespace RoR2
         public static event Action<CharacterBody> onBodyDestroyGlobal;
         public static event Action<CharacterBody> onBodyInventoryChangedGlobal;
         public event Action onInventoryChanged;
-        public event Action<CharacterBody> onSkillActivatedServer;
 
         public string baseNameToken;
         public string subtitleNameToken;
@@ -48,7 +47,6 @@ namespace RoR2
         public GameObject masterObject;
         public bool isChampion;
         public bool isElite;
-        public bool autoCalculateLevelStats = true;
         public bool alwaysAim;
         public bool disablingHurtBoxes;
         public bool limitCooldown;
@@ -109,7 +107,6 @@ namespace RoR2
         public HurtBoxGroup hurtBoxGroup { get; private set; }
         public HurtBox mainHurtBox { get; private set; }
         public BuffIndex[] activeBuffsList => activeBuffs.ToArray();
-        public int activeBuffsListCount => activeBuffs.Count;
         public bool isPlayerControlled { get { var m = master; return m && m.playerCharacterMasterController; } }
         public bool hasEffectiveAuthority => Util.HasEffectiveAuthority(gameObject);
         public bool isSprinting { get => sprinting; set { if (sprinting != value) { sprinting = value; statsDirty = true; } } }
@@ -122,7 +119,6 @@ namespace RoR2
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
         public Vector3 footPosition { get { var c = GetComponent<CapsuleCollider>(); return transform.position + Vector3.down * (c ? c.height * 0.5f * transform.lossyScale.y : 0f); } }
         public float radius { get { var c = GetComponent<CapsuleCollider>(); return c ? c.radius * transform.lossyScale.x : 1f; } }
-        public float bestFitRadius => radius;
         public float invCurrentScale { get { float s = transform.lossyScale.y; return s != 0f ? 1f / s : 1f; } }
         public TeamIndex teamIndex => teamComponent ? teamComponent.teamIndex : TeamIndex.None;
         public string baseName => name;
@@ -243,12 +239,8 @@ namespace RoR2
         public bool RollCrit() => Util.CheckRoll(crit, master);
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
-        public string GetSubtitle() => Language.GetString(subtitleNameToken);
-        public GameObject GetMasterObject() => masterObject;
         public bool IsGhost() => inventory && inventory.GetItemCountEffective(RoR2Content.Items.Ghost) > 0;
         public void SetAimTimer(float duration) => aimTimer = duration;
-        public bool shouldAim => alwaysAim || aimTimer > 0f;
-        public void OnSkillActivated(GenericSkill skill) { outOfCombatStopwatch = 0f; onSkillActivatedServer?.Invoke(this); }
         public void OnTakeDamageServer(DamageReport damageReport) { outOfCombatStopwatch = 0f; outOfDangerStopwatch = 0f; }
         public void OnDamageDealt() => outOfCombatStopwatch = 0f;
 

@@ -6,7 +6,6 @@ namespace RoR2
     public partial class CharacterDirection : MonoBehaviour
     {
         public Transform targetTransform;
-        public Transform overrideAnimatorForwardTransform;
         public Animator modelAnimator;
         public RootMotionAccumulator rootMotionAccumulator;
         public bool driveFromRootRotation;
@@ -27,8 +26,6 @@ namespace RoR2
                 Apply();
             }
         }
-
-        public Vector3 animatorForward => overrideAnimatorForwardTransform ? overrideAnimatorForwardTransform.forward : forward;
 
         private void Start()
         {

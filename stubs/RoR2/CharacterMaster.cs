@@ -13,7 +13,6 @@ namespace RoR2
         {
             public Vector3 spawnPointPosition;
             public Quaternion spawnPointRotation;
-            public Transform ignoreTeleportLocation;
         }
 
         public struct RespawnArgs
@@ -35,8 +34,6 @@ namespace RoR2
         public bool spawnOnStart;
         public bool destroyOnBodyDeath = true;
         public bool isBoss;
-        public bool preventGameOver = true;
-        public bool killedByUnsafeArea;
         private bool _godMode;
         public bool godMode
         {
@@ -44,10 +41,8 @@ namespace RoR2
             set { _godMode = value; var b = GetBody(); if (b && b.healthComponent) b.healthComponent.godMode = value; }
         }
         public uint money;
-        public uint voidCoins;
         public float luck;
         public bool lostBodyToDeath;
-        public int seekerUses;
         private TeamIndex _teamIndex = TeamIndex.Neutral;
         private GameObject bodyInstanceObject;
         public readonly List<DeployableInfo> deployablesList = new List<DeployableInfo>();
@@ -166,14 +161,6 @@ namespace RoR2
             if (destroyOnBodyDeath && !playerCharacterMasterController) UnityEngine.Object.Destroy(gameObject, 1f);
         }
 
-        public bool IsDeadAndOutOfLivesServer()
-        {
-            var body = GetBody();
-            return deathAndOutOfLivesAge >= 0f && !(body && body.healthComponent && body.healthComponent.alive);
-        }
-
-        public void GiveMoney(uint amount) => money += amount;
-
         public void AddDeployable(Deployable deployable, DeployableSlot slot)
         {
             deployable.ownerMaster = this;
@@ -206,6 +193,5 @@ namespace RoR2
             }
         }
         public bool IsDeployableLimited(DeployableSlot slot) => GetDeployableCount(slot) >= GetDeployableSameSlotLimit(slot);
-        public bool IsDeployableSlotAvailable(DeployableSlot slot) => !IsDeployableLimited(slot);
     }
 }

@@ -11,7 +11,6 @@ namespace RoR2
             public CharacterMaster characterMaster;
             public ItemIndex itemIndex;
             public int count;
-            public bool isTemp;
         }
 
         public partial class NotificationInfo

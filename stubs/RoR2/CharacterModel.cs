@@ -13,11 +13,9 @@ namespace RoR2
         {
             public Renderer renderer;
             public Material defaultMaterial;
-            public Material defaultMaterialAddress;
             public ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
             public bool hideOnDeath;
-            public bool ignoresMaterialOverrides;
         }
 
         [Serializable]
@@ -49,14 +47,11 @@ namespace RoR2
         public HurtBoxInfo[] hurtBoxInfos = Array.Empty<HurtBoxInfo>();
         public bool autoPopulateLightInfos = true;
         public int invisibilityCount;
-        public bool isGhost;
-        public bool isDoppelganger;
         public float distanceFade = 1f;
         public float fade = 1f;
         public VisibilityLevel visibility = VisibilityLevel.Visible;
         public readonly List<TemporaryOverlayInstance> temporaryOverlays = new List<TemporaryOverlayInstance>();
         public Material[] currentOverlays = Array.Empty<Material>();
-        public int activeOverlayCount => temporaryOverlays.Count;
 
         private void Awake()
         {

@@ -19,15 +19,12 @@ namespace RoR2
         public struct MovementHitInfo
         {
             public Vector3 velocity;
-            public Collider hitCollider;
         }
 
         public delegate void HitGroundDelegate(ref HitGroundInfo hitGroundInfo);
-        public delegate void MovementHitDelegate(ref MovementHitInfo movementHitInfo);
 
         public event HitGroundDelegate onHitGroundAuthority;
         public event HitGroundDelegate onHitGroundServer;
-        public event MovementHitDelegate onMovementHit;
 
         public static float StandInFallbackGroundHeight = 0f;
 
@@ -37,7 +34,6 @@ namespace RoR2
         public float mass = 100f;
         public float airControl = 0.25f;
         public bool disableAirControlUntilCollision;
-        public bool generateParametersOnAwake = true;
         public bool muteWalkMotion;
         public int jumpCount;
         public bool netIsGrounded;
@@ -56,7 +52,6 @@ namespace RoR2
         public bool hasEffectiveAuthority => Util.HasEffectiveAuthority(gameObject);
         public float walkSpeed => body ? body.moveSpeed : 7f;
         public float acceleration => body ? body.acceleration : 80f;
-        public Vector3 estimatedGroundPosition => transform.position + Vector3.down * HalfHeight();
 
         private void Awake()
         {

@@ -6,8 +6,6 @@ namespace RoR2
 {
     public partial class CharacterSpawnCard : SpawnCard
     {
-        public bool noElites;
-        public bool forbiddenAsBoss;
 
         protected override SpawnResult Spawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest spawnRequest)
         {

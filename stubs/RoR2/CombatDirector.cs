@@ -11,7 +11,6 @@ namespace RoR2
         {
             public SpawnCard spawnCard;
             public DirectorPlacementRule placementRule;
-            public float valueMultiplier = 1f;
             public bool preventOverhead;
             public Transform spawnTarget;
         }
@@ -20,7 +19,6 @@ namespace RoR2
         public CombatSquad combatSquad;
         public float monsterCredit;
         public float creditMultiplier = 1f;
-        public float expRewardCoefficient = 0.2f;
         public float minSpawnRange;
         public float maxSpawnRange = 60f;
         public bool ignoreTeamSizeLimit;

@@ -10,7 +10,6 @@ namespace RoR2
     public partial class CombatSquad : NetworkBehaviour
     {
         private readonly List<CharacterMaster> membersList = new List<CharacterMaster>();
-        public ReadOnlyCollection<CharacterMaster> readOnlyMembersList => membersList.AsReadOnly();
         public int memberCount => membersList.Count;
         public bool defeatedServer { get; private set; }
         public event Action onDefeatedServer;

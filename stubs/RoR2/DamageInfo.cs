@@ -19,8 +19,6 @@ namespace RoR2
         public DotController.DotIndex dotIndex = DotController.DotIndex.None;
         public bool canRejectForce = true;
         public HurtBox inflictedHurtbox;
-        public bool delayedDamageSecondHalf;
-        public bool firstHitOfDelayedDamageSecondHalf;
 
         public void ModifyDamageInfo(HurtBox.DamageModifier damageModifier)
         {

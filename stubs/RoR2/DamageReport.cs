@@ -24,7 +24,6 @@ namespace RoR2
         public readonly float combinedHealthBeforeDamage;
         public readonly DotController.DotIndex dotType;
         public readonly DamageTypeCombo damageType;
-        public bool isFallDamage => (damageType.damageType & DamageType.FallDamage) != 0;
         public bool hitLowHealth;
 
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)

@@ -25,12 +25,5 @@ namespace RoR2
             Xoroshiro128Plus rng = request.rng ?? (Run.instance ? Run.instance.spawnRng : new Xoroshiro128Plus((ulong)System.DateTime.UtcNow.Ticks));
             return graph.GetNodePosition(rng.NextElementUniform(nodes), out position);
         }
-
-        public GameObject TrySpawnObject(DirectorSpawnRequest request)
-        {
-            if (request == null || !request.spawnCard || !TryPlace(request, out Vector3 position)) return null;
-            SpawnCard.SpawnResult result = request.spawnCard.DoSpawn(position, Quaternion.identity, request);
-            return result.success ? result.spawnedInstance : null;
-        }
     }
 }

@@ -6,12 +6,5 @@ namespace RoR2
         public ItemDisplayRule[] rules;
         public static readonly DisplayRuleGroup empty = new DisplayRuleGroup { rules = System.Array.Empty<ItemDisplayRule>() };
         public bool isEmpty => rules == null || rules.Length == 0;
-        public void AddDisplayRule(ItemDisplayRule rule)
-        {
-            var list = rules ?? System.Array.Empty<ItemDisplayRule>();
-            System.Array.Resize(ref list, list.Length + 1);
-            list[list.Length - 1] = rule;
-            rules = list;
-        }
     }
 }

@@ -7,11 +7,7 @@ namespace RoR2
     {
         public EffectIndex effectIndex = EffectIndex.Invalid;
         public EffectData effectData;
-        public bool positionAtReferencedTransform;
-        public bool parentToReferencedTransform;
         public bool applyScale;
         public string soundName;
-        public bool disregardZScale;
-        public bool noEffectData;
     }
 }

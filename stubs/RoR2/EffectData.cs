@@ -24,7 +24,6 @@ namespace RoR2
         public GameObject ResolveNetworkedObjectReference() => networkedObject;
         public void SetHurtBoxReference(HurtBox hurtBox) => _hurtBoxReference = HurtBoxReference.FromHurtBox(hurtBox);
         public void SetHurtBoxReference(GameObject gameObject) => _hurtBoxReference = HurtBoxReference.FromRootObject(gameObject);
-        public GameObject ResolveHurtBoxReference() => _hurtBoxReference.ResolveGameObject();
         public EffectData Clone() => (EffectData)MemberwiseClone();
         public void Reset() { origin = start = Vector3.zero; rotation = Quaternion.identity; scale = 1f; rootObject = null; modelChildIndex = -1; genericFloat = 0f; genericUInt = 0; genericBool = false; }
     }

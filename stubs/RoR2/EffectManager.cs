@@ -23,7 +23,6 @@ namespace RoR2
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit) => Count(effectPrefab);
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, Color color, bool transmit) => Count(effectPrefab);
         public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit) => Count(effectPrefab);
-        public static void SimpleSoundEffect(NetworkSoundEventIndex soundEventIndex, Vector3 position, bool transmit) { }
         public static bool ShouldUsePooledEffect(GameObject effectPrefab) => false;
         public static EffectManagerHelper GetAndActivatePooledEffect(GameObject effectPrefab, Transform parentTransform, bool inResetLocal) => null;
         public static EffectManagerHelper GetAndActivatePooledEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation) => null;

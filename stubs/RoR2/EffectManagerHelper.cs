@@ -5,7 +5,6 @@ namespace RoR2
 {
     public partial class EffectManagerHelper : MonoBehaviour
     {
-        public bool OwningPool => false;
         public void ReturnToPool() => Destroy(gameObject);
     }
 }

@@ -22,9 +22,6 @@ namespace RoR2
             availability.MakeAvailable();
         }
 
-        public static short GetStateIndex(Type entityStateType) =>
-            entityStateType != null && stateTypeToIndex.TryGetValue(entityStateType, out short index) ? index : (short)-1;
-
         public static Type GetStateType(short stateIndex) =>
             stateIndex >= 0 && stateIndex < stateIndexToType.Count ? stateIndexToType[stateIndex] : null;
 

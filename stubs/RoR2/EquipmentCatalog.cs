@@ -8,7 +8,6 @@ namespace RoR2
         private static readonly List<EquipmentDef> defs = new List<EquipmentDef>();
         public static int equipmentCount => defs.Count;
         public static EquipmentDef GetEquipmentDef(EquipmentIndex equipmentIndex) => equipmentIndex >= 0 && (int)equipmentIndex < defs.Count ? defs[(int)equipmentIndex] : null;
-        public static EquipmentIndex FindEquipmentIndex(string name) { foreach (var d in defs) if (d.name == name) return d.equipmentIndex; return EquipmentIndex.None; }
 
         internal static void StandInAdd(IEnumerable<EquipmentDef> equipmentDefs)
         {

@@ -7,7 +7,6 @@ namespace RoR2
     {
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public int stock;
-        public float cooldownTimer;
         public CharacterBody characterBody => GetComponent<CharacterBody>();
     }
 }

@@ -7,11 +7,8 @@ namespace RoR2
 {
     public partial class EscapeSequenceController : NetworkBehaviour
     {
-        public float countdownDuration = 240f;
         public float secondsRemaining;
         public bool escapeActive;
-
-        public void BeginEscapeSequence() { escapeActive = true; secondsRemaining = countdownDuration; }
 
         private void FixedUpdate()
         {

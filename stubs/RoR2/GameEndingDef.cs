@@ -6,8 +6,6 @@ namespace RoR2
     public partial class GameEndingDef : ScriptableObject
     {
         public bool isWin;
-        public bool showCredits;
-        public string endingTextToken;
         public string cachedName => name;
     }
 }

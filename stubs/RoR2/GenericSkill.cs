@@ -148,12 +148,6 @@ namespace RoR2
 
         public void DeductStock(int count) => stock = Mathf.Max(0, stock - count);
 
-        public void AddOneStock()
-        {
-            int cap = skillDef && skillDef.dontAllowPastMaxStocks ? maxStock : int.MaxValue;
-            stock = Mathf.Min(cap, stock + 1);
-        }
-
         public void Reset()
         {
             RecalculateMaxStock();

@@ -13,7 +13,6 @@ namespace RoR2
         public static event Action<DamageReport> onCharacterDeathServer;
         public static event Action<DamageDealtMessage> onClientDamageNotified;
         public static event Action<Interactor, IInteractable, GameObject> OnInteractionsGlobal;
-        public static event Action<DamageInfo, HurtBox> onServerHitEnemy;
 
         private void Awake() { if (!instance) instance = this; }
         private void OnDestroy() { if (instance == this) instance = null; }
@@ -33,8 +32,6 @@ namespace RoR2
         }
 
         public static void ClientDamageNotified(DamageDealtMessage damageDealtMessage) => onClientDamageNotified?.Invoke(damageDealtMessage);
-
-        public static void ServerHitEnemy(DamageInfo damageInfo, HurtBox hurtBox) => onServerHitEnemy?.Invoke(damageInfo, hurtBox);
 
         public void OnInteractionBegin(Interactor interactor, IInteractable interactable, GameObject interactableObject)
             => OnInteractionsGlobal?.Invoke(interactor, interactable, interactableObject);

@@ -39,10 +39,7 @@ namespace RoR2
         public float health;
         public float shield;
         public float barrier;
-        public float echoDamage;
         public bool godMode;
-        public bool dontShowHealthbar;
-        public float globalDeathEventChanceCoefficient = 1f;
         public float adaptiveArmorValue;
         public float regainableHealth;
         public ItemCounts itemCounts;
@@ -55,8 +52,6 @@ namespace RoR2
         private bool filled;
 
         public float Networkhealth { get => health; set => health = value; }
-        public float Networkshield { get => shield; set => shield = value; }
-        public float Networkbarrier { get => barrier; set => barrier = value; }
         public bool alive => health > 0f;
         public float fullHealth => body ? body.maxHealth : 0f;
         public float fullShield => body ? body.maxShield : 0f;
@@ -64,11 +59,7 @@ namespace RoR2
         public float fullCombinedHealth => fullHealth + fullShield;
         public float combinedHealth => health + shield + barrier;
         public float combinedHealthFraction => fullCombinedHealth > 0f ? combinedHealth / fullCombinedHealth : 0f;
-        public float missingCombinedHealth => fullCombinedHealth - (health + shield);
         public bool isHealthLow => fullCombinedHealth > 0f && (health + shield) / fullCombinedHealth <= 0.25f;
-        public bool isInFrozenState { get; set; }
-        public float timeSinceLastHit => Time.fixedTime - lastHitTime;
-        public bool isDefaultGodMode;
 
         private void Awake() { body = GetComponent<CharacterBody>(); }
 
@@ -211,14 +202,6 @@ namespace RoR2
         }
 
         public float HealFraction(float fraction, ProcChainMask procChainMask) => Heal(fraction * fullHealth, procChainMask, true);
-
-        public void AddBarrier(float value)
-        {
-            if (!alive) return;
-            barrier = Mathf.Min(barrier + value, fullBarrier);
-        }
-        public void AddBarrierAuthority(float value) => AddBarrier(value);
-        public void RechargeShieldFull() => shield = fullShield;
         public void ForceZeroHealth() { health = 0f; shield = 0f; barrier = 0f; }
 
         public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageTypeCombo damageType = default)
@@ -259,12 +242,6 @@ namespace RoR2
         private void OnInventoryChangedBody()
         {
             itemCounts = new ItemCounts(body ? body.inventory : null);
-        }
-
-        public void UpdateLastHitTime(float damageValue, Vector3 damagePosition, bool damageIsSilent, GameObject attacker)
-        {
-            lastHitAttacker = attacker;
-            lastHitTime = Time.fixedTime;
         }
     }
 }

@@ -13,7 +13,6 @@ namespace RoR2
         private static readonly List<HurtBox> bullseyes = new List<HurtBox>();
         private static readonly List<HurtBox> priorityTargets = new List<HurtBox>();
         public static readonly ReadOnlyCollection<HurtBox> readOnlyHurtBoxesList = new ReadOnlyCollection<HurtBox>(all);
-        public static readonly ReadOnlyCollection<HurtBox> readOnlyBullseyesList = new ReadOnlyCollection<HurtBox>(bullseyes);
         public static readonly ReadOnlyCollection<HurtBox> readOnlyPriorityTargetsList = new ReadOnlyCollection<HurtBox>(priorityTargets);
 
         public HealthComponent healthComponent;

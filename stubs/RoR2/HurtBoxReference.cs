@@ -16,8 +16,6 @@ namespace RoR2
 
         public static HurtBoxReference FromRootObject(GameObject rootObject) => new HurtBoxReference { rootObject = rootObject };
 
-        public GameObject ResolveGameObject() => rootObject;
-
         public HurtBox ResolveHurtBox()
         {
             if (!rootObject) return null;

@@ -10,7 +10,6 @@ namespace RoR2
         public DotController.DotIndex dotIndex;
         public float duration;
         public float damageMultiplier;
-        public uint? maxStacksFromAttacker;
         public float totalDamage;
     }
 }

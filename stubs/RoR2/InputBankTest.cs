@@ -12,7 +12,6 @@ namespace RoR2
             public bool hasPressBeenClaimed;
             internal int pushFrame;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {

@@ -18,6 +18,5 @@ namespace RoR2
         }
 
         public GameObject FindBestInteractableObject() => currentInteractable;
-        public void StandInInteract() { if (interactor && currentInteractable) interactor.AttemptInteraction(currentInteractable); }
     }
 }

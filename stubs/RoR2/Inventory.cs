@@ -23,12 +23,10 @@ namespace RoR2
             internal readonly ItemStacks stacks = new ItemStacks();
             internal readonly ItemStacks decay = new ItemStacks();
             public int GetItemStacks(ItemIndex itemIndex) => stacks.GetStackValue(itemIndex);
-            public float GetDecayValue(ItemIndex itemIndex) => decay.GetStackValue(itemIndex);
         }
 
         public static event Action<Inventory> onInventoryChangedGlobal;
         public event Action onInventoryChanged;
-        public event Action onEquipmentChanged;
 
         public readonly ItemStacks permanentItemStacks = new ItemStacks();
         public readonly ItemStacks channeledItemStacks = new ItemStacks();
@@ -36,9 +34,7 @@ namespace RoR2
         public readonly ItemStacks effectiveItemStacks = new ItemStacks();
         public readonly TempItemsStorage tempItemsStorage = new TempItemsStorage();
         public readonly List<ItemIndex> itemAcquisitionOrder = new List<ItemIndex>();
-        public EquipmentIndex currentEquipmentIndex { get; private set; } = EquipmentIndex.None;
         private KeyItemIndex keyItemIndex = KeyItemIndex.None;
-        public uint infusionBonus;
 
         private void OnDestroy() => On.RoR2.Inventory.Chain_OnDestroy(s => s.OnDestroyBody())(this);
         private void OnDestroyBody() { }
@@ -71,13 +67,10 @@ namespace RoR2
             Change(tempItemsStorage.stacks, itemIndex, Mathf.RoundToInt(count));
         }
         public void GiveItemTemp(ItemDef itemDef, float count = 1f) { if (itemDef) GiveItemTemp(itemDef.itemIndex, count); }
-        public void RemoveItemTemp(ItemIndex itemIndex, int count = 1) => Change(tempItemsStorage.stacks, itemIndex, -count);
         public void ResetItemTemp(ItemIndex itemIndex) => Change(tempItemsStorage.stacks, itemIndex, -GetItemCountTemp(itemIndex));
         public void ResetItemTemp(ItemDef itemDef) { if (itemDef) ResetItemTemp(itemDef.itemIndex); }
-        public void GiveItemChanneled(ItemIndex itemIndex, int count = 1) => Change(channeledItemStacks, itemIndex, count);
         public void RemoveItemChanneled(ItemIndex itemIndex, int count = 1) => Change(channeledItemStacks, itemIndex, -count);
         public void RemoveItemChanneled(ItemDef itemDef, int count = 1) { if (itemDef) RemoveItemChanneled(itemDef.itemIndex, count); }
-        public void GiveItemRented(ItemIndex itemIndex, int count = 1) => Change(rentalItemStacks, itemIndex, count);
         public void ResetItemRented(ItemIndex itemIndex) => Change(rentalItemStacks, itemIndex, -GetItemCountRented(itemIndex));
         public void ResetItemRented(ItemDef itemDef) { if (itemDef) ResetItemRented(itemDef.itemIndex); }
         public void GiveItem(ItemIndex itemIndex, int count = 1) => GiveItemPermanent(itemIndex, count);
@@ -131,35 +124,6 @@ namespace RoR2
             var master = GetComponent<CharacterMaster>();
             var body = master ? master.GetBody() : null;
             if (body) body.OnInventoryChanged();
-        }
-
-        public void CopyItemsFrom(Inventory other)
-        {
-            for (int i = 0; i < ItemCatalog.itemCount; i++)
-            {
-                var index = (ItemIndex)i;
-                permanentItemStacks.SetStackValue(index, other.GetItemCountPermanent(index));
-                tempItemsStorage.stacks.SetStackValue(index, other.GetItemCountTemp(index));
-                channeledItemStacks.SetStackValue(index, other.GetItemCountChanneled(index));
-                rentalItemStacks.SetStackValue(index, other.GetItemCountRented(index));
-                UpdateEffectiveItemStacks(index);
-            }
-            itemAcquisitionOrder.Clear();
-            itemAcquisitionOrder.AddRange(other.itemAcquisitionOrder);
-            HandleInventoryChanged();
-        }
-
-        public void AddItemsFrom(Inventory other)
-        {
-            foreach (var index in other.itemAcquisitionOrder) GiveItemPermanent(index, other.GetItemCountPermanent(index));
-        }
-
-        public EquipmentIndex GetEquipmentIndex() => currentEquipmentIndex;
-        public void SetEquipmentIndex(EquipmentIndex equipmentIndex)
-        {
-            currentEquipmentIndex = equipmentIndex;
-            onEquipmentChanged?.Invoke();
-            HandleInventoryChanged();
         }
         public KeyItemIndex GetKeyItemIndex() => keyItemIndex;
         public void SetKeyItemIndex(KeyItemIndex index) { keyItemIndex = index; HandleInventoryChanged(); }

@@ -15,7 +15,6 @@ namespace RoR2
 
         public static int itemCount => defs.Count;
         public static IEnumerable<ItemDef> allItemDefs => defs;
-        public static IEnumerable<ItemIndex> allItems { get { for (int i = 0; i < defs.Count; i++) yield return (ItemIndex)i; } }
         public static ItemDef GetItemDef(ItemIndex itemIndex) => itemIndex >= 0 && (int)itemIndex < defs.Count ? defs[(int)itemIndex] : null;
         public static ItemIndex FindItemIndex(string itemName) => itemName != null && byName.TryGetValue(itemName, out var i) ? i : ItemIndex.None;
         public static bool IsIndexValid(ItemIndex itemIndex) => itemIndex >= 0 && (int)itemIndex < defs.Count;

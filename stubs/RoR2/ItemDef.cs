@@ -16,7 +16,6 @@ namespace RoR2
         public ItemTag[] tags = Array.Empty<ItemTag>();
         public bool hidden;
         public bool canRemove = true;
-        public bool isConsumed;
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
         public AssetReference pickupIconReference;
@@ -27,8 +26,6 @@ namespace RoR2
             get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
             set { _itemTierDef = ItemTierCatalog.GetItemTierDef(value); deprecatedTier = value; }
         }
-        public bool ContainsTag(ItemTag tag) => Array.IndexOf(tags, tag) >= 0;
-        public bool DoesNotContainTag(ItemTag tag) => !ContainsTag(tag);
         public Sprite GetIcon() => pickupIconSprite;
         public AssetReference GetIconReference() => pickupIconReference;
     }

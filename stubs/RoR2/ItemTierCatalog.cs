@@ -32,7 +32,6 @@ namespace RoR2
         }
 
         public static ItemTierDef GetItemTierDef(ItemTier itemTier) => defs.TryGetValue(itemTier, out var def) ? def : null;
-        public static ItemTierDef FindTierDef(string name) { foreach (var d in defs.Values) if (d.name == name) return d; return null; }
         public static IEnumerable<ItemTierDef> allItemTierDefs => defs.Values;
     }
 }

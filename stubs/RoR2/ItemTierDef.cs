@@ -9,8 +9,6 @@ namespace RoR2
         public ItemTier tier { get => _tier; set => _tier = value; }
         public ColorCatalog.ColorIndex colorIndex;
         public ColorCatalog.ColorIndex darkColorIndex;
-        public bool isDroppable = true;
         public bool canScrap = true;
-        public bool canRestack = true;
     }
 }

@@ -9,7 +9,6 @@ namespace RoR2
         private static readonly List<KeyItemDef> defs = new List<KeyItemDef>();
         static KeyItemCatalog() { StandInVanillaContent.Touch(); }
         public static int keyItemCount => defs.Count;
-        public static KeyItemDef GetKeyItemDef(KeyItemIndex keyItemIndex) => keyItemIndex >= 0 && (int)keyItemIndex < defs.Count ? defs[(int)keyItemIndex] : null;
 
         internal static KeyItemDef StandInVanilla(string name)
         {

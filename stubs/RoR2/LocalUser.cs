@@ -7,10 +7,8 @@ namespace RoR2
         public UserProfile userProfile;
         public NetworkUser currentNetworkUser;
         public CameraRigController cameraRigController;
-        public PlayerCharacterMasterController cachedMasterController => currentNetworkUser ? currentNetworkUser.masterController : null;
         public CharacterMaster cachedMaster => currentNetworkUser ? currentNetworkUser.master : null;
         public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
-        public UnityEngine.GameObject cachedMasterObject => currentNetworkUser ? currentNetworkUser.masterObject : null;
         public UnityEngine.GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
     }
 }

@@ -10,10 +10,8 @@ namespace RoR2
         private static readonly List<LocalUser> localUsersList = new List<LocalUser>();
         public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = localUsersList.AsReadOnly();
         public static event Action<LocalUser> onUserSignIn;
-        public static event Action<LocalUser> onUserSignOut;
 
         public static LocalUser GetFirstLocalUser() => localUsersList.Count > 0 ? localUsersList[0] : null;
-        public static bool isAnyUserSignedIn => localUsersList.Count > 0;
 
         public static LocalUser StandInSignIn(UserProfile profile)
         {
@@ -21,11 +19,6 @@ namespace RoR2
             localUsersList.Add(user);
             onUserSignIn?.Invoke(user);
             return user;
-        }
-
-        public static void StandInSignOut(LocalUser user)
-        {
-            if (localUsersList.Remove(user)) onUserSignOut?.Invoke(user);
         }
     }
 }

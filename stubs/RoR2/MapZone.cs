@@ -7,9 +7,7 @@ namespace RoR2
 {
     public partial class MapZone : MonoBehaviour
     {
-        public enum ZoneType { OutOfBounds, KickOutPlayers }
         public static event Action<CharacterBody> onBodyTeleportGlobal;
-        public ZoneType zoneType = ZoneType.OutOfBounds;
 
         private void FixedUpdate()
         {

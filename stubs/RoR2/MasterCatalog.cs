@@ -12,15 +12,10 @@ namespace RoR2
         private static readonly List<GameObject> masterPrefabs = new List<GameObject>();
         private static readonly Dictionary<GameObject, GameObject> standInMastersByBody = new Dictionary<GameObject, GameObject>();
         public static ResourceAvailability availability;
-        public static int masterCount => masterPrefabs.Count;
 
         public static IEnumerable<CharacterMaster> allMasters
         {
             get { foreach (GameObject prefab in masterPrefabs) { CharacterMaster master = prefab ? prefab.GetComponent<CharacterMaster>() : null; if (master) yield return master; } }
-        }
-        public static IEnumerable<CharacterMaster> allAiMasters
-        {
-            get { foreach (CharacterMaster master in allMasters) if (master.GetComponent<BaseAI>()) yield return master; }
         }
 
         public static void StandInAdd(IEnumerable<GameObject> prefabs)

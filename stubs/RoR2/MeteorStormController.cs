@@ -11,10 +11,6 @@ namespace RoR2
         public float travelEffectDuration;
         public GameObject impactEffectPrefab;
         public float blastRadius;
-        public float blastDamageCoefficient;
-        public int waveCount;
-        public float waveMinInterval;
-        public float waveMaxInterval;
         public float impactDelay;
         public GameObject owner;
     }

@@ -46,7 +46,6 @@ namespace RoR2
         }
 
         public CharacterMaster ownerMaster { get; private set; }
-        public NetworkInstanceId ownerMasterId => ownerMaster ? ownerMaster.netId : NetworkInstanceId.Invalid;
         public MinionGroup group { get; private set; }
 
         public void SetOwner(CharacterMaster newOwnerMaster)

@@ -8,14 +8,9 @@ namespace RoR2
     {
         [SerializeField] private Transform _modelTransform;
         public Transform modelBaseTransform;
-        public Transform modelChildTransform;
         public Animator forcedAnimatorAtStart;
         public bool autoUpdateModelTransform = true;
         public bool dontDetatchFromParent;
-        public bool noCorpse;
-        public bool dontReleaseModelOnDeath;
-        public bool preserveModel;
-        public bool normalizeToFloor;
         public event Action<Transform> onModelChanged;
         public Animator modelAnimator { get; private set; }
 

@@ -6,15 +6,7 @@ namespace RoR2
     public partial class ModelSkinController : MonoBehaviour
     {
         public SkinDef[] skins = new SkinDef[0];
-        public int currentSkinIndex = -1;
         public RuntimeAnimatorController _animatorController;
         public Avatar _avatar;
-
-        public void ApplySkin(int skinIndex)
-        {
-            if (skinIndex < 0 || skinIndex >= skins.Length || !skins[skinIndex]) return;
-            currentSkinIndex = skinIndex;
-            skins[skinIndex].Apply(gameObject);
-        }
     }
 }

@@ -9,8 +9,6 @@ namespace RoR2
         public CharacterMaster currentParticipantMaster { get; private set; }
         public bool inUse => currentParticipantMaster;
 
-        public void SetParticipantMaster(CharacterMaster master) => currentParticipantMaster = master;
-
         public void SetParticipantMasterFromInteractor(Interactor interactor)
         {
             CharacterBody body = interactor ? interactor.GetComponent<CharacterBody>() : null;

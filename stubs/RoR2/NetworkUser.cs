@@ -10,20 +10,16 @@ namespace RoR2
     {
         private static readonly List<NetworkUser> instancesList = new List<NetworkUser>();
         public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instancesList.AsReadOnly();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyLocalPlayersList = instancesList.AsReadOnly();
 
         public string userName = "Player";
         public LocalUser localUser;
         public GameObject masterObject;
         public CharacterMaster master => masterObject ? masterObject.GetComponent<CharacterMaster>() : null;
-        public PlayerCharacterMasterController masterController => masterObject ? masterObject.GetComponent<PlayerCharacterMasterController>() : null;
-        public bool isParticipating => masterObject;
         public new bool isLocalPlayer => localUser != null;
 
         private void OnEnable() { if (!instancesList.Contains(this)) instancesList.Add(this); }
         private void OnDisable() => instancesList.Remove(this);
 
         public CharacterBody GetCurrentBody() => master ? master.GetBody() : null;
-        public string GetNetworkPlayerName() => userName;
     }
 }

@@ -31,12 +31,10 @@ namespace RoR2
         public DamageColorIndex damageColorIndex;
         public DamageTypeCombo damageType = DamageTypeCombo.Generic;
         public int maximumOverlapTargets = 100;
-        public float retriggerTimeout = float.PositiveInfinity;
         public readonly List<OverlapInfo> overlapList = new List<OverlapInfo>();
         private readonly List<HealthComponent> ignoredHealthComponentList = new List<HealthComponent>();
 
         public void addIgnoredHitList(HealthComponent healthComponent) { if (healthComponent && !ignoredHealthComponentList.Contains(healthComponent)) ignoredHealthComponentList.Add(healthComponent); }
-        public void ResetIgnoredHealthComponents() => ignoredHealthComponentList.Clear();
 
         public bool Fire(List<HurtBox> hitResults = null)
         {

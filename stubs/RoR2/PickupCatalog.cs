@@ -10,12 +10,10 @@ namespace RoR2
         private static readonly Dictionary<EquipmentIndex, PickupIndex> byEquipment = new Dictionary<EquipmentIndex, PickupIndex>();
 
         public static int pickupCount { get { Ensure(); return defs.Count; } }
-        public static IEnumerable<PickupDef> allPickups { get { Ensure(); return defs; } }
         public static PickupDef GetPickupDef(PickupIndex pickupIndex) { Ensure(); return pickupIndex.value >= 0 && pickupIndex.value < defs.Count ? defs[pickupIndex.value] : null; }
         public static PickupIndex FindPickupIndex(ItemIndex itemIndex) { Ensure(); return byItem.TryGetValue(itemIndex, out var p) ? p : PickupIndex.none; }
         public static PickupIndex FindPickupIndex(EquipmentIndex equipmentIndex) { Ensure(); return byEquipment.TryGetValue(equipmentIndex, out var p) ? p : PickupIndex.none; }
         public static PickupIndex FindPickupIndex(string pickupName) { Ensure(); foreach (var d in defs) if (d.internalName == pickupName) return d.pickupIndex; return PickupIndex.none; }
-        public static PickupIndex FindScrapIndexForItemTier(ItemTier tier) => PickupIndex.none;
 
         private static void Ensure() { if (defs.Count == 0) StandInRebuild(); }
 

@@ -5,7 +5,6 @@ namespace RoR2
     {
         public ulong mask;
         public void AddProc(ProcType procType) => mask |= 1ul << (int)procType;
-        public void RemoveProc(ProcType procType) => mask &= ~(1ul << (int)procType);
         public bool HasProc(ProcType procType) => (mask & (1ul << (int)procType)) != 0;
         public override string ToString() => mask.ToString();
     }

@@ -8,7 +8,6 @@ namespace RoR2
     {
         private static readonly List<GameObject> projectilePrefabs = new List<GameObject>();
         public static ResourceAvailability availability;
-        public static int projectileCount => projectilePrefabs.Count;
 
         public static void StandInAdd(IEnumerable<GameObject> prefabs)
         {
@@ -16,9 +15,5 @@ namespace RoR2
                 if (prefab && !projectilePrefabs.Contains(prefab)) projectilePrefabs.Add(prefab);
             availability.MakeAvailable();
         }
-
-        public static GameObject GetProjectilePrefab(int projectileIndex) => projectileIndex >= 0 && projectileIndex < projectilePrefabs.Count ? projectilePrefabs[projectileIndex] : null;
-        public static int FindProjectileIndex(string projectileName) => projectilePrefabs.FindIndex(prefab => prefab.name == projectileName);
-        public static int GetProjectileIndex(GameObject projectileObject) => projectileObject ? FindProjectileIndex(projectileObject.name.Replace("(Clone)", "")) : -1;
     }
 }

@@ -15,12 +15,9 @@ namespace RoR2
         public CostTypeIndex costType = CostTypeIndex.Money;
         public int cost;
         public bool available = true;
-        public bool automaticallyScaleCostWithDifficulty;
         public bool isShrine;
-        public bool isGoldShrine;
         public Interactor lastActivator;
         public PurchaseEvent onPurchase = new PurchaseEvent();
-        public static event Action<PurchaseInteraction, Interactor> onItemSpentOnPurchase;
 
         private void OnEnable() => Interactor.standInInteractables.Add(this);
         private void OnDisable() => Interactor.standInInteractables.Remove(this);
@@ -51,7 +48,5 @@ namespace RoR2
             lastActivator = activator;
             onPurchase.Invoke(activator);
         }
-
-        public void SetAvailable(bool newAvailable) => available = newAvailable;
     }
 }

@@ -6,8 +6,5 @@ namespace RoR2
     public partial class RagdollController : MonoBehaviour
     {
         public Transform[] bones = System.Array.Empty<Transform>();
-        public bool ragdollActive { get; private set; }
-        public Vector3 lastForce { get; private set; }
-        public void BeginRagdoll(Vector3 force) { ragdollActive = true; lastForce = force; }
     }
 }

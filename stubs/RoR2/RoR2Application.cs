@@ -12,7 +12,6 @@ namespace RoR2
         public static event Action onFixedUpdate;
         public static event Action onUpdate;
         public static readonly Xoroshiro128Plus rng = new Xoroshiro128Plus((ulong)DateTime.UtcNow.Ticks);
-        public static bool isInSinglePlayer => true;
 
         private void Awake() { if (!instance) instance = this; }
         private void OnDestroy() { if (instance == this) instance = null; }

@@ -5,9 +5,5 @@ namespace RoR2
 {
     public partial class RootMotionAccumulator : MonoBehaviour
     {
-        public Vector3 accumulatedRootMotion;
-        public Quaternion accumulatedRootRotation = Quaternion.identity;
-        public Vector3 ExtractRootMotion() { var m = accumulatedRootMotion; accumulatedRootMotion = Vector3.zero; return m; }
-        public Quaternion ExtractRootRotation() { var r = accumulatedRootRotation; accumulatedRootRotation = Quaternion.identity; return r; }
     }
 }

@@ -13,7 +13,6 @@ namespace RoR2
         public static Run instance { get; private set; }
         public static event Action<Run> onRunStartGlobal;
         public static event Action<Run> onRunDestroyGlobal;
-        public static event Action<Run, GameEndingDef> onServerGameOver;
 
         public int stageClearCount;
         public int loopClearCount => stageClearCount / 5;
@@ -34,22 +33,10 @@ namespace RoR2
         public Xoroshiro128Plus spawnRng;
         public bool isGameOverServer { get; private set; }
         public SceneDef nextStageScene;
-        public SceneDef[] startingScenes = Array.Empty<SceneDef>();
         private float runStopwatch;
         private readonly HashSet<ItemIndex> disabledItems = new HashSet<ItemIndex>();
-        private readonly HashSet<EquipmentIndex> disabledEquipment = new HashSet<EquipmentIndex>();
 
         public int participatingPlayerCount => Math.Max(1, PlayerCharacterMasterController.instances.Count);
-        public int livingPlayerCount
-        {
-            get
-            {
-                int count = 0;
-                foreach (PlayerCharacterMasterController player in PlayerCharacterMasterController.instances)
-                    if (player && player.master && player.master.GetBody()) count++;
-                return count;
-            }
-        }
 
         private void Awake() => instance = this;
         private void OnDestroy()
@@ -67,7 +54,6 @@ namespace RoR2
         }
 
         public float GetRunStopwatch() => runStopwatch;
-        public void SetRunStopwatch(float seconds) => runStopwatch = seconds;
 
         public float GetDifficultyScaling() => selectedDifficulty switch
         {
@@ -89,19 +75,7 @@ namespace RoR2
             ambientLevelFloor = Mathf.FloorToInt(ambientLevel);
         }
 
-        public bool IsItemAvailable(ItemIndex itemIndex) => itemIndex != ItemIndex.None && !disabledItems.Contains(itemIndex);
-        public bool IsEquipmentAvailable(EquipmentIndex equipmentIndex) => equipmentIndex != EquipmentIndex.None && !disabledEquipment.Contains(equipmentIndex);
-        public void StandInSetItemAvailable(ItemIndex itemIndex, bool available) { if (available) disabledItems.Remove(itemIndex); else disabledItems.Add(itemIndex); }
-
         public GameObject GetTeleportEffectPrefab(GameObject bodyObject) => LegacyResourcesAPI.Load<GameObject>("Prefabs/Effects/TeleportOutBoom");
-
-        public void BeginGameOver(GameEndingDef gameEndingDef)
-        {
-            if (isGameOverServer) return;
-            isGameOverServer = true;
-            onServerGameOver?.Invoke(this, gameEndingDef);
-            GameOverController.StandInCreate(this, gameEndingDef);
-        }
 
         public static CharacterMaster StandInBegin(SurvivorDef survivor)
         {

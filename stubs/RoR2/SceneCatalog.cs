@@ -10,8 +10,6 @@ namespace RoR2
         public static ResourceAvailability availability;
         public static SceneDef mostRecentSceneDef { get; private set; }
         public static event Action<SceneDef> onMostRecentSceneDefChanged;
-        public static IReadOnlyList<SceneDef> allSceneDefs => sceneDefs;
-        public static int sceneDefCount => sceneDefs.Count;
 
         public static void StandInAdd(IEnumerable<SceneDef> defs)
         {
@@ -30,10 +28,5 @@ namespace RoR2
             mostRecentSceneDef = def;
             onMostRecentSceneDefChanged?.Invoke(def);
         }
-
-        public static SceneDef GetSceneDef(SceneIndex sceneIndex) => (int)sceneIndex >= 0 && (int)sceneIndex < sceneDefs.Count ? sceneDefs[(int)sceneIndex] : null;
-        public static SceneDef GetSceneDefFromSceneName(string sceneName) => sceneDefs.Find(def => def.cachedName == sceneName || def.baseSceneName == sceneName);
-        public static SceneIndex FindSceneIndex(string sceneName) { SceneDef def = GetSceneDefFromSceneName(sceneName); return def ? def.sceneDefIndex : SceneIndex.Invalid; }
-        public static string GetSceneName(SceneIndex sceneIndex) { SceneDef def = GetSceneDef(sceneIndex); return def ? def.cachedName : null; }
     }
 }

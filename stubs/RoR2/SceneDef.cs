@@ -6,16 +6,10 @@ namespace RoR2
     public partial class SceneDef : ScriptableObject
     {
         public SceneIndex sceneDefIndex = SceneIndex.Invalid;
-        public string baseSceneNameOverride;
         public string nameToken;
-        public string subtitleToken;
         public SceneType sceneType = SceneType.Stage;
         public int stageOrder;
-        public bool isOfflineScene;
-        public bool shouldIncludeInLogbook;
-        public bool isFinalStage;
         public string cachedName => name;
-        public string baseSceneName => string.IsNullOrEmpty(baseSceneNameOverride) ? cachedName : baseSceneNameOverride;
 
         public static SceneDef StandInCreate(string sceneName, int stageOrder, SceneType sceneType = SceneType.Stage)
         {

@@ -12,7 +12,6 @@ namespace RoR2
         public NodeGraph railNodes;
         public SceneDef sceneDef;
         public MeshRenderer approximateMapBoundMesh;
-        public bool countsAsStage = true;
 
         private void OnEnable() { if (!instance) instance = this; }
         private void OnDisable() { if (instance == this) instance = null; }

@@ -30,8 +30,6 @@ namespace RoR2
             targetStateMachine.SetInterruptState(state, InterruptPriority.Pain);
             foreach (var esm in idleStateMachine) if (esm) esm.SetNextStateToMain();
         }
-
-        public void SetStun(float duration) { if (canBeStunned && targetStateMachine) targetStateMachine.SetNextStateToMain(); }
         public void Cleanse() { if (targetStateMachine && !targetStateMachine.IsInMainState()) targetStateMachine.SetNextStateToMain(); }
     }
 }

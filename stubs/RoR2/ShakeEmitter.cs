@@ -5,19 +5,13 @@ namespace RoR2
 {
     public partial class ShakeEmitter : MonoBehaviour
     {
-        public bool shakeOnStart = true;
-        public bool shakeOnEnable;
         public Wave wave;
         public float duration;
         public float radius;
-        public bool scaleShakeRadiusWithLocalScale;
         public bool amplitudeTimeDecay = true;
         private float age;
 
-        public float CurrentAmplitude => age < duration ? wave.amplitude * (amplitudeTimeDecay ? 1f - age / duration : 1f) : 0f;
-
         private void FixedUpdate() { age += Time.fixedDeltaTime; }
-        public void StartShake() => age = 0f;
 
         public static ShakeEmitter CreateSimpleShakeEmitter(Vector3 position, Wave wave, float duration, float radius, bool amplitudeTimeDecay)
         {

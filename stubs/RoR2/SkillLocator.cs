@@ -21,7 +21,6 @@ namespace RoR2
         public GenericSkill utility;
         public GenericSkill special;
         public PassiveSkill passiveSkill;
-        public GenericSkill primaryBonusStockSkill => primary;
         public GenericSkill secondaryBonusStockSkill => secondary;
         public GenericSkill utilityBonusStockSkill => utility;
         public GenericSkill specialBonusStockSkill => special;
@@ -54,33 +53,6 @@ namespace RoR2
             if (skillComponent == utility) return SkillSlot.Utility;
             if (skillComponent == special) return SkillSlot.Special;
             return SkillSlot.None;
-        }
-
-        public int GetSkillSlotIndex(GenericSkill skillSlot) => Array.IndexOf(allSkills, skillSlot);
-
-        public GenericSkill FindSkill(string skillName)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillName == skillName) return skill;
-            return null;
-        }
-
-        public GenericSkill FindSkillByFamilyName(string skillFamilyName)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.skillFamily && skill.skillFamily.name == skillFamilyName) return skill;
-            return null;
-        }
-
-        public void ResetSkills()
-        {
-            foreach (GenericSkill skill in allSkills) skill.Reset();
-        }
-
-        public void DeductCooldownFromAllSkillsServer(float deduction)
-        {
-            foreach (GenericSkill skill in allSkills)
-                if (skill.stock < skill.maxStock) skill.RunRecharge(deduction);
         }
     }
 }

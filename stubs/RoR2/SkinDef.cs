@@ -11,7 +11,6 @@ namespace RoR2
         public GameObject rootObject;
         public SkinDef[] baseSkins = new SkinDef[0];
         public SkinDefParams skinDefParams;
-        public int skinIndex = -1;
 
         public void Apply(GameObject modelObject)
         {

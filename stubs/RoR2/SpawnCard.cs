@@ -17,13 +17,11 @@ namespace RoR2
         }
 
         public GameObject prefab;
-        public bool sendOverNetwork = true;
         public HullClassification hullSize;
         public MapNodeGroup.GraphType nodeGraphType;
         public NodeFlags requiredFlags;
         public NodeFlags forbiddenFlags;
         public int directorCreditCost;
-        public bool occupyPosition;
 
         public SpawnResult DoSpawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest spawnRequest)
         {

@@ -39,12 +39,6 @@ namespace RoR2
             return this;
         }
 
-        public SphereSearch OrderCandidatesByDistance()
-        {
-            candidates.Sort((a, b) => (a.transform.position - origin).sqrMagnitude.CompareTo((b.transform.position - origin).sqrMagnitude));
-            return this;
-        }
-
         public HurtBox[] GetHurtBoxes() => candidates.ToArray();
         public void GetHurtBoxes(List<HurtBox> dest) => dest.AddRange(candidates);
     }

@@ -15,7 +15,6 @@ namespace RoR2
 
         public SceneDef sceneDef;
         public float entryTime;
-        public bool usePod;
         public bool completed;
 
         private void Awake() => instance = this;

@@ -7,7 +7,6 @@ namespace RoR2
     public partial class SummonMasterBehavior : NetworkBehaviour
     {
         public GameObject masterPrefab;
-        public bool callOnEquipmentSpentOnPurchase;
         public bool destroyAfterSummoning = true;
 
         public void OpenSummon(Interactor activator) => OpenSummonReturnMaster(activator);

@@ -13,8 +13,6 @@ namespace RoR2
         private static readonly ReadOnlyCollection<TeamComponent> emptyMembers = new ReadOnlyCollection<TeamComponent>(new List<TeamComponent>());
         private static List<TeamComponent>[] NewMembers() { var a = new List<TeamComponent>[(int)TeamIndex.Count]; for (int i = 0; i < a.Length; i++) a[i] = new List<TeamComponent>(); return a; }
         private static ReadOnlyCollection<TeamComponent>[] NewReadOnly() { var a = new ReadOnlyCollection<TeamComponent>[members.Length]; for (int i = 0; i < a.Length; i++) a[i] = new ReadOnlyCollection<TeamComponent>(members[i]); return a; }
-
-        public bool hideAllyCardDisplay;
         private TeamIndex _teamIndex = TeamIndex.None;
         private bool listed;
         public CharacterBody body { get; private set; }

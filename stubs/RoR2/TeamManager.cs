@@ -39,18 +39,8 @@ namespace RoR2
                 if (member && member.body) member.body.MarkAllStatsDirty();
         }
 
-        public void SetTeamLevel(TeamIndex teamIndex, uint newLevel)
-        {
-            if (teamIndex < 0 || teamIndex >= TeamIndex.Count) return;
-            teamExperience[(int)teamIndex] = GetExperienceForLevel(newLevel);
-            GiveTeamExperience(teamIndex, 0);
-            teamLevels[(int)teamIndex] = newLevel;
-        }
-
         public uint GetTeamLevel(TeamIndex teamIndex) => teamIndex >= 0 && teamIndex < TeamIndex.Count ? teamLevels[(int)teamIndex] : 0u;
         public ulong GetTeamExperience(TeamIndex teamIndex) => teamIndex >= 0 && teamIndex < TeamIndex.Count ? teamExperience[(int)teamIndex] : 0ul;
-        public ulong GetTeamCurrentLevelExperience(TeamIndex teamIndex) => GetExperienceForLevel(GetTeamLevel(teamIndex));
-        public ulong GetTeamNextLevelExperience(TeamIndex teamIndex) => GetExperienceForLevel(GetTeamLevel(teamIndex) + 1);
 
         public static bool IsTeamEnemy(TeamIndex teamA, TeamIndex teamB)
         {

@@ -17,7 +17,6 @@ namespace RoR2
 
         private static readonly List<TemporaryOverlayInstance> instances = new List<TemporaryOverlayInstance>();
         private static Runner runner;
-        public static IReadOnlyList<TemporaryOverlayInstance> activeOverlays => instances;
 
         public static TemporaryOverlayInstance AddOverlay(GameObject gameObject)
         {

@@ -6,7 +6,6 @@ namespace RoR2
     public partial class UnlockableDef : ScriptableObject
     {
         public string nameToken;
-        public Sprite achievementIcon;
         public bool hidden;
         public int index = -1;
         public string cachedName { get => name; set => name = value; }

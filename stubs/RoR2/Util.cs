@@ -16,9 +16,6 @@ namespace RoR2
             return id;
         }
 
-        public static uint PlayAttackSpeedSound(string soundString, GameObject gameObject, float attackSpeedStat)
-            => PlaySound(soundString, gameObject, "attackSpeed", attackSpeedStat);
-
         public static bool CheckRoll(float percentChance, float luck = 0f, CharacterMaster effectOriginMaster = null)
         {
             if (percentChance <= 0f) return false;
@@ -35,19 +32,11 @@ namespace RoR2
         public static bool CheckRoll(float percentChance, CharacterMaster master)
             => CheckRoll(percentChance, master ? master.luck : 0f, master);
 
-        public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage)
-            => (1f - 100f / (100f + amplificationPercentage)) * 100f;
-
-        public static float ConvertAmplificationPercentageIntoReductionNormalized(float amplificationPercentage)
-            => 1f - 100f / (100f + amplificationPercentage);
-
         public static float Remap(float value, float inMin, float inMax, float outMin, float outMax)
             => outMin + (value - inMin) / (inMax - inMin) * (outMax - outMin);
 
         public static float OnHitProcDamage(float damageThatProccedIt, float damageStat, float damageCoefficient)
             => Mathf.Max(1f, damageThatProccedIt * damageCoefficient);
-
-        public static float OnKillProcDamage(float baseDamage, float damageCoefficient) => baseDamage * damageCoefficient;
 
         public static Quaternion QuaternionSafeLookRotation(Vector3 forward)
             => forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward) : Quaternion.identity;
@@ -71,22 +60,6 @@ namespace RoR2
         public static bool IsBodyInvincible(CharacterBody body)
             => body && (body.HasBuff(RoR2Content.Buffs.HiddenInvincibility) || body.HasBuff(RoR2Content.Buffs.Immune)
                 || (body.healthComponent && body.healthComponent.godMode));
-
-        public static string GetBestBodyName(GameObject bodyObject)
-        {
-            if (!bodyObject) return "???";
-            var body = bodyObject.GetComponent<CharacterBody>();
-            if (!body) return bodyObject.name;
-            string name = !string.IsNullOrEmpty(body.baseNameToken) ? Language.GetString(body.baseNameToken) : body.name;
-            return string.IsNullOrEmpty(name) ? body.name : name;
-        }
-
-        public static string GetBestMasterName(CharacterMaster characterMaster)
-        {
-            if (!characterMaster) return "Null Master";
-            var body = characterMaster.GetBody();
-            return body ? GetBestBodyName(body.gameObject) : characterMaster.name;
-        }
 
         public static NetworkUser LookUpBodyNetworkUser(GameObject bodyObject)
         {
@@ -115,7 +88,5 @@ namespace RoR2
         }
 
         public static bool IsValid(Object obj) => obj;
-
-        public static float Remap01(float value, float inMin, float inMax) => Mathf.Clamp01((value - inMin) / (inMax - inMin));
     }
 }

@@ -10,7 +10,5 @@ namespace RoR2
         public VFXPriority vfxPriority;
         public VFXIntensity vfxIntensity;
         public bool DoNotPool;
-        public Light[] optionalLights = System.Array.Empty<Light>();
-        public ParticleSystem[] secondaryParticleSystem = System.Array.Empty<ParticleSystem>();
     }
 }

@@ -38,8 +38,6 @@ namespace RoR2
                 return result;
             }
         }
-        public uint nextUint => (uint)(nextUlong >> 32);
-        public bool nextBool => (nextUlong >> 63) != 0;
         public float nextNormalizedFloat => (nextUlong >> 40) * (1f / (1UL << 24));
 
         public float RangeFloat(float minInclusive, float maxExclusive) => minInclusive + (maxExclusive - minInclusive) * nextNormalizedFloat;

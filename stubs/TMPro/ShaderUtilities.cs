@@ -15,9 +15,6 @@ namespace TMPro
         public static int ID_UnderlayOffsetY = Shader.PropertyToID("_UnderlayOffsetY");
         public static int ID_UnderlayDilate = Shader.PropertyToID("_UnderlayDilate");
         public static int ID_UnderlaySoftness = Shader.PropertyToID("_UnderlaySoftness");
-        public static int ID_OutlineWidth = Shader.PropertyToID("_OutlineWidth");
-        public static int ID_OutlineColor = Shader.PropertyToID("_OutlineColor");
-        public static int ID_FaceColor = Shader.PropertyToID("_FaceColor");
         public static int ID_MainTex = Shader.PropertyToID("_MainTex");
     }
 }

@@ -23,8 +23,6 @@ namespace TMPro
         public TextOverflowModes overflowMode { get; set; } = TextOverflowModes.Overflow;
         public bool richText { get; set; } = true;
         public float characterSpacing { get; set; }
-        public float outlineWidth { get; set; }
-        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
 
         public TMP_FontAsset font
         {
@@ -36,7 +34,6 @@ namespace TMPro
         public override Material material { get => fontSharedMaterial; set => fontSharedMaterial = value; }
 
         public void SetText(string sourceText) => text = sourceText;
-        public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
         public float preferredWidth => GetPreferredValues(text, float.PositiveInfinity, float.PositiveInfinity).x;
         public float preferredHeight => GetPreferredValues(text, WrapWidth, float.PositiveInfinity).y;

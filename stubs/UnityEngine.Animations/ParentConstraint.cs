@@ -29,9 +29,7 @@ namespace UnityEngine.Animations
 
         public ConstraintSource GetSource(int index) => sources[index];
         public void SetSource(int index, ConstraintSource source) => sources[index] = source;
-        public Vector3 GetTranslationOffset(int index) => translationOffsets[index];
         public void SetTranslationOffset(int index, Vector3 value) => translationOffsets[index] = value;
-        public Vector3 GetRotationOffset(int index) => rotationOffsets[index];
         public void SetRotationOffset(int index, Vector3 value) => rotationOffsets[index] = value;
     }
 }

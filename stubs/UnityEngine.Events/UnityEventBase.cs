@@ -12,8 +12,6 @@ namespace UnityEngine.Events
         internal List<Delegate> Listeners => m_Listeners ??= new List<Delegate>();
         internal void AddDelegate(Delegate call) => Listeners.Add(call);
         internal void RemoveDelegate(Delegate call) { int i = Listeners.LastIndexOf(call); if (i >= 0) Listeners.RemoveAt(i); }
-        public void RemoveAllListeners() => Listeners.Clear();
-        public int GetPersistentEventCount() => 0;
         internal Delegate[] Snapshot() => Listeners.ToArray();
     }
 }

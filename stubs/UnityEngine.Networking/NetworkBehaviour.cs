@@ -19,15 +19,7 @@ namespace UnityEngine.Networking
         public uint syncVarDirtyBits { get; private set; }
 
         public void SetDirtyBit(uint dirtyBit) => syncVarDirtyBits |= dirtyBit;
-        public void ClearAllDirtyBits() => syncVarDirtyBits = 0u;
         public virtual bool OnSerialize(NetworkWriter writer, bool initialState) => false;
         public virtual void OnDeserialize(NetworkReader reader, bool initialState) { }
-        public virtual void OnStartServer() { }
-        public virtual void OnStartClient() { }
-        public virtual void OnStartAuthority() { }
-        public virtual void OnStartLocalPlayer() { }
-        public virtual void OnNetworkDestroy() { }
-        public virtual int GetNetworkChannel() => 0;
-        public virtual float GetNetworkSendInterval() => 0.1f;
     }
 }

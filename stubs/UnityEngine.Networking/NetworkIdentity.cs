@@ -10,7 +10,6 @@ namespace UnityEngine.Networking
         NetworkInstanceId m_NetId;
 
         public NetworkInstanceId netId => m_NetId;
-        public bool serverOnly { get; set; }
         public bool localPlayerAuthority { get; set; }
         public bool isServer => NetworkServer.active && !m_NetId.IsEmpty();
         public bool isClient => NetworkClient.active;
@@ -20,7 +19,6 @@ namespace UnityEngine.Networking
         public NetworkConnection clientAuthorityOwner { get; internal set; }
         public NetworkConnection connectionToClient { get; internal set; }
         public NetworkConnection connectionToServer => ClientScene.readyConnection;
-        public List<NetworkConnection> observers { get; } = new List<NetworkConnection>();
 
         internal void EnsureNetId()
         {

@@ -30,7 +30,6 @@ namespace UnityEngine.Networking
             try { action(); }
             finally { active = wasActive; ClientScene.readyConnection = wasReady; }
         }
-        public static bool localClientActive => true;
 
         public static GameObject FindLocalObject(NetworkInstanceId netId) => NetworkIdentity.FindLive(netId);
         public static bool Spawn(GameObject obj)
@@ -40,15 +39,6 @@ namespace UnityEngine.Networking
             identity.EnsureNetId();
             return true;
         }
-        public static bool SpawnWithClientAuthority(GameObject obj, NetworkConnection conn)
-        {
-            if (!Spawn(obj)) return false;
-            var identity = obj.GetComponent<NetworkIdentity>();
-            identity.clientAuthorityOwner = conn;
-            identity.connectionToClient = conn;
-            return true;
-        }
         public static void Destroy(GameObject obj) => Object.Destroy(obj);
-        public static void UnSpawn(GameObject obj) { }
     }
 }

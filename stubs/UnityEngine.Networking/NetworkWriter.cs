@@ -14,7 +14,6 @@ namespace UnityEngine.Networking
 
         public short Position => (short)m_Position;
         public byte[] ToArray() { var copy = new byte[m_Position]; Array.Copy(m_Buffer, copy, m_Position); return copy; }
-        public byte[] AsArray() => m_Buffer;
         public void SeekZero() { m_Position = 0; }
 
         void Put(byte value)
@@ -72,17 +71,5 @@ namespace UnityEngine.Networking
         public void Write(Transform value) => Write(value != null ? value.gameObject : null);
         public void Write(byte[] buffer, int count) => Write(buffer, 0, count);
         public void Write(byte[] buffer, int offset, int count) { for (int i = 0; i < count; i++) Put(buffer[offset + i]); }
-        public void WriteBytesAndSize(byte[] buffer, int count)
-        {
-            if (buffer == null || count == 0) { Write((ushort)0); return; }
-            Write((ushort)count);
-            Write(buffer, 0, count);
-        }
-        public void WriteBytesFull(byte[] buffer)
-        {
-            if (buffer == null) { Write((ushort)0); return; }
-            Write((ushort)buffer.Length);
-            Write(buffer, 0, buffer.Length);
-        }
     }
 }

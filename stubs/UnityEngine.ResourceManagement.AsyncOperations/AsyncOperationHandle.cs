@@ -13,7 +13,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public TObject Result { get; }
         public AsyncOperationStatus Status { get; }
-        public bool IsDone => true;
         public TObject WaitForCompletion() => Result;
 
         public event Action<AsyncOperationHandle<TObject>> Completed

@@ -7,8 +7,6 @@ namespace UnityEngine.SceneManagement
         internal string m_Name;
         public string name => m_Name;
         public string path => m_Name == null ? null : "Assets/Scenes/" + m_Name + ".unity";
-        public int buildIndex => IsValid() ? 0 : -1;
-        public bool isLoaded => IsValid();
         public int handle => m_Handle;
         public bool IsValid() => m_Handle != 0;
         public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;

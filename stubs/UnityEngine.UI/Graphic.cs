@@ -24,12 +24,5 @@ namespace UnityEngine.UI
                 return renderer ? renderer : gameObject.AddComponent<CanvasRenderer>();
             }
         }
-
-        public virtual void SetAllDirty() { }
-
-        // Nothing animates: the cross-fade lands on its target at once.
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer.SetAlpha(alpha);
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) =>
-            canvasRenderer.SetColor(useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, canvasRenderer.GetAlpha()));
     }
 }

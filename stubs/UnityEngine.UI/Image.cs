@@ -4,7 +4,6 @@ namespace UnityEngine.UI
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         private Sprite overrideValue;
         private float fill = 1f;
@@ -12,9 +11,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public Sprite overrideSprite { get => overrideValue ? overrideValue : sprite; set => overrideValue = value; }
         public Type type { get; set; } = Type.Simple;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public float fillAmount { get => fill; set => fill = Mathf.Clamp01(value); }
-        public int fillOrigin { get; set; }
         public bool fillCenter { get; set; } = true;
         public bool preserveAspect { get; set; }
         public float pixelsPerUnitMultiplier { get; set; } = 1f;

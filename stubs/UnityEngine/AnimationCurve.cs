@@ -31,8 +31,6 @@ namespace UnityEngine
             m_Keys.Insert(i, key);
             return i;
         }
-        public int MoveKey(int index, Keyframe key) { m_Keys.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
 
         public float Evaluate(float time)
         {

@@ -4,9 +4,5 @@ namespace UnityEngine
     public partial class AnimationEvent
     {
         public float time { get; set; }
-        public string functionName { get; set; }
-        public string stringParameter { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
     }
 }

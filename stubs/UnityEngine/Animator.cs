@@ -32,7 +32,6 @@ namespace UnityEngine
 
         public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public bool isInitialized => controller && isActiveAndEnabled;
 
         public RuntimeAnimatorController runtimeAnimatorController
@@ -66,8 +65,6 @@ namespace UnityEngine
             for (int i = 0; i < layerCount; i++) if (controller.layers[i].name == layerName) return i;
             return -1;
         }
-        public float GetLayerWeight(int layerIndex) => layerStates[layerIndex].weight;
-        public void SetLayerWeight(int layerIndex, float weight) => layerStates[layerIndex].weight = weight;
 
         public static int StringToHash(string name)
         {
@@ -161,16 +158,6 @@ namespace UnityEngine
             var state = StateFor(index, stateNameHash, 0f);
             state.time = TimeFromNormalized(normalizedTime, state.length);
             Begin(index, state, 0f);
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-        {
-            int index = ResolveLayer(stateName, layer);
-            if (index < 0) return;
-            var state = MakeState(index, stateName, 0f);
-            state.time = TimeFromNormalized(normalizedTimeOffset, state.length);
-            var current = layerStates[index].current;
-            Begin(index, state, normalizedTransitionDuration * (current != null ? current.length : 1f));
         }
 
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f)

@@ -10,11 +10,5 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public float speedMultiplier { get; internal set; }
-
-        public bool IsName(string name)
-        {
-            int hash = Animator.StringToHash(name);
-            return hash == shortNameHash || hash == fullPathHash;
-        }
     }
 }

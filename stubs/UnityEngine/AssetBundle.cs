@@ -24,11 +24,5 @@ namespace UnityEngine
             return null;
         }
         public T[] LoadAllAssets<T>() where T : Object => m_Assets.Values.OfType<T>().ToArray();
-        public void Unload(bool unloadAllLoadedObjects)
-        {
-            if (unloadAllLoadedObjects) foreach (var asset in m_Assets.Values) DestroyNow(asset);
-            m_Assets.Clear();
-            m_Destroyed = true;
-        }
     }
 }

@@ -8,7 +8,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public int cullingMask { get; set; } = -1;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -24,20 +23,10 @@ namespace UnityEngine
             return new Vector3(0.5f + local.x / (2f * halfHeight * aspect), 0.5f + local.y / (2f * halfHeight), local.z);
         }
 
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            float halfHeight = HalfHeightAt(position.z);
-            var local = new Vector3((position.x - 0.5f) * 2f * halfHeight * aspect, (position.y - 0.5f) * 2f * halfHeight, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 viewport = WorldToViewportPoint(position);
             return new Vector3(viewport.x * pixelWidth, viewport.y * pixelHeight, viewport.z);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) =>
-            ViewportToWorldPoint(new Vector3(pixelWidth > 0 ? position.x / pixelWidth : 0f, pixelHeight > 0 ? position.y / pixelHeight : 0f, position.z));
     }
 }

@@ -5,16 +5,12 @@ namespace UnityEngine
 {
     public static partial class Debug
     {
-        public static bool isDebugBuild => true;
         public static void Log(object message) => Console.Out.WriteLine(message);
         public static void Log(object message, Object context) => Console.Out.WriteLine(message);
-        public static void LogFormat(string format, params object[] args) => Console.Out.WriteLine(string.Format(format, args));
         public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
         public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Console.Out.WriteLine("Exception: " + exception);
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }

@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name)
@@ -234,18 +233,6 @@ namespace UnityEngine
                 else if (go.m_Name == name) return go;
             }
             return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (var go in s_All) if (!go.m_Destroyed && !go.IsAsset && go.activeInHierarchy && go.tag == tag) return go;
-            return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var list = new List<GameObject>();
-            foreach (var go in s_All) if (!go.m_Destroyed && !go.IsAsset && go.activeInHierarchy && go.tag == tag) list.Add(go);
-            return list.ToArray();
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

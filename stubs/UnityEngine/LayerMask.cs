@@ -22,12 +22,5 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (s_LayerNames[i] == layerName) return i;
             return -1;
         }
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int layer = NameToLayer(n); if (layer != -1) mask |= 1 << layer; }
-            return mask;
-        }
-        public static void StandInSetLayerName(int layer, string layerName) => s_LayerNames[layer] = layerName;
     }
 }

@@ -55,7 +55,6 @@ namespace UnityEngine
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => store.Has(nameID) || Declared(nameID) != null;
         public bool HasFloat(string name) => HasOfType(Shader.PropertyToID(name), ShaderPropertyType.Float) || store.floats.ContainsKey(Shader.PropertyToID(name));
-        public bool HasInt(string name) => HasOfType(Shader.PropertyToID(name), ShaderPropertyType.Int) || store.ints.ContainsKey(Shader.PropertyToID(name));
         public bool HasColor(string name) => HasOfType(Shader.PropertyToID(name), ShaderPropertyType.Color) || store.vectors.ContainsKey(Shader.PropertyToID(name));
         public bool HasVector(string name) => HasOfType(Shader.PropertyToID(name), ShaderPropertyType.Vector) || store.vectors.ContainsKey(Shader.PropertyToID(name));
         public bool HasTexture(string name) => HasOfType(Shader.PropertyToID(name), ShaderPropertyType.Texture) || store.textures.ContainsKey(Shader.PropertyToID(name));
@@ -98,17 +97,5 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string name) { Vector4 so = ScaleOffset(name); return new Vector2(so.x, so.y); }
         public Vector2 GetTextureOffset(string name) { Vector4 so = ScaleOffset(name); return new Vector2(so.z, so.w); }
         private Vector4 ScaleOffset(string name) => store.scaleOffsets.TryGetValue(Shader.PropertyToID(name), out Vector4 so) ? so : new Vector4(1f, 1f, 0f, 0f);
-
-        public string[] GetTexturePropertyNames()
-        {
-            var names = new List<string>();
-            if (shader)
-                for (int i = 0; i < shader.GetPropertyCount(); i++)
-                    if (shader.GetPropertyType(i) == ShaderPropertyType.Texture) names.Add(shader.GetPropertyName(i));
-            foreach (int id in store.textures.Keys) { string n = Shader.IDToName(id); if (!names.Contains(n)) names.Add(n); }
-            return names.ToArray();
-        }
-
-        public int[] GetTexturePropertyNameIDs() => GetTexturePropertyNames().Select(Shader.PropertyToID).ToArray();
     }
 }

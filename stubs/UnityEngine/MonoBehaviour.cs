@@ -23,10 +23,6 @@ namespace UnityEngine
             public float repeatRate;
         }
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) => Debug.Log(message);
-
         internal static MethodInfo FindMethod(Type type, string name)
         {
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -50,8 +46,6 @@ namespace UnityEngine
             s_LifecycleCache[type] = methods;
             return methods;
         }
-
-        internal bool HasLifecycle(int which) => LifecycleMethods(GetType())[which] != null;
 
         internal void CallLifecycle(int which)
         {
@@ -159,7 +153,6 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => AddInvoke(methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => AddInvoke(methodName, time, repeatRate);
         void AddInvoke(string methodName, float time, float repeatRate)
         {
             (m_Invokes ??= new List<InvokeTimer>()).Add(new InvokeTimer { methodName = methodName, time = Time.time + Math.Max(0f, time), repeatRate = repeatRate });

@@ -37,9 +37,6 @@ namespace UnityEngine
         public ColorBySpeedModule colorBySpeed => new ColorBySpeedModule(this);
         public TrailModule trails => new TrailModule(this);
 
-        public bool isPlaying => playing;
-        public int particleCount => emitted;
-
         private ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         public void Play(bool withChildren = true) { foreach (var s in Systems(withChildren)) s.playing = true; }
@@ -147,7 +144,6 @@ namespace UnityEngine
             public float constantMax { get; set; }
             public float constant { get => constantMax; set => constantMin = constantMax = value; }
             public float curveMultiplier { get; set; }
-            public AnimationCurve curveMin { get; set; }
             public AnimationCurve curveMax { get; set; }
             public AnimationCurve curve { get => curveMax; set => curveMax = value; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);

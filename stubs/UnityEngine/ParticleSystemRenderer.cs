@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
         public float maxParticleSize { get; set; } = 0.5f;
-        public float cameraVelocityScale { get; set; }
     }
 }

@@ -6,16 +6,12 @@ namespace UnityEngine
 {
     public static partial class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         static readonly HashSet<(int, int)> s_IgnoredPairs = new HashSet<(int, int)>();
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool queriesHitBackfaces { get; set; }
-        public static bool autoSyncTransforms { get; set; }
-        public static void SyncTransforms() { }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2) => IgnoreCollision(collider1, collider2, true);
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
@@ -23,7 +19,6 @@ namespace UnityEngine
             var key = PairKey(collider1, collider2);
             if (ignore) s_IgnoredPairs.Add(key); else s_IgnoredPairs.Remove(key);
         }
-        public static bool GetIgnoreCollision(Collider collider1, Collider collider2) => s_IgnoredPairs.Contains(PairKey(collider1, collider2));
         static (int, int) PairKey(Collider a, Collider b) { int x = a.GetInstanceID(), y = b.GetInstanceID(); return x < y ? (x, y) : (y, x); }
 
         internal static List<Collider> LiveColliders(int layerMask, QueryTriggerInteraction query)
@@ -132,10 +127,6 @@ namespace UnityEngine
                 if (c.bounds.SqrDistance(position) <= radius * radius) found.Add(c);
             return found.ToArray();
         }
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(OverlapSphere(position, radius, layerMask, queryTriggerInteraction), results);
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -148,8 +139,6 @@ namespace UnityEngine
                 if (c.bounds.Intersects(box)) found.Add(c);
             return found.ToArray();
         }
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(OverlapBox(center, halfExtents, orientation, mask, queryTriggerInteraction), results);
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => OverlapBox(center, halfExtents, orientation, layermask, queryTriggerInteraction).Length > 0;
 
@@ -176,8 +165,6 @@ namespace UnityEngine
                 if (SegmentDistanceToBounds(point0, point1, c.bounds) <= radius) found.Add(c);
             return found.ToArray();
         }
-        public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(OverlapCapsule(point0, point1, radius, layerMask, queryTriggerInteraction), results);
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => OverlapCapsule(start, end, radius, layerMask, queryTriggerInteraction).Length > 0;
     }

@@ -39,6 +39,5 @@ namespace UnityEngine
             }
         }
         public static Quaternion rotation => rotationUniform;
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value, true);
     }
 }

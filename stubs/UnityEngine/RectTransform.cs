@@ -90,8 +90,6 @@ namespace UnityEngine
             for (int i = 0; i < childCount; i++) if (GetChild(i) is RectTransform child) child.Changed();
         }
 
-        public void ForceUpdateRectTransforms() => Changed();
-
         private void PlaceChain()
         {
             if (parent is RectTransform parentRect) parentRect.PlaceChain();

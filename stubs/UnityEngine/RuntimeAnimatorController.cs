@@ -16,26 +16,6 @@ namespace UnityEngine
 
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
 
-        // Stand-in: declares a layer (by name) and returns its index.
-        public int AddLayer(string layerName)
-        {
-            layers.Add(new Layer { name = layerName });
-            return layers.Count - 1;
-        }
-
-        // Stand-in: declares a state on a layer; its length is the clip of the same name's, else 1 s.
-        public void AddState(int layerIndex, string stateName)
-        {
-            if (!layers[layerIndex].states.Contains(stateName)) layers[layerIndex].states.Add(stateName);
-        }
-
-        // Stand-in: declares a parameter.
-        public void AddParameter(string parameterName, AnimatorControllerParameterType type)
-        {
-            parameterList.RemoveAll(p => p.name == parameterName);
-            parameterList.Add(new AnimatorControllerParameter { name = parameterName, type = type });
-        }
-
         internal float StateLength(string stateName)
         {
             foreach (AnimationClip clip in animationClips)

@@ -22,7 +22,6 @@ namespace UnityEngine
         private readonly List<Property> properties = new List<Property>();
 
         public int renderQueue { get; set; } = 2000;
-        public int maximumLOD { get; set; } = -1;
         public bool isSupported => true;
 
         public static Shader Find(string name)
@@ -58,13 +57,9 @@ namespace UnityEngine
         }
 
         public int GetPropertyCount() => properties.Count;
-        public string GetPropertyName(int propertyIndex) => properties[propertyIndex].name;
-        public int GetPropertyNameId(int propertyIndex) => PropertyToID(properties[propertyIndex].name);
         public ShaderPropertyType GetPropertyType(int propertyIndex) => properties[propertyIndex].type;
         public string[] GetPropertyAttributes(int propertyIndex) => (string[])properties[propertyIndex].attributes.Clone();
         public Vector2 GetPropertyRangeLimits(int propertyIndex) => properties[propertyIndex].range;
-        public float GetPropertyDefaultFloatValue(int propertyIndex) => properties[propertyIndex].defaultFloat;
-        public Vector4 GetPropertyDefaultVectorValue(int propertyIndex) => properties[propertyIndex].defaultVector;
 
         public int FindPropertyIndex(string propertyName)
         {

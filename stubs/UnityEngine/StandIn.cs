@@ -70,14 +70,6 @@ namespace UnityEngine
 
         public static bool IsAsset(GameObject gameObject) => gameObject.IsAsset;
 
-        public static GameObject CloneAsset(GameObject original)
-        {
-            var copy = Object.CloneTree(original, out _);
-            copy.m_AssetMark = true;
-            copy.m_Name = original.m_Name;
-            return copy;
-        }
-
         public static void Reset()
         {
             s_PendingDestroy.Clear();

@@ -47,9 +47,6 @@ namespace UnityEngine
             this.height = height;
             pixels = new Color[width * height];
         }
-
-        public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         private int Index(int x, int y) => Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1);
 
         public void SetPixels(Color[] colors)
@@ -61,8 +58,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i];
         }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {

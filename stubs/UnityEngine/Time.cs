@@ -11,18 +11,12 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
         public static float fixedUnscaledTime { get; internal set; }
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; } = 0.02f;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
-        public static double realtimeSinceStartupAsDouble => realtimeSinceStartup;
         public static float timeSinceLevelLoad { get; internal set; }
-        public static double timeAsDouble => time;
-        public static bool inFixedTimeStep => s_InFixedStep;
 
         internal static void BeginFrame(float delta)
         {

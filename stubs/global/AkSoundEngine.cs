@@ -7,7 +7,6 @@ public static partial class AkSoundEngine
     private static uint nextPlayingId;
     private static readonly Dictionary<uint, string> playing = new Dictionary<uint, string>();
     private static readonly Dictionary<string, float> rtpcs = new Dictionary<string, float>();
-    private static readonly HashSet<string> banks = new HashSet<string>();
     private static readonly List<(uint eventId, string eventName)> posted = new List<(uint, string)>();
 
     public static IReadOnlyDictionary<uint, string> StandInPlaying => playing;
@@ -43,7 +42,6 @@ public static partial class AkSoundEngine
     public static void StopPlayingID(uint playingId) => playing.Remove(playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration) => playing.Remove(playingId);
     public static void StopPlayingID(uint playingId, int transitionDuration, AkCurveInterpolation fadeCurve) => playing.Remove(playingId);
-    public static void StopAll(GameObject gameObject) => playing.Clear();
 
     public static AKRESULT ExecuteActionOnPlayingID(AkActionOnEventType actionType, uint playingId, int transitionDuration)
     {
@@ -59,16 +57,5 @@ public static partial class AkSoundEngine
     public static AKRESULT SetRTPCValue(string rtpcName, float value, GameObject gameObject) { rtpcs[rtpcName] = value; return AKRESULT.AK_Success; }
     public static AKRESULT SetRTPCValue(uint rtpcId, float value) { rtpcs[rtpcId.ToString()] = value; return AKRESULT.AK_Success; }
     public static float StandInGetRTPCValue(string rtpcName) => rtpcs.TryGetValue(rtpcName, out var v) ? v : 0f;
-
-    public static AKRESULT LoadBank(string bankName, out uint bankId)
-    {
-        bankId = GetIDFromString(bankName);
-        return banks.Add(bankName) ? AKRESULT.AK_Success : AKRESULT.AK_BankAlreadyLoaded;
-    }
-
-    public static AKRESULT UnloadBank(string bankName, System.IntPtr memoryBank)
-        => banks.Remove(bankName) ? AKRESULT.AK_Success : AKRESULT.AK_Fail;
-
-    public static AKRESULT SetSwitch(string switchGroup, string switchState, GameObject gameObject) => AKRESULT.AK_Success;
     public static AKRESULT SetState(string stateGroup, string state) => AKRESULT.AK_Success;
 }

@@ -30,7 +30,6 @@ public partial class ChildLocator : MonoBehaviour
     public Transform FindChild(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].transform : null;
     public GameObject FindChildGameObject(string childName) { var t = FindChild(childName); return t ? t.gameObject : null; }
     public GameObject FindChildGameObject(int childIndex) { var t = FindChild(childIndex); return t ? t.gameObject : null; }
-    public string FindChildName(int childIndex) => childIndex >= 0 && childIndex < transformPairs.Length ? transformPairs[childIndex].name : null;
     public T FindChildComponent<T>(string childName) where T : Component { var t = FindChild(childName); return t ? t.GetComponent<T>() : null; }
 
     public void AddChild(string childName, Transform childTransform)
