@@ -64,7 +64,7 @@ namespace RoR2.UI
         // Builds a live character select screen as the game lays it out: the loadout panel's tab bar (a header button per
         // tab, the Skills tab showing the skill strip container) and the strip container (a vertical layout) whose rows are
         // copies of a row prefab (a button with Inner/Icon and Inner/SkillDescriptionPanel/{SkillName, SkillDescription});
-        // the container is 500 x 800, room for six of the prefab's 100-unit rows.
+        // the container is 500 x 800, room for six of the prefab's 100-unit rows, whose descriptions are 400 wide.
         public static CharacterSelectController StandInCreate()
         {
             GameObject root = new GameObject("CharacterSelectUI", typeof(RectTransform));
@@ -102,7 +102,7 @@ namespace RoR2.UI
             HUD.StandInChild(inner.transform, "Icon").AddComponent<Image>();
             GameObject descriptionPanel = HUD.StandInChild(inner.transform, "SkillDescriptionPanel");
             HUD.StandInChild(descriptionPanel.transform, "SkillName").AddComponent<TextMeshProUGUI>();
-            HUD.StandInChild(descriptionPanel.transform, "SkillDescription").AddComponent<TextMeshProUGUI>();
+            HUD.StandInChild(descriptionPanel.transform, "SkillDescription").AddComponent<TextMeshProUGUI>().rectTransform.sizeDelta = new Vector2(400f, 100f);
             controller.skillStripPrefab = row;
             controller.skillStripAllocator = new UIElementAllocator<RectTransform>(controller.skillStripContainer, row);
             return controller;

@@ -51,11 +51,12 @@ namespace PhainonMod.Tests
         }
 
         [Fact]
-        public void LobbyFitsPhainonsPageAndGivesItsRowsBackForAnotherSurvivor()
+        public void LobbyFitsBothPagesAndGivesItsRowsBackForAnotherSurvivor()
         {
             // A fresh process: the page's size is logged once per lobby.
-            string output = Play.StartWith(null, "lobby", "lobby merc");
-            Assert.Contains("Lobby skill pages: Phainon page adaptive, description size 13", output);
+            string output = Play.StartWith(null, "lobby", "lobby khaslana", "lobby merc");
+            Assert.Contains("Lobby skill pages: Phainon page adaptive, description size 16.5", output);
+            Assert.Contains("Lobby skill pages: Khaslana page adaptive, description size 16.5", output);
             string merc = output.Substring(output.IndexOf("> lobby merc"));
             Assert.Contains("lobby: MercBody picked", merc);
             Assert.Contains("no page buttons", merc);
