@@ -6,7 +6,6 @@ namespace RoR2
 {
     public partial class CharacterSpawnCard : SpawnCard
     {
-
         protected override SpawnResult Spawn(Vector3 position, Quaternion rotation, DirectorSpawnRequest spawnRequest)
         {
             var summon = new MasterSummon

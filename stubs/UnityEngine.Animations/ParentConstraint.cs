@@ -26,7 +26,6 @@ namespace UnityEngine.Animations
             return sources.Count - 1;
         }
 
-
         public ConstraintSource GetSource(int index) => sources[index];
         public void SetSource(int index, ConstraintSource source) => sources[index] = source;
         public void SetTranslationOffset(int index, Vector3 value) => translationOffsets[index] = value;

@@ -30,7 +30,6 @@ namespace UnityEngine
             set => ownRenderQueue = value;
         }
 
-
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
@@ -90,7 +89,6 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => store.vectors.TryGetValue(nameID, out Vector4 v) ? v : (Declared(nameID)?.defaultVector ?? Vector4.zero);
         public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
         public Texture GetTexture(int nameID) => store.textures.TryGetValue(nameID, out Texture t) ? t : null;
-
 
         public void SetTextureScale(string name, Vector2 value) { Vector4 so = ScaleOffset(name); store.scaleOffsets[Shader.PropertyToID(name)] = new Vector4(value.x, value.y, so.z, so.w); }
         public void SetTextureOffset(string name, Vector2 value) { Vector4 so = ScaleOffset(name); store.scaleOffsets[Shader.PropertyToID(name)] = new Vector4(so.x, so.y, value.x, value.y); }

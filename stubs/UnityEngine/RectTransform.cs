@@ -14,7 +14,6 @@ namespace UnityEngine
         public Vector2 sizeDelta { get => sizeDeltaValue; set { sizeDeltaValue = value; Changed(); } }
         public Vector2 anchoredPosition { get => anchoredValue; set { anchoredValue = value; Changed(); } }
 
-
         public Vector2 offsetMin
         {
             get => new Vector2(anchoredValue.x - sizeDeltaValue.x * pivotValue.x, anchoredValue.y - sizeDeltaValue.y * pivotValue.y);
