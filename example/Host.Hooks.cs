@@ -177,16 +177,18 @@ namespace PhainonExample
             int before = Minions(true);
             interactor.AttemptInteraction(station);
             var picker = station.GetComponent<PickupPickerController>();
+            string offered = "";
             if (picker && picker.interactor)
             {
-                // As the egg does: it takes the picker's user and lists his items, and he picks the first.
+                // As the egg does: it takes the picker's user and lists his items, and he picks the first; with none, nothing is offered.
                 station.GetComponent<RoR2.CharacterAI.LemurianEggController>().AssignPotentialInteractor(picker.interactor);
-                ItemDef item = ItemCatalog.allItemDefs.First(d => !d.hidden && Player.inventory.GetItemCountPermanent(d) > 0);
-                picker.SetOptionsServer(new[] { new PickupPickerController.Option { pickup = new UniquePickup(PickupCatalog.FindPickupIndex(item.itemIndex)), available = true } });
-                picker.SubmitChoice(0);
+                ItemDef item = ItemCatalog.allItemDefs.FirstOrDefault(d => !d.hidden && Player.inventory.GetItemCountPermanent(d) > 0);
+                picker.SetOptionsServer(item ? new[] { new PickupPickerController.Option { pickup = new UniquePickup(PickupCatalog.FindPickupIndex(item.itemIndex)), available = true } } : new PickupPickerController.Option[0]);
+                if (item) picker.SubmitChoice(0);
+                else offered = "; no item to offer";
             }
             Tick(1);
-            Console.WriteLine($"summon {words[1]}: {offer} to {Body.name}; minions with a body {before} -> {Minions(true)}");
+            Console.WriteLine($"summon {words[1]}: {offer} to {Body.name}{offered}; minions with a body {before} -> {Minions(true)}");
             if (station) UnityEngine.Object.Destroy(station);
         }
 
