@@ -101,7 +101,7 @@ namespace PhainonExample
                 default:
                     // Commands that a job needs beyond these are methods named Command_<word> in Host's other parts.
                     var more = GetType().GetMethod("Command_" + words[0].ToLowerInvariant(), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                    if (more != null) more.Invoke(this, new object[] { words });
+                    if (more != null) more.Invoke(this, System.Reflection.BindingFlags.DoNotWrapExceptions, null, new object[] { words }, null);
                     else Console.WriteLine("unknown command: " + words[0]);
                     break;
             }

@@ -14,11 +14,7 @@ namespace PhainonExample
             while ((line = Console.ReadLine()) != null)
             {
                 try { host.Execute(line); }
-                catch (Exception e)
-                {
-                    e = (e as System.Reflection.TargetInvocationException)?.InnerException ?? e;
-                    Console.WriteLine($"command failed: {e.GetType().Name}: {e.Message}");
-                }
+                catch (Exception e) { Console.WriteLine($"command failed: {e.GetType().Name}: {e.Message}"); }
             }
             return 0;
         }
