@@ -498,7 +498,7 @@ namespace PhainonMod.Components
                     }
                     // Zero from r = 1 on, so the square's corners and edges are fully transparent
                     // and no quad outline shows.
-                    float blackOut = 1f - Mathf.SmoothStep(0.85f, 1f, r); // fades to black at the edges
+                    float blackOut = 1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.85f, 1f, r)); // fades to black at the edges
                     byte v = (byte)Mathf.RoundToInt(Mathf.Clamp01(core + halo + rays * 0.85f) * blackOut * 255f);
                     // Color and alpha carry the same value, so the flare is black wherever it is
                     // transparent.
