@@ -188,7 +188,7 @@ namespace PhainonMod.Core
             ItemIndex[] variants = variantsOf[(int)itemIndex];
             if (variants != null)
                 foreach (ItemIndex v in variants)
-                    folded -= self.effectiveItemStacks.GetStackValue(v);
+                    folded -= self.effectiveItemStacks.GetStackValue(v) + state.own[(int)v];
             state.own[(int)itemIndex] = Math.Max(0, folded);
             // The stack is zeroed after parking, so vanilla count reads see the item as
             // uncollected.
