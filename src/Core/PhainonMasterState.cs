@@ -566,6 +566,10 @@ namespace PhainonMod.Core
             var data = GetData(master);
             if (data)
             {
+                if (data.exiting && master.GetBody())
+                {
+                    RemoveExitBuffs(master.GetBody());
+                }
                 data.exiting = false;
                 data.finalHitEntered = false;
                 data.khaslanaTimeLeft = 0f;
