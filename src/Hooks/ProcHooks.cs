@@ -145,7 +145,9 @@ namespace PhainonMod.Hooks
 
 			foreach (Instruction call in sites)
 			{
-				cursor.Goto(call, MoveType.After);
+				// AfterLabel also moves labels that pointed at the call onto the pushed argument,
+				// so a branch landing there still pushes it.
+				cursor.Goto(call, MoveType.AfterLabel);
 				cursor.Emit(contextArg);
 				// Call, not callvirt, because the filter is static; the original call may have
 				// been callvirt.
