@@ -444,10 +444,12 @@ namespace PhainonMod.Survivors {
         // AimOrigin from the Head entry, CameraPivot from the Chest entry
         // (m above the model base).
         private static string PlaceAimAndCamera(CharacterBody body, CameraTargetParams cameraTargetParams, Transform modelBase, ChildLocator locator) {
+            // The upper bound grows with the model scale, like the Khaslana bound.
+            float maxHeight = MaxPlausibleHeight * Mathf.Max(1f, ModelScale);
             var aimOriginSummary = SetHeight(body ? body.aimOriginTransform : null, modelBase,
-                MeasureHeight(locator, "Head", modelBase), DefaultAimOriginHeight, "AimOrigin");
+                MeasureHeight(locator, "Head", modelBase, maxHeight), DefaultAimOriginHeight, "AimOrigin");
             var cameraPivotSummary = SetHeight(cameraTargetParams ? cameraTargetParams.cameraPivotTransform : null, modelBase,
-                MeasureHeight(locator, "Chest", modelBase), DefaultCameraPivotHeight, "CameraPivot");
+                MeasureHeight(locator, "Chest", modelBase, maxHeight), DefaultCameraPivotHeight, "CameraPivot");
             return aimOriginSummary + ", " + cameraPivotSummary;
         }
 
