@@ -110,35 +110,35 @@ namespace PhainonMod.Components
             GameObject plane = new GameObject("Core");
             plane.transform.SetParent(transform, false);
             plane.AddComponent<MeshFilter>().sharedMesh = BloodthornFx.CentredQuad;
-            MeshRenderer RendererCircle = plane.AddComponent<MeshRenderer>();
-            RendererCircle.sharedMaterial = BloodthornFx.core.material;
-            RendererCircle.shadowCastingMode = ShadowCastingMode.Off;
-            RendererCircle.receiveShadows = false;
-            RendererCircle.lightProbeUsage = LightProbeUsage.Off;
-            RendererCircle.reflectionProbeUsage = ReflectionProbeUsage.Off;
+            MeshRenderer meshRenderer = plane.AddComponent<MeshRenderer>();
+            meshRenderer.sharedMaterial = BloodthornFx.core.material;
+            meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
+            meshRenderer.receiveShadows = false;
+            meshRenderer.lightProbeUsage = LightProbeUsage.Off;
+            meshRenderer.reflectionProbeUsage = ReflectionProbeUsage.Off;
             // Hidden until AnimateCore places and sizes it.
-            RendererCircle.enabled = false;
+            meshRenderer.enabled = false;
             float coreLength = BloodthornFx.ChargeCoreTo * BloodthornFx.ChargeScale;
             coreSize = new Vector2(coreLength * BloodthornFx.core.aspect, coreLength);
             // Start size as a fraction of the final size. A from of 0.5 and a to of 2 give 0.25. A
             // zero length keeps 1, so there is no grow and no divide by zero.
             coreGrowFrom = coreLength > 0f ? BloodthornFx.ChargeCoreFrom * BloodthornFx.ChargeScale / coreLength : 1f;
             coreRoll = Rand() * 360f;
-            coreRenderer = RendererCircle;
+            coreRenderer = meshRenderer;
         }
         Light AddLight(Color color, float range)
         {
             GameObject lightObject = new GameObject("Light");
             lightObject.transform.SetParent(transform, false);
             lightObject.transform.position = origin;
-            Light classLight = lightObject.AddComponent<Light>();
-            classLight.type = LightType.Point;
-            classLight.color = color;
-            classLight.range = Mathf.Max(0.1f, range);
+            Light light = lightObject.AddComponent<Light>();
+            light.type = LightType.Point;
+            light.color = color;
+            light.range = Mathf.Max(0.1f, range);
             // Stays dark until Animate ramps it.
-            classLight.intensity = 0f;
-            classLight.shadows = LightShadows.None;
-            return classLight;
+            light.intensity = 0f;
+            light.shadows = LightShadows.None;
+            return light;
         }
         void BuildArcs(float r)
         {
@@ -306,10 +306,10 @@ namespace PhainonMod.Components
             // Grows from coreGrowFrom to full size over 90% of life.
             float grow = Mathf.Lerp(coreGrowFrom, 1f, EaseOut(Mathf.Clamp01(t / (life * 0.9f))));
             coreRenderer.enabled = true;
-            Transform transform2 = coreRenderer.transform;
-            transform2.position = origin;
+            Transform coreTransform = coreRenderer.transform;
+            coreTransform.position = origin;
             // Scale is floored so it never reaches zero.
-            transform2.localScale = new Vector3(Mathf.Max(0.0001f, coreSize.x * grow), Mathf.Max(0.0001f, coreSize.y * grow), 1f);
+            coreTransform.localScale = new Vector3(Mathf.Max(0.0001f, coreSize.x * grow), Mathf.Max(0.0001f, coreSize.y * grow), 1f);
             Color colour = BloodthornFx.ChargeCoreTint;
             float intensity = flare * BloodthornFx.ChargeIntensity;
             block.Clear();
@@ -325,10 +325,10 @@ namespace PhainonMod.Components
             {
                 return;
             }
-            Transform point = cam.transform;
-            Vector3 away = coreRenderer.transform.position - point.position;
+            Transform eye = cam.transform;
+            Vector3 away = coreRenderer.transform.position - eye.position;
             // With the camera at the core, the zero vector is replaced by the camera's forward.
-            Quaternion direction = Quaternion.LookRotation(away.sqrMagnitude < 0.000001f ? point.forward : away, point.up);
+            Quaternion direction = Quaternion.LookRotation(away.sqrMagnitude < 0.000001f ? eye.forward : away, eye.up);
             // The random roll is kept on top of the facing, so the core doesn't look identical
             // every time.
             coreRenderer.transform.rotation = direction * Quaternion.Euler(0f, 0f, coreRoll);
