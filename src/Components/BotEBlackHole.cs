@@ -33,15 +33,15 @@ namespace PhainonMod.Components
             // Scales against the vanilla radius, so 31.5 gives 2× size.
             instance.transform.localScale = Vector3.one * (sphereRadius / VanillaSphereRadius);
             // Reuses the component if the prefab already carries one.
-            BotEBlackHole existing = instance.GetComponent<BotEBlackHole>();
-            if (!existing)
+            BotEBlackHole blackHole = instance.GetComponent<BotEBlackHole>();
+            if (!blackHole)
             {
-                existing = instance.AddComponent<BotEBlackHole>();
+                blackHole = instance.AddComponent<BotEBlackHole>();
             }
-            existing.SphereRadius = sphereRadius;
+            blackHole.SphereRadius = sphereRadius;
             // Floored at 0.05 s, so the speed factor never exceeds 100.
-            existing.Compress(Mathf.Max(lead, 0.05f));
-            return existing;
+            blackHole.Compress(Mathf.Max(lead, 0.05f));
+            return blackHole;
         }
         /// <summary>
         /// Fits everything that runs on the vanilla grow time to the lead: every particle system's simulation
@@ -64,11 +64,11 @@ namespace PhainonMod.Components
                 {
                     // A weight of zero or less turns the whole-screen pass off.
                     pass.enabled = false;
-                    PostProcessVolume deactivate = pass.ppVolume;
-                    if (deactivate)
+                    PostProcessVolume volume = pass.ppVolume;
+                    if (volume)
                     {
-                        deactivate.weight = 0f;
-                        deactivate.enabled = false;
+                        volume.weight = 0f;
+                        volume.enabled = false;
                     }
                     continue;
                 }
