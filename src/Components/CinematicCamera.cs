@@ -649,9 +649,9 @@ namespace PhainonMod.Components
             // extra half metre of range keeps the reach at GroundProbe below his feet.
             Vector3 origin = feet + Vector3.up * 0.5f;
 
-            found = Physics.Raycast(origin, Vector3.down, out RaycastHit up, GroundProbe + 0.5f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
+            found = Physics.Raycast(origin, Vector3.down, out RaycastHit hit, GroundProbe + 0.5f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
             if (!found) return feet.y - VirtualFloorDepth;
-            return up.point.y;
+            return hit.point.y;
         }
 
         // Every camera that is following him locally, sharing one shot.
