@@ -40,9 +40,9 @@ namespace PhainonMod.Components
                 var angle = ahead ? Random.Range(-90f, 90f) : Random.Range(90f, 270f);
                 // Drawing the squared radius and taking the root spreads cubes evenly over the
                 // ring's area. With inner 2 and outer 4, half fall inside about 3.16.
-                var fraction = Mathf.Sqrt(Random.Range(CinematicFx.GroundInner * CinematicFx.GroundInner,
+                var distance = Mathf.Sqrt(Random.Range(CinematicFx.GroundInner * CinematicFx.GroundInner,
                                                        CinematicFx.GroundOuter * CinematicFx.GroundOuter));
-                var spot = origin + facing * (Quaternion.Euler(0f, angle, 0f) * Vector3.forward) * fraction;
+                var spot = origin + facing * (Quaternion.Euler(0f, angle, 0f) * Vector3.forward) * distance;
                 var floorAt = floorY;
                 // Each spot looks for its own floor from 10 above down to 20 below. If nothing is
                 // hit, it keeps floorY.
