@@ -646,10 +646,10 @@ namespace PhainonMod.Components
             float numerator = 0f, denominator = 0f;
             for (int channel = 0; channel < 3; channel++)
             {
-                float background1 = SrgbToLinear(background[channel]);
-                float delta = SrgbToLinear(c[channel]) - background1;
+                float backgroundLinear = SrgbToLinear(background[channel]);
+                float delta = SrgbToLinear(c[channel]) - backgroundLinear;
                 float compositeLinear = SrgbToLinear(c.a * c[channel] + (1f - c.a) * background[channel]);
-                numerator += (compositeLinear - background1) * delta;
+                numerator += (compositeLinear - backgroundLinear) * delta;
                 denominator += delta * delta;
             }
             // The colour matches the background in every channel, so no alpha changes the result;
