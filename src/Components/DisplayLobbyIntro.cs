@@ -495,8 +495,7 @@ namespace PhainonMod.Components
             Vector3 line = Vector3.ProjectOnPlane(rig.InverseTransformPoint(right.position) - rig.InverseTransformPoint(left.position), upRig);
             // Coincident joints give no direction, so this returns 0.
             if (line.sqrMagnitude < 1e-10f) return 0f;
-            float value = Vector3.SignedAngle(forwardRig, line, upRig);
-            return value;
+            return Vector3.SignedAngle(forwardRig, line, upRig);
         }
 
         private static float Blend(float hips, float shoulders)
