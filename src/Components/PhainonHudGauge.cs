@@ -177,10 +177,10 @@ namespace PhainonMod.Components {
         /// <summary>
         /// Sizes match Nodes (12), EmblemPieces + ExtraDots (7) and Diamonds (6).
         /// </summary>
-        private readonly RectTransform[] nodeRects = new RectTransform[12];
-        private readonly Image[] glowImages = new Image[12], emptyImages = new Image[12], activeImages = new Image[12];
-        private readonly Image[] pieceEmptyImages = new Image[7], pieceLitImages = new Image[7];
-        private readonly Image[] diamondImages = new Image[6];
+        private readonly RectTransform[] nodeRects = new RectTransform[Nodes];
+        private readonly Image[] glowImages = new Image[Nodes], emptyImages = new Image[Nodes], activeImages = new Image[Nodes];
+        private readonly Image[] pieceEmptyImages = new Image[EmblemPieces + ExtraDots], pieceLitImages = new Image[EmblemPieces + ExtraDots];
+        private readonly Image[] diamondImages = new Image[Diamonds];
         private readonly List<Graphic> parts = new List<Graphic>();
         private readonly PhainonHudState state = new PhainonHudState();
 
@@ -223,10 +223,10 @@ namespace PhainonMod.Components {
         private int chargeShown = int.MinValue;
 
         private float rootAlpha, ringAlpha, crownAlpha, crownLit, emblemAlpha, eidolonAlpha;
-        private readonly bool[] nodeLit = new bool[12];
-        private readonly float[] nodeActive = new float[12];
-        private readonly float[] nodeFlash = new float[12];
-        private readonly float[] pieceAlpha = new float[7];
+        private readonly bool[] nodeLit = new bool[Nodes];
+        private readonly float[] nodeActive = new float[Nodes];
+        private readonly float[] nodeFlash = new float[Nodes];
+        private readonly float[] pieceAlpha = new float[EmblemPieces + ExtraDots];
         /// <summary>
         /// −1 can never be a clamped Eidolon count, so the first frame always sets the diamonds.
         /// </summary>
@@ -326,7 +326,7 @@ namespace PhainonMod.Components {
             hud = hudElement.hud ? hudElement.hud : GetComponentInParent<HUD>();
             if (!hud) return false;
             // Specials are skillIcons[3]; target it explicitly whichever HUD variant we got.
-            SkillIcon special = hud.skillIcons != null && hud.skillIcons.Length > 3 ? hud.skillIcons[3] : null;
+            SkillIcon special = hud.skillIcons != null && hud.skillIcons.Length > SpecialIconIndex ? hud.skillIcons[SpecialIconIndex] : null;
             if (special) {
                 transform.SetParent(special.transform, false);
                 icon = special;
@@ -336,7 +336,7 @@ namespace PhainonMod.Components {
             }
             rootRect.anchorMin = rootRect.anchorMax = rootRect.pivot = new Vector2(0.5f, 0.5f);
             // Matches Layout.HsrRingSize.
-            rootRect.sizeDelta = new Vector2(106f, 106f); // HSR's ring size
+            rootRect.sizeDelta = new Vector2(Layout.HsrRingSize, Layout.HsrRingSize); // HSR's ring size
             rootRect.localRotation = Quaternion.identity;
             mounted = true;
             AttachStockText();
@@ -598,7 +598,7 @@ namespace PhainonMod.Components {
             // Sibling order decides draw order relative to the icon's other children.
             if (Layout.FirstSibling) transform.SetAsFirstSibling(); else transform.SetAsLastSibling();
 
-            for (int i = 0; i < 12; i++) {
+            for (int i = 0; i < Nodes; i++) {
                 Vector2 p = Layout.NodePositions[i];
                 Place(glowImages[i], p, GaugeArt.Size(glowImages[i].sprite, new Vector2(44f, 44f)));
                 nodeRects[i].anchoredPosition = p;
@@ -612,16 +612,16 @@ namespace PhainonMod.Components {
 
             emblemRect.anchoredPosition = Layout.EmblemPosition;
             emblemRect.localScale = new Vector3(Layout.EmblemScale, Layout.EmblemScale, 1f);
-            for (int i = 0; i < 7; i++) {
-                bool dot = i >= 4;
-                Vector2 position = dot ? Layout.ExtraDotPositions[i - 4] : Layout.PiecePositions[i];
+            for (int i = 0; i < EmblemPieces + ExtraDots; i++) {
+                bool dot = i >= EmblemPieces;
+                Vector2 position = dot ? Layout.ExtraDotPositions[i - EmblemPieces] : Layout.PiecePositions[i];
                 Vector2 size = dot ? new Vector2(Layout.ExtraDotSize, Layout.ExtraDotSize) : Layout.PieceSizes[i];
                 Place(pieceEmptyImages[i], position, size);
                 Place(pieceLitImages[i], position, size);
             }
 
             eidolonRect.anchoredPosition = Layout.EidolonPosition;
-            for (int i = 0; i < 6; i++) PlaceDiamond(i);
+            for (int i = 0; i < Diamonds; i++) PlaceDiamond(i);
 
             if (label) {
                 label.rectTransform.anchoredPosition = Layout.LabelPosition;
@@ -672,7 +672,7 @@ namespace PhainonMod.Components {
             // Both start at 0, so a reach is never negative. minX is kept as a positive distance
             // to the left of the centre.
             float minX = 0f, maxX = 0f;
-            for (int i = 0; i < 12; i++) {
+            for (int i = 0; i < Nodes; i++) {
                 var node = Layout.NodePositions[i];
                 // A node's reach uses half the wider of its empty and active stars. A star at (30,
                 // 0) that is 27 wide reaches 43.5 to the right.
@@ -720,7 +720,7 @@ namespace PhainonMod.Components {
             bool hidden = mode == PhainonHudState.Mode.Hidden;
             float rootTarget = hidden || mode == PhainonHudState.Mode.Exiting ? 0f : 1f;
             // Each fade covers the full 0..1 alpha swing in the given number of seconds.
-            float window = mode == PhainonHudState.Mode.Exiting ? 0.3f : hidden ? 0.17f : 0.3f;
+            float window = mode == PhainonHudState.Mode.Exiting ? ExitFade : hidden ? HideFade : ShowFade;
             // Returning from fully hidden snaps every part to its target, so nothing animates in
             // from a stale look.
             if (rootAlpha <= 0f && rootTarget > 0f) snap = true; // shown again: land in place
@@ -732,13 +732,13 @@ namespace PhainonMod.Components {
 
             float now = Time.unscaledTime;
             // Oscillates between 0.25 and 0.6 with a 1.2 s period, on unscaled time.
-            float breathe = Mathf.Lerp(0.25f, 0.6f, 0.5f + 0.5f * Mathf.Sin(now * (Mathf.PI * 2f / 1.2f)));
+            float breathe = Mathf.Lerp(BreatheMin, BreatheMax, 0.5f + 0.5f * Mathf.Sin(now * (Mathf.PI * 2f / BreathePeriod)));
             float inner = 0f, innerMul = 1f;
             if (mode == PhainonHudState.Mode.PhainonReady || mode == PhainonHudState.Mode.Eternal) inner = breathe;
-            else if (mode == PhainonHudState.Mode.Khaslana && state.smoothTime < 5f) {
-                float pulse = 0.5f + 0.5f * Mathf.Cos(now * (Mathf.PI * 2f / 0.5f));
-                innerMul = Mathf.Lerp(0.45f, 1f, pulse);
-                inner = 0.6f * pulse;
+            else if (mode == PhainonHudState.Mode.Khaslana && state.smoothTime < PulseBelowSeconds) {
+                float pulse = 0.5f + 0.5f * Mathf.Cos(now * (Mathf.PI * 2f / PulsePeriod));
+                innerMul = Mathf.Lerp(PulseActiveMin, 1f, pulse);
+                inner = PulseGlowMax * pulse;
             }
             UpdateHoldFill(mode, dt);
             // While the hold cue shows, the inner glow is capped at 0.25.
@@ -748,9 +748,9 @@ namespace PhainonMod.Components {
             bool khaslana = state.KhaslanaLook;
             bool crownLook = khaslana && KhaslanaHealthCard.ShowsTimer(hud);
             crownShown = crownLook;
-            ringAlpha = snap ? (crownLook ? 0f : 1f) : Mathf.MoveTowards(ringAlpha, crownLook ? 0f : 1f, dt / 0.25f);
+            ringAlpha = snap ? (crownLook ? 0f : 1f) : Mathf.MoveTowards(ringAlpha, crownLook ? 0f : 1f, dt / GroupFade);
             ringGroup.alpha = ringAlpha;
-            crownAlpha = snap ? (crownLook ? 1f : 0f) : Mathf.MoveTowards(crownAlpha, crownLook ? 1f : 0f, dt / 0.25f);
+            crownAlpha = snap ? (crownLook ? 1f : 0f) : Mathf.MoveTowards(crownAlpha, crownLook ? 1f : 0f, dt / GroupFade);
             crownGroup.alpha = crownAlpha;
             // Gold at 4 Scourge: the active crown fades in and breathes.
             bool gold = state.scourge >= 4;
@@ -761,14 +761,14 @@ namespace PhainonMod.Components {
             SetAlpha(crownActive, crownLit * Mathf.Lerp(0.8f, 1f, (breathe - 0.25f) / 0.35f));
             SetAlpha(crownNormal, 1f - crownLit);
 
-            for (int i = 0; i < 12; i++) {
+            for (int i = 0; i < Nodes; i++) {
                 bool lit = i < state.litCount;
                 if (snap) { nodeActive[i] = lit ? 1f : 0f; nodeFlash[i] = -1f; }
                 else {
                     // A flash starts only on the frame a node turns lit while not snapping. A snap
                     // lights nodes silently and cancels running flashes.
                     if (lit && !nodeLit[i]) nodeFlash[i] = 0f;
-                    nodeActive[i] = Mathf.MoveTowards(nodeActive[i], lit ? 1f : 0f, dt / (lit ? 0.25f : 0.17f));
+                    nodeActive[i] = Mathf.MoveTowards(nodeActive[i], lit ? 1f : 0f, dt / (lit ? StarFadeIn : StarFadeOut));
                 }
                 nodeLit[i] = lit;
                 float glow = 0f;
@@ -777,9 +777,9 @@ namespace PhainonMod.Components {
                     // Flash envelope: a linear rise to 0.85 over 0.12 s, then a fall to 0 over the
                     // remaining 0.23 s. For example, t = 0.06 gives 0.425, and t = 0.235 also
                     // gives 0.425.
-                    glow = t < 0.12f ? 0.85f * t / 0.12f : 0.85f * Mathf.Clamp01((0.35f - t) / 0.23f);
+                    glow = t < FlashRise ? FlashPeak * t / FlashRise : FlashPeak * Mathf.Clamp01((FlashDuration - t) / 0.23f);
                     nodeFlash[i] = t + dt;
-                    if (nodeFlash[i] >= 0.35f) nodeFlash[i] = -1f;
+                    if (nodeFlash[i] >= FlashDuration) nodeFlash[i] = -1f;
                 }
                 if (lit) {
                     glow = Mathf.Max(glow, inner);
@@ -793,7 +793,7 @@ namespace PhainonMod.Components {
                 SetAlpha(glowImages[i], glow);
             }
 
-            emblemAlpha = snap ? (khaslana ? 1f : 0f) : Mathf.MoveTowards(emblemAlpha, khaslana ? 1f : 0f, dt / 0.25f);
+            emblemAlpha = snap ? (khaslana ? 1f : 0f) : Mathf.MoveTowards(emblemAlpha, khaslana ? 1f : 0f, dt / GroupFade);
             emblemGroup.alpha = emblemAlpha;
             int lit7 = Mathf.Max(0, state.scourge);
             // The first four pieces light one per Scourge; the extra dots light past four.
@@ -810,18 +810,18 @@ namespace PhainonMod.Components {
             float emblemScale = Layout.EmblemScale;
             // At four or more Scourge the emblem grows by up to 6% at the peak of the breath: 0.8
             // becomes at most 0.848.
-            if (khaslana && lit7 >= 4) emblemScale *= 1f + 0.06f * (breathe - 0.25f) / 0.35f;
+            if (khaslana && lit7 >= 4) emblemScale *= 1f + EmblemPulseAmplitude * (breathe - 0.25f) / 0.35f;
             if (!Mathf.Approximately(emblemRect.localScale.x, emblemScale))
                 emblemRect.localScale = new Vector3(emblemScale, emblemScale, 1f);
 
             int eidolon = Mathf.Clamp(state.eidolon, 0, 6);
-            eidolonAlpha = snap ? (eidolon > 0 ? 1f : 0f) : Mathf.MoveTowards(eidolonAlpha, eidolon > 0 ? 1f : 0f, dt / 0.25f);
+            eidolonAlpha = snap ? (eidolon > 0 ? 1f : 0f) : Mathf.MoveTowards(eidolonAlpha, eidolon > 0 ? 1f : 0f, dt / GroupFade);
             eidolonGroup.alpha = eidolonAlpha;
             // Sprites are swapped only when the clamped count changes. The −1 start value forces
             // the first pass.
             if (eidolon != diamondsShown) {
                 diamondsShown = eidolon;
-                for (int i = 0; i < 6; i++) {
+                for (int i = 0; i < Diamonds; i++) {
                     Image image = diamondImages[i];
                     image.sprite = GaugeArt.Get(i < eidolon ? DiamondOwned : DiamondNotYet);
                     image.enabled = image.sprite; // hidden when the sprite is missing
