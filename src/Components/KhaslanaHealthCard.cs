@@ -418,7 +418,7 @@ namespace PhainonMod.Components
                 return;
             // The floor of 1 keeps the threshold positive when full health is zero. Example: with
             // 500 full combined health, hits of 10 or more count.
-            if (message.damage >= 0.02f * Mathf.Max(1f, health.fullCombinedHealth))
+            if (message.damage >= ReactThreshold * Mathf.Max(1f, health.fullCombinedHealth))
                 hurtAt = Time.unscaledTime;
         }
 
@@ -1331,7 +1331,7 @@ namespace PhainonMod.Components
                     if (streakLife[i] > 0f)
                     {
                         streakLife[i] = 0f;
-                        streakNext[i] = time + Random.Range(0f, 0.5f);
+                        streakNext[i] = time + Random.Range(0f, StreakDelayMax);
                     }
                     // While exiting, no slot spawns again, but live streaks play out.
                     if (exiting || time < streakNext[i])
@@ -1365,7 +1365,7 @@ namespace PhainonMod.Components
             float angle = Random.Range(0f, 360f);
             streakDir[i] = new Vector2(Mathf.Cos(angle * Mathf.Deg2Rad), Mathf.Sin(angle * Mathf.Deg2Rad));
             streakBorn[i] = time;
-            streakLife[i] = Random.Range(0.5f, 0.8f);
+            streakLife[i] = Random.Range(StreakLifeMin, StreakLifeMax);
             streakStart[i] = Random.Range(Layout.StreakStart.x, Layout.StreakStart.y);
             streakTravel[i] = Random.Range(Layout.StreakTravel.x, Layout.StreakTravel.y);
             streakPeak[i] = Random.Range(0.55f, 1f);
@@ -1526,7 +1526,7 @@ namespace PhainonMod.Components
             // 1000 full health, +25 in one frame tints; +1 per frame never does.
             if (lastHealthFraction >= 0f && !snap)
             {
-                if (fraction >= lastHealthFraction + 0.02f)
+                if (fraction >= lastHealthFraction + ReactThreshold)
                 {
                     healAt = time;
                     lastHealthFraction = fraction;
