@@ -447,7 +447,7 @@ namespace PhainonMod.Components
         {
             if (!modelTransform || hasRig) return; // With a separate Khaslana rig, scale and overlay are not used.
             // For example, a base scale of 1 becomes 1.15 while in form.
-            modelTransform.localScale = swapped ? modelScale * 1.15f : modelScale;
+            modelTransform.localScale = swapped ? modelScale * PhainonMod.Survivors.KhaslanaForm.ModelScale : modelScale;
             // Any previous overlay is destroyed first, so at most one exists.
             DestroyOverlay();
             if (swapped && characterModel && PhainonMod.Survivors.KhaslanaForm.overlayMaterial)

@@ -203,7 +203,7 @@ namespace PhainonMod.Components
             if (!special || !body) return;
             var master = body.master;
             int coreflame = PhainonMasterState.GetCoreflame(master);
-            bool show = master && body.isPlayerControlled && coreflame >= 12 &&
+            bool show = master && body.isPlayerControlled && coreflame >= PhainonMasterState.TransformCost &&
                         !PhainonContent.IsKhaslanaActive(master);
             if (show != transformShown)
             {

@@ -544,7 +544,7 @@ namespace PhainonMod.Components {
                 chargeLabel.rectTransform.anchoredPosition = position;
             // Clamped to 0–8; the int.MinValue start value therefore always forces the first
             // write.
-            int shown = Mathf.Clamp(state.scepterCharge, 0, 8);
+            int shown = Mathf.Clamp(state.scepterCharge, 0, PhainonMod.Core.PhainonMasterState.MaxScepterCharge);
             if (shown != chargeShown) {
                 chargeShown = shown;
                 chargeLabel.text = shown.ToString();
