@@ -497,7 +497,7 @@ namespace PhainonMod.Components {
                 Log.Warning($"HUD gauge: the special icon has no stock text to copy; {without}."); }
                 return null; }
             // Cloned under Content so the labels are destroyed with it on rebuild or unmount.
-            GameObject clone = Instantiate(source.gameObject, content, false) as GameObject;
+            GameObject clone = Instantiate(source.gameObject, content, false);
             clone.name = name;
             // Drop the copied CanvasGroups so the stock text's hiding vote doesn't apply here.
             foreach (CanvasGroup group in clone.GetComponents<CanvasGroup>()) { group.alpha = 1f; Destroy(group); }

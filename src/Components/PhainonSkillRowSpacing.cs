@@ -81,7 +81,7 @@ namespace PhainonMod.Components
 
             RectTransform row = (RectTransform)transform;
             //Everything is measured against the ROW, so the ring and the neighbours share one unit.
-            Vector2 center = ((RectTransform)icon).rect.center;
+            Vector2 center = icon.rect.center;
             Vector3 iconCenter = row.InverseTransformPoint(icon.TransformPoint(center));
             Vector3 iconRightEdge = row.InverseTransformPoint(icon.TransformPoint(center + Vector2.right));
             // Row units per icon unit, taken from where a one-unit step right of the icon centre
