@@ -1342,15 +1342,15 @@ namespace PhainonMod.Components
                 // The travel eases out. Example: at half its life, a streak has covered 0.75 of
                 // its travel.
                 float travel = streakStart[i] + streakTravel[i] * (1f - (1f - age) * (1f - age));
-                float halfSize = image.rectTransform.sizeDelta.x;
+                float length = image.rectTransform.sizeDelta.x;
                 // The centre is pushed out by half the streak's length, so its tail starts at the
                 // travel distance from the halo.
-                Vector2 center = orb + streakDir[i] * (travel + halfSize * 0.5f);
+                Vector2 center = orb + streakDir[i] * (travel + length * 0.5f);
                 image.rectTransform.anchoredPosition = center;
                 // This is the lowest point of the rotated streak. Alpha fades out as that point
                 // drops within 14 units of the portrait root's baseline, which is the top of the
                 // bar.
-                float bottom = center.y - Mathf.Abs(streakDir[i].y) * halfSize * 0.5f;
+                float bottom = center.y - Mathf.Abs(streakDir[i].y) * length * 0.5f;
                 // Alpha ramps in over the first 15% of the life and out over the last 55%, scaled
                 // by this streak's peak.
                 SetAlpha(image, Layout.StreaksAlpha * streakPeak[i] * Mathf.Clamp01(age / 0.15f)
