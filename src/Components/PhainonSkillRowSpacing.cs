@@ -83,11 +83,11 @@ namespace PhainonMod.Components
             //Everything is measured against the ROW, so the ring and the neighbours share one unit.
             Vector2 center = icon.rect.center;
             Vector3 iconCenter = row.InverseTransformPoint(icon.TransformPoint(center));
-            Vector3 iconRightEdge = row.InverseTransformPoint(icon.TransformPoint(center + Vector2.right));
+            Vector3 unitRight = row.InverseTransformPoint(icon.TransformPoint(center + Vector2.right));
             // Row units per icon unit, taken from where a one-unit step right of the icon centre
             // lands. An icon scaled 0.8 inside the row gives 0.8. A near-zero result falls back to
             // 1.
-            iconToRow = Mathf.Abs(iconRightEdge.x - iconCenter.x);
+            iconToRow = Mathf.Abs(unitRight.x - iconCenter.x);
             if (iconToRow < 1e-5f) iconToRow = 1f;
 
             float ringTop, ringBottom;
