@@ -88,7 +88,7 @@ namespace PhainonMod.Hooks
 				return multiplier;
 			}
 			CharacterBody body = attacker.GetComponent<CharacterBody>();
-			if (!PhainonContent.IsKhaslana(body) || PhainonMasterState.GetEidolon(body.master) < 2) {
+			if (!PhainonContent.IsKhaslana(body) || PhainonMasterState.GetEidolon(body.master) < PhainonMasterState.ArmorPenEidolon) {
 				return multiplier;
 			}
 			return multiplier + Mathf.Max(0f, Config.khaslanaArmorPen.Value);

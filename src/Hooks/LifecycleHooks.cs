@@ -227,16 +227,16 @@ namespace PhainonMod.Hooks
                 {
                     int before = PhainonMasterState.GetScourge(master);
                     // Under Khaslana, 4 Scourge is added instead of applying the floor.
-                    PhainonMasterState.AddScourge(master, 4);
+                    PhainonMasterState.AddScourge(master, PhainonMasterState.StageKhaslanaScourge);
                     Log.Info($"{master.name}: stage starts as Khaslana, Scourge {before} -> {PhainonMasterState.GetScourge(master)}.");
                 }
-                else if (PhainonMasterState.GetScourge(master) < 2)
+                else if (PhainonMasterState.GetScourge(master) < PhainonMasterState.StageScourgeFloor)
                 {
-                    PhainonMasterState.SetScourge(master, 2);
+                    PhainonMasterState.SetScourge(master, PhainonMasterState.StageScourgeFloor);
                 }
                 // At Eidolon 6 Coreflame starts each stage full.
-                if (PhainonMasterState.GetEidolon(master) >= 6 && PhainonMasterState.GetCoreflame(master) < 15)
-                    PhainonMasterState.SetCoreflame(master, 15);
+                if (PhainonMasterState.GetEidolon(master) >= PhainonMasterState.MaxEidolon && PhainonMasterState.GetCoreflame(master) < PhainonMasterState.EternalCoreflameFloor)
+                    PhainonMasterState.SetCoreflame(master, PhainonMasterState.EternalCoreflameFloor);
             }
         }
 
@@ -300,10 +300,10 @@ namespace PhainonMod.Hooks
                 data.itemHighWater = ItemPickupHooks.PermanentItemTotal(master.inventory);
                 // These floors (Coreflame 1, Scourge 2) are applied only at first initialization.
                 // After that, the stage hook keeps the Scourge floor.
-                if (PhainonMasterState.GetCoreflame(master) < 1)
-                    PhainonMasterState.SetCoreflame(master, 1);
-                if (PhainonMasterState.GetScourge(master) < 2)
-                    PhainonMasterState.SetScourge(master, 2);
+                if (PhainonMasterState.GetCoreflame(master) < PhainonMasterState.RunStartCoreflame)
+                    PhainonMasterState.SetCoreflame(master, PhainonMasterState.RunStartCoreflame);
+                if (PhainonMasterState.GetScourge(master) < PhainonMasterState.StageScourgeFloor)
+                    PhainonMasterState.SetScourge(master, PhainonMasterState.StageScourgeFloor);
                 // A permanent or exiting form gets no timer reset.
                 if (PhainonContent.IsKhaslanaActive(master) && !data.permanent && !data.exiting)
                 {
