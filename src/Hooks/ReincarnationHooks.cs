@@ -136,9 +136,9 @@ namespace PhainonMod.Hooks
 			EntityStates.CursedBook.RitualCircle.Kill self)
 		{
 			// A vanilla success is returned unchanged; only a failed sacrifice can be overridden.
-			bool survived = orig(self);
-			if(survived || !NetworkServer.active)
-			    return survived;
+			bool sacrificed = orig(self);
+			if(sacrificed || !NetworkServer.active)
+			    return sacrificed;
 
 			try
 			{
@@ -157,7 +157,7 @@ namespace PhainonMod.Hooks
 				Log.Error($"Reincarnation: scan for an invincible Phainon key holder failed; vanilla result kept: {e}");
 			}
 
-			return survived;
+			return sacrificed;
 		}
 
 		/// <summary>
