@@ -274,10 +274,10 @@ namespace PhainonMod.Hooks
                 return;
             }
 
-            CharacterBody body2 = master.bodyPrefab ? master.bodyPrefab.GetComponent<CharacterBody>() : null;
+            CharacterBody prefabBody = master.bodyPrefab ? master.bodyPrefab.GetComponent<CharacterBody>() : null;
             // A safe spot is searched for using the prefab's body. If none is found, or there is
             // no prefab body, the foot position is used.
-            Vector3 point = body2 ? TeleportHelper.FindSafeTeleportDestination(footPosition, body2, RoR2Application.rng) ?? footPosition
+            Vector3 point = prefabBody ? TeleportHelper.FindSafeTeleportDestination(footPosition, prefabBody, RoR2Application.rng) ?? footPosition
                                   : footPosition;
             Quaternion facing = Quaternion.Euler(0f, UnityEngine.Random.Range(0f, 360f), 0f);
             CharacterMaster.RespawnArgs args = new CharacterMaster.RespawnArgs { spawnBodyArgs = new CharacterMaster.SpawnBodyArgs { spawnPointPosition = point,
