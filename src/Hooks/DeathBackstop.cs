@@ -175,8 +175,8 @@ namespace PhainonMod.Hooks
             bool episode = clientRefusals.TryGetValue(self, out ClientRefusal watch)
                            && now - watch.last <= ClientEpisodeGap;
 
-            string chain = ClientProtection(self, body);
-            if (chain == null)
+            string protection = ClientProtection(self, body);
+            if (protection == null)
             {
                 if (episode)
                     Log.Info($"{body.name}: no longer protected on this client after {now - watch.since:0.##} s at health "
@@ -193,7 +193,7 @@ namespace PhainonMod.Hooks
                 // sent below.
                 watch = new ClientRefusal { since = now, lastRequest = now,
                                             lastAlive = float.NegativeInfinity, requests = 1 };
-                Log.Warning($"{body.name}: health {self.health:0.#} on this client while {chain}; death not started here "
+                Log.Warning($"{body.name}: health {self.health:0.#} on this client while {protection}; death not started here "
                             + $"(authority {Util.HasEffectiveAuthority(body.gameObject)}), asking the server "
                             + $"(no-answer limit {ClientNoAnswerLimit():0.##} s).");
                 HealthResyncNet.Request(body);
@@ -201,7 +201,7 @@ namespace PhainonMod.Hooks
             else if (watch.serverDead)
             {
                 Log.Warning($"{body.name}: the server confirms the death after {now - watch.since:0.##} s "
-                            + $"({chain}); the death goes ahead.");
+                            + $"({protection}); the death goes ahead.");
                 clientRefusals.Remove(self);
                 return false;
             }
@@ -215,7 +215,7 @@ namespace PhainonMod.Hooks
                 if (silence > limit)
                 {
                     Log.Warning($"{body.name}: health still {self.health:0.#} on this client and no answer from the server "
-                                + $"for {silence:0.##} s (limit {limit:0.##} s, {watch.requests} requests, {chain}); "
+                                + $"for {silence:0.##} s (limit {limit:0.##} s, {watch.requests} requests, {protection}); "
                                 + "the death goes ahead.");
                     clientRefusals.Remove(self);
                     return false;
