@@ -539,14 +539,14 @@ namespace PhainonMod.Hooks
                 if (attackSpeedTracked && track != null && track.fresh)
                 {
                     // the tracked sum, raised by what later hooks added, so slows are measured out
-                    float game = track.gain;
+                    float gain = track.gain;
                     // Credits increases made after the last tracked write the same way. For
-                    // example, last 2 and real 3 multiplies game by 1.5.
+                    // example, last 2 and real 3 multiplies gain by 1.5.
                     if (track.last > AttackSpeedTrackMin && real > track.last)
-                        game *= real / track.last;
+                        gain *= real / track.last;
                     // The larger of the captured sum and the first written value is taken as the
                     // unslowed total.
-                    sum = Mathf.Max(track.sum, track.first) * game;
+                    sum = Mathf.Max(track.sum, track.first) * gain;
 
                     track.fresh = false;
                     // A NaN or infinite sum drops to the fallback estimate.
