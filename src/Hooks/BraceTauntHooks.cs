@@ -197,17 +197,17 @@ namespace PhainonMod.Hooks
             var cliff = il.Import(typeof(BraceTauntHooks).GetMethod(nameof(FilterWalkOffCliff)));
 
             // 1) The `HasBuff(TearGasBerserk)` call whose result decides the forced chase.
-            var orStores = il.Instrs.Where(instruction => instruction.OpCode == OpCodes.Ldsfld
+            var berserkCalls = il.Instrs.Where(instruction => instruction.OpCode == OpCodes.Ldsfld
                 && instruction.Operand is FieldReference refOperand && refOperand.Name == "TearGasBerserk"
                 && refOperand.DeclaringType?.FullName == "RoR2.DLC4Content/Buffs" && il.Target(instruction.Next).Is("RoR2.CharacterBody", "HasBuff")).Select(i => i.Next).ToList();
 
             // Where the branch on that result rejoins, the movement type it stored is filtered.
             var moveTypeStores = new List<(Instruction Store, int Slot)>();
-            foreach (var store in orStores)
+            foreach (var call in berserkCalls)
             {
                 // The movement-type step needs the HasBuff result to feed a brfalse directly.
                 // Otherwise this site gets no rejoin point and is left out of that step.
-                var branch = store.Next;
+                var branch = call.Next;
                 Instruction after = null;
                 if (branch != null && branch.MatchBrfalse(out var skip) && skip.Target != null)
                     after = skip.Target;
@@ -238,7 +238,7 @@ namespace PhainonMod.Hooks
 
             var cur = new ILCursor(il);
 
-            foreach (var instruction in orStores)
+            foreach (var instruction in berserkCalls)
             {
                 // The stack now holds the HasBuff bool followed by this state. FilterForcedChase
                 // replaces them with the bool the branch tests.
@@ -267,7 +267,7 @@ namespace PhainonMod.Hooks
                 cur.Emit(OpCodes.Call, cliff);
             }
 
-            return new[] { orStores.Count, moveTypeStores.Count, cliffStores.Count };
+            return new[] { berserkCalls.Count, moveTypeStores.Count, cliffStores.Count };
         }
 
         /// <summary>
