@@ -146,14 +146,14 @@ namespace PhainonMod.Hooks
             if (suppressedGroups.Count > 0 && PhainonContent.IsPhainonBody(body))
             {
                 int index = Convert.ToInt32(group);
-                if (suppressedGroups.TryGetValue(index, out ItemIndex iindex))
+                if (suppressedGroups.TryGetValue(index, out ItemIndex itemIndex))
                 {
                     // Logs only when quality stacks were actually removed, once per group.
                     if (!noted.Contains(index) && QualityStacks(counts) > 0)
                     {
                         noted.Add(index);
-                        ItemDef def = ItemCatalog.GetItemDef(iindex);
-                        Log.Info($"QualityHooks: {(def ? def.name : iindex.ToString())} quality behaviour kept off on Phainon " +
+                        ItemDef def = ItemCatalog.GetItemDef(itemIndex);
+                        Log.Info($"QualityHooks: {(def ? def.name : itemIndex.ToString())} quality behaviour kept off on Phainon " +
                                  $"({QualityStacks(counts)} quality stack(s); first time this session).");
                     }
                     // default gives the empty counts: zeroed for a struct, null for a class.
