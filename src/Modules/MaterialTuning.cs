@@ -201,19 +201,19 @@ namespace PhainonMod.Modules
         {
             // Example: defaults {a: 1, b: 2} and entry {b: 5, c: 3} give a: 1, b: 5, c: 3. Keys
             // match with ==, so they are case-sensitive here, while entry names are not.
-            var dict = defaults.Where(item => !IsComment(item.Key)).ToList();
+            var merged = defaults.Where(item => !IsComment(item.Key)).ToList();
 
             if (entries.TryGetValue(name, out var own))
             {
                 foreach (KeyValuePair<string, object> field in own.Where(item => !IsComment(item.Key)))
                 {
-                    int position = dict.FindIndex(existing => existing.Key == field.Key);
-                    if (position >= 0) { dict[position] = field; }
-                    else               { dict.Add(field); }
+                    int position = merged.FindIndex(existing => existing.Key == field.Key);
+                    if (position >= 0) { merged[position] = field; }
+                    else               { merged.Add(field); }
                 }
             }
 
-            return dict;
+            return merged;
         }
 
         internal static List<KeyValuePair<string, object>> Own(string name) => entries.TryGetValue(name, out var own) ? own : new List<KeyValuePair<string, object>>();
