@@ -377,7 +377,7 @@ namespace PhainonMod.Core
 
         private static ItemIndex[][] BuildByTier(List<ItemIndex> list)
         {
-            var byDef = new Dictionary<int, List<ItemIndex>>();
+            var listsByTier = new Dictionary<int, List<ItemIndex>>();
             int maxTier = -1;
             foreach (ItemIndex index in list)
             {
@@ -386,15 +386,15 @@ namespace PhainonMod.Core
                 int tier = (int)def.tier;
                 // Items with a negative tier are left out of the summary.
                 if (tier < 0) continue;
-                if (!byDef.TryGetValue(tier, out List<ItemIndex> bucket))
-                    byDef[tier] = bucket = new List<ItemIndex>();
+                if (!listsByTier.TryGetValue(tier, out List<ItemIndex> bucket))
+                    listsByTier[tier] = bucket = new List<ItemIndex>();
                 bucket.Add(index);
                 maxTier = Math.Max(maxTier, tier);
             }
             // The array is sized by the highest tier seen: tiers 0 and 2 give length 3 with slot 1
             // null. No tiered items give length 0.
             ItemIndex[][] byTier = new ItemIndex[maxTier + 1][];
-            foreach (KeyValuePair<int, List<ItemIndex>> kv in byDef)
+            foreach (KeyValuePair<int, List<ItemIndex>> kv in listsByTier)
                 byTier[kv.Key] = kv.Value.ToArray();
             return byTier;
         }
