@@ -416,31 +416,31 @@ namespace PhainonMod.Core
             {
                 var map = new Dictionary<ItemIndex, ItemIndex[]>();
                 Type catalogType = quality.GetType(QualityCatalogType, false);
-                MethodInfo findDef = catalogType?.GetMethod(
+                MethodInfo findGroupIndex = catalogType?.GetMethod(
                     "FindItemQualityGroupIndex", new[] { typeof(ItemIndex) });
-                MethodInfo findGroup = findDef != null
-                    ? catalogType.GetMethod("GetItemQualityGroup", new[] { findDef.ReturnType })
+                MethodInfo findGroup = findGroupIndex != null
+                    ? catalogType.GetMethod("GetItemQualityGroup", new[] { findGroupIndex.ReturnType })
                     : null;
                 Type groupType = findGroup != null ? findGroup.ReturnType : null;
                 FieldInfo baseIndex = groupType?.GetField("BaseItemIndex");
                 PropertyInfo[] tierIndex = groupType == null ? Array.Empty<PropertyInfo>() :
                     QualityTiers.Select(t => groupType.GetProperty(t + "ItemIndex")).ToArray();
-                if (findDef == null || findGroup == null || baseIndex == null
+                if (findGroupIndex == null || findGroup == null || baseIndex == null
                     || tierIndex.Length != QualityTiers.Length
                     || tierIndex.Any(p => p == null))
                 {
                     source = $"QualityCatalog API not found (FindItemQualityGroupIndex " +
-                             $"{findDef != null}, GetItemQualityGroup {findGroup != null}, " +
+                             $"{findGroupIndex != null}, GetItemQualityGroup {findGroup != null}, " +
                              $"BaseItemIndex {baseIndex != null}), variant name fallback";
                 }
                 else
                 {
                     foreach (ItemIndex index in converted)
                     {
-                        object def = findDef.Invoke(null, new object[] { index });
+                        object groupIndex = findGroupIndex.Invoke(null, new object[] { index });
                         // A negative group index means the item has no quality group.
-                        if (Convert.ToInt32(def) < 0) continue;
-                        object group = findGroup.Invoke(null, new[] { def });
+                        if (Convert.ToInt32(groupIndex) < 0) continue;
+                        object group = findGroup.Invoke(null, new[] { groupIndex });
                         // Only the group's base item receives variants. An item that is itself a
                         // variant gets none.
                         if (group == null || (ItemIndex)baseIndex.GetValue(group) != index) continue;
