@@ -130,7 +130,7 @@ namespace PhainonMod.Core
 
         // The stat folds' def reads.
         public static int StatItemCountByDef(Inventory inv, ItemDef def)
-            => FoldedCount(inv, (object)def != null ? def.itemIndex : (ItemIndex)(-1));
+            => FoldedCount(inv, (object)def != null ? def.itemIndex : ItemIndex.None);
 
         // The stat folds' index reads.
         public static int StatItemCountByIndex(Inventory inv, ItemIndex index)
