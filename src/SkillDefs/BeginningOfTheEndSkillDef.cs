@@ -24,7 +24,7 @@ namespace PhainonMod.SkillDefs
             CharacterMaster master = body ? body.master : null;
             // false for a body with no master or not player-controlled.
             return master && body.isPlayerControlled
-                && PhainonMasterState.GetCoreflame(master) >= 12
+                && PhainonMasterState.GetCoreflame(master) >= PhainonMasterState.TransformCost
                 && !PhainonContent.IsKhaslanaActive(master);
         }
 
