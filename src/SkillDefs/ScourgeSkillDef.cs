@@ -20,7 +20,7 @@ namespace PhainonMod.SkillDefs
             CharacterMaster master = MasterOf(skillSlot);
             // both full Scourge (4) and an active Khaslana form are needed.
             return master
-                && PhainonMasterState.GetScourge(master) >= 4
+                && PhainonMasterState.GetScourge(master) >= PhainonMasterState.StardeathCost
                 && PhainonContent.IsKhaslanaActive(master);
         }
 
