@@ -560,7 +560,7 @@ namespace PhainonMod.Modules
         internal static float KhaslanaEidolonSkillFactor(int eidolon)
         {
             float baseAtZero = khaslanaSkillDamageAtZeroEidolon == null ? 1f : Mathf.Clamp01(khaslanaSkillDamageAtZeroEidolon.Value); // null reads as unscaled (full damage)
-            const int max = 6;
+            const int max = PhainonMod.Core.PhainonMasterState.MaxEidolon;
             int current = Mathf.Clamp(eidolon, 0, max);
             if (current >= max) return 1f; // at max Eidolon: unscaled
             float atZero = baseAtZero * (1f + PhainonMod.Hooks.StatHooks.KhaslanaDamageMultAdd(0));
