@@ -207,7 +207,7 @@ namespace PhainonMod.Core
 				  Rim(caster.corePosition, point, radius, stopBottom) + " at the stop"
 				: "no caster";
 			watch.Stop();
-			Layout layout = new Layout
+			return new Layout
 			{
 				point = point,
 				radius = radius,
@@ -217,8 +217,6 @@ namespace PhainonMod.Core
 					$"hang bottom +{hangBottom:0} m (set by {on}); stop bottom +{stopBottom:0} m (set by {on2}); {silhouette}; " +
 					$"{proximity}; {rays} terrain rays, {watch.Elapsed.TotalMilliseconds:0.#} ms"
 			};
-
-			return layout;
 		}
 
 		/// <summary>
