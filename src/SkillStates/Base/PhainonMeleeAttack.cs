@@ -404,12 +404,12 @@ namespace PhainonMod.SkillStates.Base
             {
                 ribbon.SetFrozen(frozen);
             }
-            ScaleParticleSystemDuration sizeModule = swingEffectInstance ? swingEffectInstance.GetComponent<ScaleParticleSystemDuration>() : null;
-            if (sizeModule)
+            ScaleParticleSystemDuration durationScaler = swingEffectInstance ? swingEffectInstance.GetComponent<ScaleParticleSystemDuration>() : null;
+            if (durationScaler)
             {
                 // The 20 s duration keeps the particles from finishing while frozen. Releasing
                 // sets back the prefab's own duration.
-                sizeModule.newDuration = frozen ? 20f : sizeModule.initialDuration;
+                durationScaler.newDuration = frozen ? 20f : durationScaler.initialDuration;
             }
         }
         // Returns or destroys the swing effect when the state exits.
