@@ -690,7 +690,7 @@ namespace PhainonMod.SkillStates.Phainon {
 
 			// The slice starts no earlier than DescentStart, so the first tick past it does not
 			// count time from before the descent.
-			float end = Mathf.Max(previous, DescentStart);
+			float from = Mathf.Max(previous, DescentStart);
 			float until = Mathf.Min(t, descendAt);
 			if (!descending) {
 				if (t < DescentStart) {
@@ -703,12 +703,12 @@ namespace PhainonMod.SkillStates.Phainon {
 				descentAmount = HeightAboveGround();
 			}
 
-			if (until > end && descentAmount > 0f) {
+			if (until > from && descentAmount > 0f) {
 				// Each tick drops the growth of the eased curve over its slice, capped by what is
 				// left, so the total never exceeds descentAmount. With DescentStart 1, descendAt
 				// 3.5 and 10 m measured, the curve is at 0.5 at 2.25 s, so 5 m has been spent by
 				// then.
-				float drop = Mathf.Min((DescentProgress(until) - DescentProgress(end)) * descentAmount, descentAmount - descentApplied);
+				float drop = Mathf.Min((DescentProgress(until) - DescentProgress(from)) * descentAmount, descentAmount - descentApplied);
 				if (drop > 0f) {
 					characterMotor.velocity = Vector3.zero;
 					characterMotor.rootMotion += Vector3.down * drop;
