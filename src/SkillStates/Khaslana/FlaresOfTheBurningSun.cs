@@ -438,7 +438,7 @@ namespace PhainonMod.SkillStates.Khaslana
         {
             var corePosition = characterBody.corePosition;
             var footPosition = characterBody.footPosition;
-            var coreFromFoot = footPosition - corePosition;
+            var footFromCore = footPosition - corePosition;
 
             GetCapsule(footPosition, out var capsuleRadius, out var span, out var bottomFromFoot);
             var radius = capsuleRadius * SweepRadiusScale;
@@ -512,7 +512,7 @@ namespace PhainonMod.SkillStates.Khaslana
             // Converts the bottom sphere centre back to a foot position, then to the core using
             // the current foot-to-core offset.
             var destination = new Vector3(free.x, bottomY, free.z) - bottomFromFoot;
-            destinationCore = destination - coreFromFoot;
+            destinationCore = destination - footFromCore;
             var placement = placeNote + (lift > 0f ? $", unstuck +{lift:0.##} m"
                 : lift < 0f ? ", still overlapping" : "");
 
