@@ -192,7 +192,7 @@ namespace PhainonMod.SkillStates.Khaslana
             }
 
             target = LockedTarget();
-            destFoot = ComputeDestination(out destCore, out var sense, out anchor);
+            destFoot = ComputeDestination(out destCore, out var destinationNote, out anchor);
             // Offset from the foot to the transform root. It converts the foot-level destination
             // into the root position the motor moves.
             rootFromFoot = transform.position - characterBody.footPosition;
@@ -231,7 +231,7 @@ namespace PhainonMod.SkillStates.Khaslana
             }
             cameraStart = GetAimRay().direction;
 
-            var mode = DisableCollisions();
+            var collisionNote = DisableCollisions();
 
             dashing = true;
             RoR2.MapZone.onBodyTeleportGlobal += OnBodyTeleport;
@@ -239,7 +239,7 @@ namespace PhainonMod.SkillStates.Khaslana
 
             Log.Info($"Flares: dash {span:0.##} m in {dashDuration:0.###} s"
                 + $" (at {speed:0.#} m/s, clamped to"
-                + $" {MinDashDuration:0.##}-{MaxDashDuration:0.##} s), {sense}, {mode}");
+                + $" {MinDashDuration:0.##}-{MaxDashDuration:0.##} s), {destinationNote}, {collisionNote}");
         }
 
         public override void FixedUpdate()
