@@ -858,14 +858,14 @@ namespace PhainonMod.SkillStates.Khaslana
             else if (!arrived && alive && dashDuration > 0f && stopwatch >= dashDuration)
             {
                 arrived = true;
-                var ending = characterBody
+                var coreOffset = characterBody
                     ? characterBody.corePosition - characterBody.footPosition
                     : Vector3.zero;
                 var at = characterBody ? characterBody.footPosition : transform.position;
                 arriveNote = $"remote, at the exit {stopwatch:0.###} s (body"
                     + $" {(at - destFoot).magnitude:0.##} m from the "
                     + "destination): effect at the destination";
-                Arrive(flourish: false, effectAt: destFoot + ending);
+                Arrive(flourish: false, effectAt: destFoot + coreOffset);
             }
             if (!arrived && alive && !isAuthority)
             {
