@@ -218,10 +218,10 @@ namespace PhainonMod.SkillStates.Khaslana
         public override void OnExit()
         {
             // An exit before the hit still lands the line when the server allows the catch-up.
-            bool media = IncomingSkillDef && (int)IncomingSkillDef.interruptPriority
+            bool nextFollowsHit = IncomingSkillDef && (int)IncomingSkillDef.interruptPriority
                 < (int)(fromBrace ? BraceCounterPriority : InterruptPriority.PrioritySkill);
             if (!hasHit && ServerCatchUp("Soulscorch", hitTime,
-                media ? null : "not a skill that can only follow the hit"))
+                nextFollowsHit ? null : "not a skill that can only follow the hit"))
             {
                 // Setting hasHit here stops the line from landing twice.
                 hasHit = true;
