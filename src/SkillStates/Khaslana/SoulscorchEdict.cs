@@ -362,11 +362,9 @@ namespace PhainonMod.SkillStates.Khaslana
 
             var toShock = new List<HurtBox>();
             var unique = new HashSet<HealthComponent>();
-            Vector3 center = origin;
             Vector3 halfExtents = new Vector3(width * 0.5f, ColumnHalfHeight, length * 0.5f);
-            Quaternion orientation = rotation;
             int count = HGPhysics.OverlapBox(out Collider[] colliders,
-                center, halfExtents, orientation, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
+                origin, halfExtents, rotation, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
             for (int i = 0; i < count; i++)
             {
                 Collider collider = colliders[i];
