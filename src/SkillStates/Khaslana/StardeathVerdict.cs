@@ -149,13 +149,13 @@ namespace PhainonMod.SkillStates.Khaslana
             {
                 lockedTarget = LockedTarget();
                 // With the Scepter and 6 Charge, the cast runs twice.
-                var body = characterBody ? characterBody.master : null;
+                var casterMaster = characterBody ? characterBody.master : null;
                 // The authority only proposes the double cast. The server checks again in
                 // EnterServer and may fall back to a normal cast. An authority still holding 1
                 // then chains into part 2, and the server refuses that part because no bill is
                 // open.
-                if (doublePart == 0 && PhainonMod.Modules.AncientScepterCompat.HasScepter(body)
-                        && PhainonMasterState.GetScepterCharge(body) >= 6) doublePart = 1;
+                if (doublePart == 0 && PhainonMod.Modules.AncientScepterCompat.HasScepter(casterMaster)
+                        && PhainonMasterState.GetScepterCharge(casterMaster) >= 6) doublePart = 1;
             }    
 
             if (NetworkServer.active)
