@@ -180,10 +180,10 @@ namespace PhainonMod.SkillStates.Khaslana
             bool secondPart = doublePart == 2;
             // Part 2 is checked against the final hit because it follows part 1 directly. Part 1
             // and a normal cast are checked against the form exiting.
-            bool casting = secondPart ? PhainonMasterState.IsFinalHitStarted(master)
-                                      : PhainonMasterState.IsExiting(master);
+            bool formEnding = secondPart ? PhainonMasterState.IsFinalHitStarted(master)
+                                         : PhainonMasterState.IsExiting(master);
             if (!master || !PhainonMasterState.IsKhaslanaActive(master)
-                || casting || scourgeAtStart < 4
+                || formEnding || scourgeAtStart < 4
                 || (secondPart && (!data || !data.doubleStardeath)))
             {
                 refused = true;
