@@ -314,12 +314,12 @@ namespace PhainonMod.SkillStates.Khaslana
                 var incoming = IncomingSkillDef;
                 // && binds tighter than ||, so this reads (a skill below Death) or the main state.
                 bool handled = incoming && incoming.interruptPriority < EntityStates.InterruptPriority.Death || IncomingIsMainState;
-                string danger = !FormOn ? "the form is ending"
+                string refusal = !FormOn ? "the form is ending"
                     : handled ? null
                     : "not a skill or the main state";
                 // Catch-up runs every remaining launch and landing at once. If that completes the
                 // timeline, TickServer sets doneLogged, so the "cut" log below is skipped.
-                if (ServerCatchUp("Stardeath" + DoubleTag, holdUntil, danger))
+                if (ServerCatchUp("Stardeath" + DoubleTag, holdUntil, refusal))
                     TickServer(float.PositiveInfinity);
             }
 
