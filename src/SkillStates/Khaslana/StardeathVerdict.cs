@@ -750,13 +750,10 @@ namespace PhainonMod.SkillStates.Khaslana
 
         internal static Vector3 GroundBelow(Vector3 from, Vector3 fallback)
         {
-            Vector3 origin = from;
-            Vector3 direction = Vector3.down;
-            float distance = Mathf.Infinity;
             // The ray is infinite and hits only the world layer, ignoring triggers. With nothing
             // below, the fallback point is used as given.
-            var hit = Physics.Raycast(origin, direction, out var ray, distance, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore);
-            return hit ? ray.point : fallback;
+            return Physics.Raycast(from, Vector3.down, out var ray, Mathf.Infinity, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                ? ray.point : fallback;
         }
 
         private static bool SpawnProp(GameObject prefab, string what, Vector3 point, float fall, float scale, Vector3? start = null)
