@@ -752,8 +752,8 @@ namespace PhainonMod.SkillStates.Khaslana
         {
             // The ray is infinite and hits only the world layer, ignoring triggers. With nothing
             // below, the fallback point is used as given.
-            return Physics.Raycast(from, Vector3.down, out var ray, Mathf.Infinity, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
-                ? ray.point : fallback;
+            return Physics.Raycast(from, Vector3.down, out var hit, Mathf.Infinity, RoR2.LayerIndex.world.mask, QueryTriggerInteraction.Ignore)
+                ? hit.point : fallback;
         }
 
         private static bool SpawnProp(GameObject prefab, string what, Vector3 point, float fall, float scale, Vector3? start = null)
