@@ -139,8 +139,8 @@ namespace PhainonMod.SkillStates.Khaslana
             PlanSphere(startClip, revealClip, startDuration, revealDuration,
                 out startSwing, out revealSwing, out sphereStartAt, out dispelAt);
 
-            var visuals = GetModelTransform();
-            characterModel = visuals ? visuals.GetComponent<CharacterModel>() : null;
+            var modelTransform = GetModelTransform();
+            characterModel = modelTransform ? modelTransform.GetComponent<CharacterModel>() : null;
             bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
             sphereStage = SphereStage.Pending;
 
