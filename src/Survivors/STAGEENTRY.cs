@@ -320,23 +320,23 @@ namespace PhainonMod.Survivors
         {
             GameObject body = Content.PhainonContent.bodyPrefab;
             CharacterBody characterBody = body ? body.GetComponent<CharacterBody>() : null;
-            EntityStateMachine body0 = body ? EntityStateMachine.FindByCustomName(body, "Body") : null;
+            EntityStateMachine bodyMachine = body ? EntityStateMachine.FindByCustomName(body, "Body") : null;
             EntityStateMachine form = body ? EntityStateMachine.FindByCustomName(body, "Form") : null;
             // If any piece is missing, nothing on the prefab is changed and no restore component
             // is added. The body keeps its vanilla arrival.
-            if (!characterBody || !body0 || !form)
+            if (!characterBody || !bodyMachine || !form)
             {
-                Log.Error($"Entrance: body {(characterBody ? "ok" : "missing")}, Body machine {(body0 ? "ok" : "missing")}, Form machine {(form ? "ok" : "missing")}: stage entrance not wired (vanilla arrival).");
+                Log.Error($"Entrance: body {(characterBody ? "ok" : "missing")}, Body machine {(bodyMachine ? "ok" : "missing")}, Form machine {(form ? "ok" : "missing")}: stage entrance not wired (vanilla arrival).");
                 return;
             }
             // Capture the vanilla values before the lines below overwrite them. Otherwise the
             // config-off restore would put back the custom wiring.
             VanillaPod = characterBody.preferredPodPrefab;
             VanillaPreferredInitial = characterBody.preferredInitialStateType;
-            VanillaBodyInitial = body0.initialStateType;
+            VanillaBodyInitial = bodyMachine.initialStateType;
             characterBody.preferredPodPrefab = null;
             characterBody.preferredInitialStateType = new SerializableEntityStateType(typeof(Uninitialized));
-            body0.initialStateType = new SerializableEntityStateType(typeof(SkillStates.Phainon.PhainonMain));
+            bodyMachine.initialStateType = new SerializableEntityStateType(typeof(SkillStates.Phainon.PhainonMain));
             form.initialStateType = new SerializableEntityStateType(typeof(SkillStates.Phainon.PhainonStageEntrance));
             // Added to the prefab so every spawned body checks the setting in Awake. A toggle
             // therefore applies from the next spawn.
@@ -428,16 +428,16 @@ namespace PhainonMod.Survivors
                 body.preferredPodPrefab = PhainonEntrance.VanillaPod;
                 body.preferredInitialStateType = PhainonEntrance.VanillaPreferredInitial;
             }
-            var body0 = EntityStateMachine.FindByCustomName(gameObject, "Body");
+            var bodyMachine = EntityStateMachine.FindByCustomName(gameObject, "Body");
             // Restore the Body machine only when a vanilla initial state was captured. The default
             // struct holds no type.
-            if (body0 && PhainonEntrance.VanillaBodyInitial.stateType != null)
-                body0.initialStateType = PhainonEntrance.VanillaBodyInitial;
+            if (bodyMachine && PhainonEntrance.VanillaBodyInitial.stateType != null)
+                bodyMachine.initialStateType = PhainonEntrance.VanillaBodyInitial;
             var form = EntityStateMachine.FindByCustomName(gameObject, "Form");
             // The Form machine starts straight in its main state, which skips
             // PhainonStageEntrance.
             if (form) form.initialStateType = form.mainStateType;
-            Log.Info($"Entrance: {name}: Stage Entrance off: vanilla arrival (pod {(PhainonEntrance.VanillaPod ? PhainonEntrance.VanillaPod.name : "<none>")}, Body initial {(body0 ? body0.initialStateType.stateType?.Name : "?")})");
+            Log.Info($"Entrance: {name}: Stage Entrance off: vanilla arrival (pod {(PhainonEntrance.VanillaPod ? PhainonEntrance.VanillaPod.name : "<none>")}, Body initial {(bodyMachine ? bodyMachine.initialStateType.stateType?.Name : "?")})");
         }
     }
 }
