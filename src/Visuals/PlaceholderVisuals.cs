@@ -56,9 +56,9 @@ namespace PhainonMod.Visuals {
             try {
                 // Built only to read its configured effect fields for the log. Any exception is
                 // logged and ignored, so the table is unaffected.
-                var timer = new GroundLight2();
-                Log.Info($"Visuals: Merc GroundLight2 config swing '{(timer.swingEffectPrefab ? timer.swingEffectPrefab.name : "<none>")}', " +
-                         $"hit '{(timer.hitEffectPrefab ? timer.hitEffectPrefab.name : "<none>")}'.");
+                var groundLight2 = new GroundLight2();
+                Log.Info($"Visuals: Merc GroundLight2 config swing '{(groundLight2.swingEffectPrefab ? groundLight2.swingEffectPrefab.name : "<none>")}', " +
+                         $"hit '{(groundLight2.hitEffectPrefab ? groundLight2.hitEffectPrefab.name : "<none>")}'.");
             } catch (System.Exception e) {
                 Log.Warning("Visuals: could not read Merc GroundLight2's configured effects (diagnostic only): " + e.Message);
             }
