@@ -169,7 +169,7 @@ namespace PhainonMod.Visuals
             // AnimRef, which reads as off.
             AnimRef Skill(string state)
             {
-                var (state2, live, gestured, chains) = SkillStates.First(s => s.Item1 == state);
+                var (state2, clipName, gestured, holds) = SkillStates.First(s => s.Item1 == state);
                 if (!Has(FullBody, state2)) { missing.Add(state2); return default; }
                 var rate = RateParam(state2);
                 // Only a probe result equal to false drops the rate parameter. Any other result
@@ -184,7 +184,7 @@ namespace PhainonMod.Visuals
                 // state on Gesture.
                 var gestures = gestured && Has(Gesture, state2) ? GestureLayers : null;
                 resolved.Add(state2 + (gestures != null ? "(+Gesture)" : ""));
-                return new AnimRef(FullBody, state2, rate, gestures, live, chains);
+                return new AnimRef(FullBody, state2, rate, gestures, clipName, holds);
             }
 
             // SlashBack is probed first because it decides the rest. When it exists it becomes
@@ -237,7 +237,7 @@ namespace PhainonMod.Visuals
 
             AnimRef Skill(string state)
             {
-                var (state2, live, chains) = KhaslanaSkillStates.First(s => s.Item1 == state);
+                var (state2, clipName, holds) = KhaslanaSkillStates.First(s => s.Item1 == state);
                 // Khaslana states never get Gesture layers, because the AnimRef below always
                 // passes null for them.
                 if (!HasKhaslana(FullBody, state2)) { missing.Add(state2); return default; }
@@ -249,9 +249,9 @@ namespace PhainonMod.Visuals
                     rate = null;
                 }
                 // The clip-data lookup only feeds the log tags; it does not change the AnimRef.
-                var clip = ClipData.TryGet(live, out var clipInfo) ? clipInfo : null;
-                resolved.Add(state2 + (chains ? "(holds)" : "") + (clip == null ? "(no clip data)" : clip.hideWeapon ? "(weapon hide)" : ""));
-                return new AnimRef(FullBody, state2, rate, null, live, chains);
+                var clip = ClipData.TryGet(clipName, out var clipInfo) ? clipInfo : null;
+                resolved.Add(state2 + (holds ? "(holds)" : "") + (clip == null ? "(no clip data)" : clip.hideWeapon ? "(weapon hide)" : ""));
+                return new AnimRef(FullBody, state2, rate, null, clipName, holds);
             }
 
             // Probed once and reused for slash1/slash2 and bloodthorn1/bloodthorn2, so each
