@@ -301,8 +301,8 @@ namespace PhainonMod.Survivors {
                      (swordMeltSummary != null ? "; sword melt: " + swordMeltSummary : ""));
             int layerCount = CheckAnimatorContract(unionPrefab, out var khaslanaAnimatorSummary);
             if (HasKhaslanaRig) {
-                int rightRenderers = rendererNames.Count(n => n.StartsWith("Khaslana"));
-                Log.Info("Model: Khaslana rig present: renderers " + rightRenderers + " of " + KhaslanaRendererEntries.Length +
+                int khaslanaRenderers = rendererNames.Count(n => n.StartsWith("Khaslana"));
+                Log.Info("Model: Khaslana rig present: renderers " + khaslanaRenderers + " of " + KhaslanaRendererEntries.Length +
                          " [" + string.Join(", ", rendererNames.Where(n => n.StartsWith("Khaslana"))) + "] (the KhaslanaSkill* props are " +
                          "inactive until M6, listed for skin/overlays); constraints " + constraintSwitcher.constraintArray.Count(c => c) +
                          " (switcher on the root); " + khaslanaAimSummary + "; " + khaslanaClothSummary +
