@@ -134,7 +134,7 @@ internal static class PhainonSurvivor
         khaslana.enabled = false;
 
         // Khaslana components start disabled; the swap controller enables them with the form.
-        var swordSwap = body.AddComponent<KhaslanaSwapController>();
+        var swapController = body.AddComponent<KhaslanaSwapController>();
         body.AddComponent<SwordSheath>();
         var flight = body.AddComponent<KhaslanaFlight>();
         flight.enabled = false;
@@ -147,7 +147,7 @@ internal static class PhainonSurvivor
         ambience.enabled = false;
         // Only these four are switched on with the form. SwordSheath is added enabled, and brace
         // is disabled without being listed here.
-        swordSwap.componentsToEnable = new MonoBehaviour[] { khaslana, flight, hover, ambience };
+        swapController.componentsToEnable = new MonoBehaviour[] { khaslana, flight, hover, ambience };
 
         PhainonSounds.ApplyDeathSound(body);
         LogFlightDefaults(body);
