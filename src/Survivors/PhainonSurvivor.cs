@@ -115,10 +115,10 @@ internal static class PhainonSurvivor
 
         // Looks up the "Body" machine inherited from Merc. If it is missing, the clone keeps
         // Merc's main state.
-        var bodyState = EntityStateMachine.FindByCustomName(body, "Body");
-        if (bodyState)
+        var bodyMachine = EntityStateMachine.FindByCustomName(body, "Body");
+        if (bodyMachine)
         {
-            bodyState.mainStateType = new SerializableEntityStateType(typeof(PhainonMain));
+            bodyMachine.mainStateType = new SerializableEntityStateType(typeof(PhainonMain));
         }
         else
         {
