@@ -57,7 +57,7 @@ namespace PhainonExample
             if (words.Length > 1 && words[1] == "lobby")
             {
                 SurvivorDef survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.bodyPrefab && s.bodyPrefab.name == "PhainonBody");
-                var display = survivor.displayPrefab ? (GameObject)UnityEngine.Object.Instantiate(survivor.displayPrefab) : new GameObject("PhainonDisplay");
+                var display = survivor.displayPrefab ? UnityEngine.Object.Instantiate(survivor.displayPrefab) : new GameObject("PhainonDisplay");
                 foreach (var info in BaseVoiceoverLib.VoiceoverInfo.voiceoverList.Where(v => v.bodyName == "PhainonBody")) info.StandInSelect(display);
                 Console.WriteLine("picked Phainon in the lobby");
             }
