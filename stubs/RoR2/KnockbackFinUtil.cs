@@ -13,8 +13,7 @@ namespace RoR2
 
         public static void ModifyDamageInfo(ref DamageInfo damageInfo, CharacterBody attacker, CharacterBody victim)
         {
-            var body = (On.RoR2.KnockbackFinUtil.orig_ModifyDamageInfo)ModifyDamageInfoBody;
-            On.RoR2.KnockbackFinUtil.Chain_ModifyDamageInfo(body)(ref damageInfo, attacker, victim);
+            On.RoR2.KnockbackFinUtil.Chain_ModifyDamageInfo(ModifyDamageInfoBody)(ref damageInfo, attacker, victim);
         }
 
         private static void ModifyDamageInfoBody(ref DamageInfo damageInfo, CharacterBody attacker, CharacterBody victim)

@@ -10,8 +10,7 @@ namespace RoR2
         {
             private void Update()
             {
-                var list = new List<TemporaryOverlayInstance>(instances);
-                foreach (var overlay in list) overlay.Tick(Time.deltaTime);
+                foreach (var overlay in new List<TemporaryOverlayInstance>(instances)) overlay.Tick(Time.deltaTime);
             }
         }
 
