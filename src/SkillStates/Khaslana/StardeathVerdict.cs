@@ -444,7 +444,7 @@ namespace PhainonMod.SkillStates.Khaslana
         {
             // FindEnemies fills pickLeftOut, and NoteLeftOut drains it right after. If another
             // pick ran first, their entries would mix.
-            var pool = AttackUtil.FindEnemies(characterBody, TargetsNewt, pickLeftOut, true);
+            var pool = AttackUtil.FindEnemies(characterBody, SkipProjectiles, pickLeftOut, TargetsNewt);
             NoteLeftOut();
 
             var m = new Meteor { launchTime = launchTime, impactTime = launchTime + impactDelay };
