@@ -1102,8 +1102,8 @@ namespace PhainonMod.Components
 
             ArtByHeight(headerMark, left + markHeight / 2f, baseline - 1f, markHeight);
             At(title, left + markHeight + markGap, baseline + 4.5f);
-            CentreBox(headerDiamondLeft, left - diamondGap, baseline, TitleTrack);
-            CentreBox(headerDiamondRight, left + totalWidth + diamondGap, baseline, TitleTrack);
+            CentreBox(headerDiamondLeft, left - diamondGap, baseline, 2.6f);
+            CentreBox(headerDiamondRight, left + totalWidth + diamondGap, baseline, 2.6f);
             Box(headerLineLeft, Layout.Pad, baseline - 0.5f, left - lineGap - Layout.Pad, 1f);
             // This line is mirrored by its −1 x scale, so its pivot is recentred to flip it in
             // place between Pad and the left gap.

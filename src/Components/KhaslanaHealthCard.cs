@@ -1449,7 +1449,7 @@ namespace PhainonMod.Components
             arc.color = ArcColor;
             // The arc is hidden along with the normal lock art and peaks at 0.8 halfway through
             // each 2.4 s turn.
-            SetAlpha(arc, star * StreakLifeMax * Mathf.Sin(sweep * Mathf.PI));
+            SetAlpha(arc, star * 0.8f * Mathf.Sin(sweep * Mathf.PI));
             Vector2 lockSpot = lockRect.anchoredPosition;
             for (int i = 0; i < Sparks; i++)
             {

@@ -740,7 +740,7 @@ namespace PhainonMod.SkillStates.Khaslana
             AddFlashOverlays();
             if (flourish)
             {
-                PlayAnim(anim, arriveDuration, VerticalGap);
+                PlayAnim(anim, arriveDuration, 0.05f);
             }
         }
 

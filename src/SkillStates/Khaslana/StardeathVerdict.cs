@@ -483,7 +483,7 @@ namespace PhainonMod.SkillStates.Khaslana
             GameObject ball = PhainonEffects.stardeathBall;
             var meteor = ball ? ball.GetComponent<HangingMeteor>() : null;
             float ownRadius = meteor ? meteor.rockRadius * PhainonEffects.BallScaleFor(giantLayout.radius) : giantLayout.radius;
-            float startScale = meteor ? meteor.startScale : ReleaseRevealDelay;
+            float startScale = meteor ? meteor.startScale : 0.15f;
             float fall = Mathf.Max(0f, giantLayout.hangBottom), stop = Mathf.Clamp(giantLayout.stopBottom, 0f, fall);
             float age = Mathf.Max(0f, fixedAge - ballSpawnAge);
             // After the ball has hung for its full time and dropped for GiantImpactDelay, it is on
