@@ -155,7 +155,7 @@ namespace PhainonMod.SkillStates.Khaslana
                 // then chains into part 2, and the server refuses that part because no bill is
                 // open.
                 if (doublePart == 0 && PhainonMod.Modules.AncientScepterCompat.HasScepter(casterMaster)
-                        && PhainonMasterState.GetScepterCharge(casterMaster) >= 6) doublePart = 1;
+                        && PhainonMasterState.GetScepterCharge(casterMaster) >= PhainonMasterState.DoubleStardeathCharge) doublePart = 1;
             }    
 
             if (NetworkServer.active)
@@ -222,7 +222,7 @@ namespace PhainonMod.SkillStates.Khaslana
             damageMultiplier = scepter * crowdMultiplier;
 
             // Eidolon 2: the form's timer is held while he casts.
-            freezesTimer = PhainonMasterState.GetEidolon(master) >= 2;
+            freezesTimer = PhainonMasterState.GetEidolon(master) >= PhainonMasterState.StardeathTimeEidolon;
             // Eidolon 6: the cast's dealt damage is tallied for a true-damage hit after the giant lands.
             if (PhainonMasterState.GetEidolon(master) >= 6 && TrueDamageFraction > 0f)
                 verdictTally = new AttackUtil.DealtTally();
