@@ -90,7 +90,6 @@ namespace PhainonMod.Tests
             finally { Directory.Delete(folder, true); }
         }
 
-        // Starts the example with the mods listed, in a folder of its own, and returns what it printed.
         // The commands that transform the player into Khaslana and cast Stardeath Verdict at the target.
         static readonly string[] Stardeath = { "give PhainonCoreflame 12", "press special 40", "tick 120", "press special 3", "tick 400", "status" };
 
