@@ -272,7 +272,7 @@ namespace PhainonMod.Survivors {
 
             // This must run before PlaceKhaslanaAimOrigin, which reads the body's AimOrigin after
             // it has been moved to the Phainon head height.
-            var aimPlacement = PlaceAimAndCamera(body, cameraTargetParams, modelBase, locator);
+            var aimPlacement = PlaceAimAndCamera(body, cameraTargetParams, modelBase, locator, scale);
 
             string khaslanaAimSummary = HasKhaslanaRig ? PlaceKhaslanaAimOrigin(bodyPrefab, body, modelBase, locator, scale) : null;
 
@@ -443,9 +443,9 @@ namespace PhainonMod.Survivors {
 
         // AimOrigin from the Head entry, CameraPivot from the Chest entry
         // (m above the model base).
-        private static string PlaceAimAndCamera(CharacterBody body, CameraTargetParams cameraTargetParams, Transform modelBase, ChildLocator locator) {
+        private static string PlaceAimAndCamera(CharacterBody body, CameraTargetParams cameraTargetParams, Transform modelBase, ChildLocator locator, float scale) {
             // The upper bound grows with the model scale, like the Khaslana bound.
-            float maxHeight = MaxPlausibleHeight * Mathf.Max(1f, ModelScale);
+            float maxHeight = MaxPlausibleHeight * Mathf.Max(1f, scale);
             var aimOriginSummary = SetHeight(body ? body.aimOriginTransform : null, modelBase,
                 MeasureHeight(locator, "Head", modelBase, maxHeight), DefaultAimOriginHeight, "AimOrigin");
             var cameraPivotSummary = SetHeight(cameraTargetParams ? cameraTargetParams.cameraPivotTransform : null, modelBase,
@@ -455,7 +455,7 @@ namespace PhainonMod.Survivors {
 
         // null when the entry is missing or outside the plausibility band
         // (MinPlausibleHeight to maxHeight, m above the model base).
-        private static float? MeasureHeight(ChildLocator locator, string entry, Transform modelBase, float maxHeight = MaxPlausibleHeight) {
+        private static float? MeasureHeight(ChildLocator locator, string entry, Transform modelBase, float maxHeight) {
             var transform = locator ? locator.FindChild(entry) : null;
             if (!transform) return null;
             // The measurement is taken in the model base's local space, after the union scale has
