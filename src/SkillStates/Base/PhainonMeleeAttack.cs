@@ -215,7 +215,7 @@ namespace PhainonMod.SkillStates.Base
 
             // Forward lunge along the facing while the hitbox is live, applied as a flat displacement.
             if (isAuthority && forwardStepSpeed > 0f && characterMotor && characterDirection
-                && stopwatch <= duration * attackEndTime)
+                && stopwatch >= duration * attackStartTime && stopwatch <= duration * attackEndTime)
             {
                 Vector3 flat = characterDirection.forward * (forwardStepSpeed * Time.fixedDeltaTime);
                 characterMotor.AddDisplacement(new Vector3(flat.x, 0f, flat.z));
