@@ -556,7 +556,7 @@ namespace PhainonMod.Visuals
         private static float Profile(float q, float body, float core)
         {
             q = Mathf.Clamp01(q);
-            return body * (1f - Mathf.SmoothStep(0.35f, 1f, q)) + (1f - body) * (1f - Mathf.SmoothStep(0f, core, q));
+            return body * (1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0.35f, 1f, q))) + (1f - body) * (1f - Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(0f, core, q)));
         }
 
         /// <summary>
