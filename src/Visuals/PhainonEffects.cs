@@ -357,7 +357,7 @@ namespace PhainonMod.Visuals
                 trail.sharedMaterial = streak;
                 trail.time = 0.25f;
                 // Widths are in world units on the scaled prop: the streak is the rock's width.
-                trail.startWidth = 2f * meshRadius;
+                trail.startWidth = 2f * MiniRadius;
                 trail.endWidth = 0f;
             }
             template.AddComponent<FallingProp>();
